@@ -1,0 +1,26 @@
+// Stand-in for the engine's render and collider components (not the engine's code): plain holders; rendering draws nothing.
+namespace UnityEngine
+{
+    public class Mesh : Object { }
+    public class Material : Object
+    {
+        public Material() { }
+        public Material(Material source) { name = source?.name; }
+    }
+    public class MeshFilter : Component { public Mesh mesh, sharedMesh; }
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material material, sharedMaterial;
+        public Material[] materials = new Material[0], sharedMaterials = new Material[0];
+    }
+    public class MeshRenderer : Renderer { }
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+    }
+    public class SphereCollider : Collider { public float radius = 0.5f; public Vector3 center; }
+    public class BoxCollider : Collider { public Vector3 size = Vector3.one; public Vector3 center; }
+    public class CapsuleCollider : Collider { public float radius = 0.5f, height = 2f; public int direction = 1; public Vector3 center; }
+}
