@@ -15,7 +15,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
     /// Static holders filled in by Init. Any field stays null until Init runs, and also stays null
     /// if its asset failed to load.
     /// </summary>
-    public static class SageAssets
+    public static partial class SageAssets
     {
         public static GameObject rasenganOrbPrefab;
         public static GameObject rasenShurikenOrbPrefab;
@@ -32,7 +32,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public static GameObject impactEffect;
         public static GameObject summonSealEffect;
         public static GameObject summonSmokeEffect;
-        public static GameObject relaySmokeEffect;
         public static GameObject frogCallEffect;
         public static GameObject entonShurikenPrefab;
         public static GameObject entonSphereEffect;
@@ -43,20 +42,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public static NetworkSounds rasenganBlastSoundEvent;
         public static NetworkSounds rasenShurikenTickSoundEvent;
         public static NetworkSounds diveKickLandSoundEvent;
-
-        /// <summary>
-        /// Returns null when CreateProjectiles bailed out and left the array unset. Otherwise the
-        /// charge is clamped to the last variant: with four variants, 7 picks index 3 and -1 picks
-        /// index 0.
-        /// </summary>
-        public static GameObject RasenShurikenProjectile(int poured)
-        {
-            if (rasenShurikenProjectiles == null || rasenShurikenProjectiles.Length == 0)
-            {
-                return null;
-            }
-            return rasenShurikenProjectiles[Mathf.Clamp(poured, 0, rasenShurikenProjectiles.Length - 1)];
-        }
 
         private static AssetBundle _assetBundle;
 
@@ -80,61 +65,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
             shimaPrefab = CreateSummon("SageShima");
             gamakichiPrefab = CreateSummon("SageGamakichi");
             CreateProjectiles();
-        }
-
-        private static void CreateEffects()
-        {
-            rasenganOrbPrefab = LoadBundlePrefab("SageRasenganOrb");
-            if (rasenganOrbPrefab)
-            {
-                rasenganOrbPrefab.AddComponent<SwirlRings>();
-            }
-
-            rasenShurikenOrbPrefab = LoadBundlePrefab("SageRasenShurikenOrb");
-            if (rasenShurikenOrbPrefab)
-            {
-                // The blades child spins as a whole around its own pivot.
-                Transform orbBlades = rasenShurikenOrbPrefab.transform.Find("Blades");
-                if (orbBlades)
-                {
-                    orbBlades.gameObject.AddComponent<SpinAround>();
-                }
-            }
-
-            entonShurikenPrefab = LoadBundlePrefab("SageEntonShuriken");
-            if (entonShurikenPrefab)
-            {
-                Transform entonBlades = entonShurikenPrefab.transform.Find("Blades");
-                if (entonBlades)
-                {
-                    entonBlades.gameObject.AddComponent<SpinAround>();
-                }
-            }
-            entonSphereEffect = LoadScaledEffect("SageEntonSphere", SageSounds.rasenShurikenBurst, 1.6f);
-            entonBlastEffect = LoadScaledEffect("SageEntonBlast", "", 2.2f);
-
-            energyGatherPrefab = LoadBundlePrefab("SageEnergyGather");
-            dashTrailPrefab = LoadBundlePrefab("SageDashTrail");
-            rasenganBlastEffect = LoadScaledEffect("SageRasenganBlast", "", 2f);
-            rasenShurikenBurstEffect = LoadScaledEffect("SageRasenShurikenBurst", SageSounds.rasenShurikenBurst, 2.5f);
-            impactEffect = LoadScaledEffect("SageImpact", "", 2f);
-            summonSmokeEffect = LoadScaledEffect("SageSummonSmoke", SageSounds.summonPuff, 2f);
-            // This copies summonSmokeEffect, so it must come after the line above. It yields null
-            // when that effect failed to load.
-            relaySmokeEffect = QuietCopy(summonSmokeEffect, "SageRelaySmoke", SageSounds.summonPuff, 0.5f);
-            summonSealEffect = LoadScaledEffect("SageSummonSeal", "", 3.2f);
-            frogCallEffect = Asset.LoadEffect(_assetBundle, "SageFrogCall", "", false);
-            if (frogCallEffect)
-            {
-                frogCallEffect.GetComponent<DestroyOnTimer>().duration = 1.3f;
-            }
-
-            kumiteWaveEffect = Asset.LoadEffect(_assetBundle, "SageKumiteWave", "", false);
-            if (kumiteWaveEffect)
-            {
-                kumiteWaveEffect.GetComponent<DestroyOnTimer>().duration = 1f;
-            }
-            swingEffect = Asset.LoadEffect(_assetBundle, "SageSwingEffect", true);
         }
 
         // Loads a GameObject from this mod's bundle and logs if it is missing.
@@ -162,27 +92,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 effect.GetComponent<VFXAttributes>().DoNotPool = true;
             }
             return effect;
-        }
-
-        // A copy of an effect whose sound plays at a lower volume.
-        // The copy's own sound is cleared and played through its own component, so the original effect is left untouched.
-        private static GameObject QuietCopy(GameObject effect, string name, string soundName, float volume)
-        {
-            if (!effect)
-            {
-                return null;
-            }
-
-            // Not network-registered, like the other effects here.
-            GameObject quiet = PrefabAPI.InstantiateClone(effect, name, false);
-            quiet.GetComponent<EffectComponent>().soundName = "";
-            QuietEffectSound quietSound = quiet.AddComponent<QuietEffectSound>();
-            quietSound.soundName = soundName;
-            quietSound.volume = volume;
-
-            // Register it as an effect def so it can be spawned.
-            Content.CreateAndAddEffectDef(quiet);
-            return quiet;
         }
 
         private static void CreateClone()
@@ -241,25 +150,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
             }
 
             return asset;
-        }
-
-        // The Rasen Shuriken projectiles are built on the vanilla Elder Lemurian fireball.
-        private static void CreateProjectiles()
-        {
-            GameObject fireball = LoadVanillaAsset<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_LemurianBruiser.LemurianBigFireball_prefab);
-            // Returning here leaves rasenShurikenProjectiles null, so RasenShurikenProjectile
-            // hands back null for every charge.
-            if (!fireball || !rasenShurikenOrbPrefab)
-            {
-                return;
-            }
-
-            // One projectile for each charge step, so each shot is sized to its charge.
-            rasenShurikenProjectiles = new GameObject[4];
-            for (int poured = 0; poured < 4; poured++)
-            {
-                rasenShurikenProjectiles[poured] = CreateRasenShurikenProjectile(fireball, poured);
-            }
         }
 
         private static GameObject CreateRasenShurikenProjectile(GameObject fireball, int poured)

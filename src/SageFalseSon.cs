@@ -22,7 +22,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
         public override BodyIndex LookUpRequiredBodyIndex()
         {
-            return BodyCatalog.FindBodyIndex("QuaneniaNarutoSageBody");
+            return BodyCatalog.FindBodyIndex("NarutoSageBody");
         }
 
         /// <summary>

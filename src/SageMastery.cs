@@ -19,7 +19,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
         /// <summary>
         /// This must match the body name used in SageFalseSon's LookUpRequiredBodyIndex.
         /// </summary>
-        public override string RequiredCharacterBody => "QuaneniaNarutoSageBody";
+        public override string RequiredCharacterBody => "NarutoSageBody";
 
         //difficulty measured in multiples of the difficulty scaling on "Monsoon" (aka 3 difficultyCoefficient)
         public override float RequiredDifficultyCoefficient => 3;

@@ -81,7 +81,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 return false;
             // Kills made while transformed are refused even when they carry a Secondary or Special
             // source.
-            if (report.attackerBody.bodyIndex != BodyCatalog.FindBodyIndex("QuaneniaNarutoSageBody")
+            if (report.attackerBody.bodyIndex != BodyCatalog.FindBodyIndex("NarutoSageBody")
                 || SixTails.SixTailsContent.IsTransformed(report.attackerBody))
                 return false;
             // A Sage Art is a Special or Secondary skill.
@@ -115,7 +115,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
         public override BodyIndex LookUpRequiredBodyIndex()
         {
-            return BodyCatalog.FindBodyIndex("QuaneniaNarutoSageBody");
+            return BodyCatalog.FindBodyIndex("NarutoSageBody");
         }
         public override void OnBodyRequirementMet()
         {
@@ -182,7 +182,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
         public override BodyIndex LookUpRequiredBodyIndex()
         {
-            return BodyCatalog.FindBodyIndex("QuaneniaNarutoSageBody");
+            return BodyCatalog.FindBodyIndex("NarutoSageBody");
         }
         public override void OnBodyRequirementMet()
         {

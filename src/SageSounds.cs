@@ -53,7 +53,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
         /// <summary>
         /// Only an effects setting that exists and is off swaps in the game chimes; a null setting
         /// keeps the mod's pool. Either way the whole array is returned, never a single name. The
-        /// game list holds three chimes, as many as maxCharges.
+        /// game list holds three chimes; a fourth charge replays the third.
         /// </summary>
         public static string[] chargeGained => NarutoSageMod.Modules.StormVoice.effects != null && !NarutoSageMod.Modules.StormVoice.effects.Value
             ? gameChargeGained

@@ -3,16 +3,15 @@ using UnityEngine;
 
 namespace NarutoSageMod.Survivors.NarutoSage
 {
-    public static class SageStaticValues
+    public static partial class SageStaticValues
     {
         public const float modelScale = 1.17f;
 
         // natural energy
-        public const int maxCharges = 3;
         /// <summary>
-        /// Equal to maxCharges, 3.
+        /// Equal to maxCharges, 4.
         /// </summary>
-        public const int chargedPour = 3;
+        public const int chargedPour = 4;
         public const float senjutsuLifetime = 15f;    // charges evaporate after 15 s
 
         public const float senjutsuDamagePerPoint = 0.7f;
@@ -31,7 +30,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
         // kumite: reach and schedule
         public const float kumiteReachBonus = 0.5f;
-        public const float pourInterval = 0.15f;
         public const float kumiteEchoDelay = 0.3f;
         public const float kumiteEchoReach = 6f;
         public const float kumiteEchoFinisherReach = 8f;
@@ -45,7 +43,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float sageBodyCooldown = 10f;
 
         // movement: charging and climbing
-        public const float chargingMoveSpeed = 0.7f;  // 70 % while charging
         public const float climbSpeedCoefficient = 1.25f;
         public const float climbWallDistance = 0.6f;  // how close the wall must be
         public const float climbLedgeBoost = 9f;
@@ -92,8 +89,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float rasenganTapDuration = 0.08f;
         public const float rasenganDamageCoefficient = 9f;
         public const float rasenganRadius = 6f;
-        public const float rasenganRadiusPerCharge = 3f;
-        public const float rasenganDamagePerCharge = 6f;
         public const float rasenganDashDistance = 12f;
         public const float rasenganDashSpeed = 42f;
         public const float rasenganLaunchForce = 2200f;
@@ -101,7 +96,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float rasenganDiveSpeed = 40f;
         public const float rasenganDiveMaxDuration = 2f;
         public const float rasenganOrbScale = 2.6f;
-        public const float rasenganOrbScalePerCharge = 0.9f;
 
         // clone catapult
         public const float catapultCooldown = 7f;
@@ -128,7 +122,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         /// </summary>
         public const int frogCallCroaks = 3;
         public const float frogCallCroakEvery = 1f;
-        public const float frogCallLinger = 0.8f;
         public const float frogCallToadsAhead = 2.3f;
         public const float frogCallToadsApart = 1.4f;
         public const float frogCallToadScale = 1.6f;
@@ -151,9 +144,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float rasenShurikenTickDamageCoefficient = 1f;
         public const float rasenShurikenFinalDamageCoefficient = 5f;
         public const float rasenShurikenTickProcCoefficient = 0.5f;
-        public const float rasenShurikenRadiusPerCharge = 2.5f;
-        public const float rasenShurikenDamagePerCharge = 0.467f;
-        public const float rasenShurikenScalePerCharge = 0.35f;
         public const float rasenShurikenFullPull = 3f;
         public const float rasenShurikenThrowDuration = 0.35f;
         public const float rasenShurikenReleasePercent = 0.55f;
@@ -162,8 +152,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float odamaCooldown = 12f;
         public const float odamaFormDuration = 0.45f;
         public const float odamaTapDuration = 0.1f;
-        public const float odamaDamageCoefficient = 10f;
-        public const float odamaDamagePerCharge = 4.2f;
         /// <summary>
         /// Four locks at 0.2 s each take 0.8 s to gather.
         /// </summary>
@@ -172,7 +160,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float odamaLockAngle = 10f;
         public const float odamaLockFalloff = 0.6f;
         public const float odamaRadius = 7f;
-        public const float odamaRadiusPerCharge = 2f;
         public const float odamaHopFlight = 0.4f;
         public const float odamaRange = 60f;
         public const float odamaMinRange = 5f;
@@ -187,7 +174,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
         public const float odamaCloneSide = 1.8f;
         public const float odamaCloneAhead = 0.4f;
         public const float odamaOrbScale = 4f;
-        public const float odamaOrbScalePerCharge = 0.667f;
         public const float odamaReleaseDuration = 0.2f;
         public const float odamaForce = 1500f;
     }

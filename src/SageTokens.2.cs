@@ -8,7 +8,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
     /// the same token keys, built from one shared prefix, so that each token resolves in either
     /// language.
     /// </summary>
-    public static class SageTokens
+    public static partial class SageTokens
     {
         /// <summary>
         /// Turns a damage coefficient into the whole-number percentage shown in descriptions. For
@@ -20,16 +20,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // not being exactly 70, and it drops any real fraction, so 0.355 would show as "36" or
             // "35", never "35.5".
             return (100f * coefficient).ToString("0");
-        }
-
-        /// <summary>
-        /// English is added before Spanish. Both passes write the same token names, with the
-        /// Spanish ones tagged with their language codes.
-        /// </summary>
-        public static void Init()
-        {
-            AddEnglish();
-            AddSpanish();
         }
 
         private static void AddEnglish()
@@ -58,6 +48,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             Language.Add(prefix + "OUTRO_FAILURE", "..and so he vanished, the toads' teachings unfinished.");
 
             Language.Add(prefix + "SKIN_PONCHO_NAME", "Poncho");
+            Language.Add(prefix + "SKIN_SCHOOL_NAME", "School");
 
             Language.Add(prefix + "PASSIVE_NAME", "Sage Mode");
             // The figures here repeat numbers from the skill code by hand. The per-point bonus of
@@ -128,6 +119,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             AddSpanish(prefix + "OUTRO_FAILURE", "..y así desapareció, con las enseñanzas de los sapos a medias.");
 
             AddSpanish(prefix + "SKIN_PONCHO_NAME", "Poncho");
+            AddSpanish(prefix + "SKIN_SCHOOL_NAME", "Escuela");
 
             AddSpanish(prefix + "PASSIVE_NAME", "Modo Sabio");
             // The numbers must match the English passive: 4 charges, 1 per second, 1 every 8s,
@@ -163,24 +155,6 @@ namespace NarutoSageMod.Survivors.NarutoSage
             AddSpanish(prefix + "SPECIAL_ODAMA_DESCRIPTION",
                 "Dos clones caen sobre la mira con un Rasengan gigante cada uno: <style=cIsDamage>2x" + P(8f) + "%</style> en 7 m, un solo golpe cada uno. "
                 + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(2.5f) + "%</style> por bola y +" + 1.5f.ToString("0.##") + " m.");
-        }
-
-        /// <summary>
-        /// Latin American and Spain Spanish get identical text. To support another Spanish variant,
-        /// add its language code here.
-        /// </summary>
-        private static readonly string[] spanishLanguages = { "es-419", "es-ES" };
-
-        /// <summary>
-        /// Writes one token into every language listed in spanishLanguages. With an empty array, no
-        /// Spanish text would be registered at all.
-        /// </summary>
-        private static void AddSpanish(string token, string text)
-        {
-            for (int i = 0; i < spanishLanguages.Length; i++)
-            {
-                Language.Add(token, text, spanishLanguages[i]);
-            }
         }
     }
 }

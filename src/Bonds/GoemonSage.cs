@@ -9,7 +9,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
     // The bond with Goemon: two toads come up on the scroll seat and spit a volley
     // of oil drops that splatter the ground ahead, a wind front is blown out over
     // the oil, and the pressure finally breaks in a knockup.
-    public class GoemonSage : SageKizunaPart
+    public partial class GoemonSage : SageKizunaPart
     {
         /// <summary>
         /// The scale is used at spawn and again every frame in Update, and it also scales the mouth
@@ -54,107 +54,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 
         private int ticks;
         private int ticksDone;
-
-        public override void OnEnter()
-        {
-            base.OnEnter();
-            if (combo == null) return;
-
-            // There is always at least one tick, so the tick interval in FixedUpdate never divides
-            // by zero.
-            ticks = Mathf.Max(1, Mathf.RoundToInt(combo["ticks"]));
-
-            Smoke(characterBody.corePosition);
-            // The landing spots of all the drops are measured from this stand point.
-            stand = Appear(Frame(-combo["standSide"], -combo["standDistance"]));
-
-            Util.PlaySound(SageSounds.summonPuff, gameObject);
-        }
-
-        public override void FixedUpdate()
-        {
-            base.FixedUpdate();
-            if (combo == null) return;
-
-            Hold();
-            Face(forward);
-
-            if (Passed("toads"))
-                Toads();
-
-            // the toads squat behind their scroll as they gather the oil, then thrust up to spit
-            if (Passed("seals"))
-                PlayCrossfade("FullBody, Override", "Land", "Roll.playbackRate", (combo["oil"] - combo["seals"]) * 1.4f, 0.08f);
-
-            // and Sage winds out with them, just ahead of the oil
-            if (!thrusting && fixedAge >= combo["oil"] - thrustTime * thrustRelease)
-            {
-                thrusting = true;
-                PlayCrossfade("FullBody, Override", "RasenShurikenThrow", "Roll.playbackRate", thrustTime, 0.05f);
-                StormVoice.Say(gameObject, SageVoiceLines.Finisher);
-            }
-
-            if (Passed("oil"))
-                Util.PlaySound(SageSounds.chargePoured, gameObject);
-
-            // Drop n leaves at oil + 0.3 × n / 14. For example, drop 7 leaves at oil + 0.15 s and
-            // the last one at about oil + 0.28 s. The loop lets several drops go out in one step
-            // after a long frame.
-            while (fixedAge >= combo["oil"] && dropsDone < dropsPerToad * 2 && fixedAge >= combo["oil"] + spitTime * dropsDone / (dropsPerToad * 2))
-                Spit(dropsDone++);
-
-            if (Passed("breath"))
-                Wind();
-
-            // A gust fires only from the wave until the flood, at most once every 0.15 s. nextGust
-            // starts at 0, so the first gust comes right at the wave.
-            if (fixedAge >= combo["wave"] && fixedAge < combo["flood"] && fixedAge >= nextGust)
-                Gust();
-
-            // the oiled patch ticks between the flood and the burst
-            float tickInterval = (combo["burst"] - combo["flood"]) / ticks;
-            while (ticksDone < ticks && fixedAge >= combo["flood"] + tickInterval * (ticksDone + spitTime))
-                Tick(++ticksDone);
-
-            // On the same step, any remaining ticks run before the burst, because the tick loop
-            // comes first.
-            if (Passed("burst"))
-                Burst();
-        }
-
-        // two toads come up on the scroll seat, one each side
-        private void Toads()
-        {
-            Transform seat = FindModelChild("ScrollSeat");
-            GameObject[] prefabs = { SageAssets.fukasakuPrefab, SageAssets.shimaPrefab };
-            string[] sides = { "Left", "Right" };
-            for (int i = 0; i < toads.Length; i++)
-            {
-                // If the seat or a side anchor is missing, that toad is skipped and its slot stays
-                // null, so Mouth falls back to Sage for its drops.
-                Transform anchor = seat ? seat.Find(sides[i]) : null;
-                if (!prefabs[i] || !anchor) continue;
-
-                toads[i] = GameObject.Instantiate(prefabs[i], anchor);
-                // This undoes the parent scale. For example, with an anchor lossy scale of 2, the
-                // local scale is 0.625, giving a world size of 1.25. The 0.01 floor guards against
-                // a zero-scaled anchor.
-                toads[i].transform.localScale = Vector3.one * toadScale / Mathf.Max(0.01f, anchor.lossyScale.x);
-                toads[i].transform.rotation = anchor.rotation;
-                Transform bottom = toads[i].transform.Find("SitBottom");
-                // The toad is lowered so its SitBottom child rests on the anchor. The child's
-                // offset is multiplied by the toad's own scale.
-                toads[i].transform.position = anchor.position - anchor.up * (bottom ? bottom.localPosition.y * toadScale : 0f);
-
-                Animator toadAnim = toads[i].GetComponentInChildren<Animator>();
-                // A random start time keeps the two toads from idling in lockstep.
-                if (toadAnim) toadAnim.CrossFadeInFixedTime("Sit", 0f, 0, Random.value);
-
-                Smoke(toads[i].transform.position + Vector3.up * 0.2f, 0.1f);
-            }
-            Util.PlaySound(SageSounds.summonPuff, gameObject);
-            StormVoice.Say(gameObject, SageVoiceLines.Intro);
-        }
 
         private Vector3 Mouth(int i)
         {
@@ -228,30 +127,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             blast.baseForce = 0f;   // the toads hold the patch; it does not drag
             KizunaMarks.Mark(blast, KizunaMarks.wind);
             blast.Fire();
-        }
-
-        // the pressure finally breaks
-        private void Burst()
-        {
-            if (isAuthority)
-            {
-                DamageTypeCombo damageType = DamageTypeCombo.GenericSecondary;
-                // ClayGoo is added on top of the generic secondary type.
-                damageType.damageType |= DamageType.ClayGoo;
-                BlastAttack blast = FinalBlast(damageType);
-                blast.baseForce = 800f;
-                blast.bonusForce = Vector3.up * launchForce;  // the knockup that should clear him
-                KizunaMarks.Mark(blast, KizunaMarks.wind);
-                blast.Fire();
-            }
-
-            if (SageAssets.impactEffect)
-                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = target, scale = combo.radius * thrustTime }, false);
-
-            if (SageAssets.rasenganBlastSoundEvent)
-                EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, target, false);
-
-            ShakeEmitter.CreateSimpleShakeEmitter(target, new Wave { amplitude = 5f, frequency = 25f, cycleOffset = 0f }, thrustTime, combo.radius * 4f, true);
         }
 
         public override void Update()

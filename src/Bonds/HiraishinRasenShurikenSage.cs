@@ -7,7 +7,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
     // Minato's bond with the Rasen Shuriken: Sage forms the orb and throws it, it is
     // caught in a flash, then hops between stops around the target, damaging at each,
     // before rising over the target, bursting into a damaging field and exploding.
-    public class HiraishinRasenShurikenSage : SageKizunaPart
+    public partial class HiraishinRasenShurikenSage : SageKizunaPart
     {
         private const int poured = 3;          // 300% = three charges of the full size
 
@@ -44,33 +44,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 
         // the stop's spot, raised to flight height
         private Vector3 Over(int i) { return KizunaCombos.ShurikenStop(combo, target, forward, i) + Vector3.up * flightHeight; }
-
-        public override void OnEnter()
-        {
-            base.OnEnter();
-            if (combo == null) return;
-
-            sphereRadius = combo.radius * combo["sphereShare"];
-            // There is always at least one stop and one tick.
-            stops = Mathf.Max(1, Mathf.RoundToInt(combo["stopCount"]));
-            ticks = Mathf.Max(1, Mathf.RoundToInt(combo["ticks"]));
-
-            Smoke(characterBody.corePosition, 1.4f);
-            Vector3 stand = Appear(Frame(combo["sageSide"], -combo["standDistance"]));
-            Smoke(stand + Vector3.up * caughtShare, finalSwell);
-            Util.PlaySound(SageSounds.summonPuff, gameObject);
-
-            // Sage forms the orb, small at first and growing in his hand
-            PlayCrossfade("FullBody, Override", "RasenShurikenForm", "Roll.playbackRate", formTime, 0.05f);
-            Util.PlaySound(SageSounds.rasenShurikenForm, gameObject);
-
-            // ...with the helpers forming and holding alongside him
-            float scale = NarutoSageMod.Survivors.NarutoSage.SkillStates.RasenShurikenCharge.HeldScale(3);
-            FormOrb(
-                SageAssets.rasenShurikenOrbPrefab, "ShurikenPoint", scale * startScale, scale, formTime);
-            if (orb) Kizuna.Publish(gameObject, "RasenShuriken", orb.transform);
-            SummonHelpers("RasenShurikenForm", "RasenShurikenHold", formTime);
-        }
 
         // the hiraishin flash
         private static void Flash(Vector3 at, float scale)

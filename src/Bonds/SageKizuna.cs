@@ -17,7 +17,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 	/// Sage of the Six Paths' part of the bond: its own parts, its rivalry
 	/// and the acts of kindness it keeps to.
 	/// </summary>
-	internal static class SageKizuna
+	internal static partial class SageKizuna
     {
 		const float cloneEnergyRange = 60f;
 		const float cloneEnergySeconds = 3f;

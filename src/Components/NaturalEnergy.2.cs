@@ -9,55 +9,12 @@ using NarutoSageMod.Survivors.NarutoSage.SixTails;
 
 namespace NarutoSageMod.Survivors.NarutoSage.Components
 {
-    public class NaturalEnergy : MonoBehaviour
+    public partial class NaturalEnergy : MonoBehaviour
     {
-        public static event Action<CharacterBody> onMeditationCharge;
-
-        private CharacterBody body;
-        private CharacterMotor motor;
-        private InputBankTest inputs;
-        private EntityStateMachine bodyMachine;
-        private EntityStateMachine weaponMachine;
         private float cloneTimer;
-        private float stillTime;
-        private float meditateTimer;
-        private bool filled;
-        private const float maxStillSpeed = 1f;
-	private Vector3 lastPosition;
-	private float lastBlowTime = -1f;
         private float gatherRate = 1f;
         private const float rateInterval = 0.5f;
 	private float rateTimer;
-        private GameObject gather;
-
-        private void Awake()
-        {
-            body = GetComponent<CharacterBody>();
-            motor = GetComponent<CharacterMotor>();
-            inputs = GetComponent<InputBankTest>();
-        }
-
-        private void Start()
-        {
-            bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
-            weaponMachine = EntityStateMachine.FindByCustomName(gameObject, "Weapon");
-        }
-
-        public static int Spend(CharacterBody body, int count)
-        {
-            if (!NetworkServer.active || !body)
-            {
-                return 0;
-            }
-            // Takes at most what the body has: spending 3 from 2 stacks removes 2 and returns 2.
-            int i = body.GetBuffCount(SageBuffs.naturalEnergyBuff);
-            int stacks = Mathf.Min(i, count);
-            if (stacks > 0)
-            {
-                body.SetBuffCount(SageBuffs.naturalEnergyBuff.buffIndex, i - stacks);
-            }
-            return stacks;
-        }
 
 	public static void AddProgress(CharacterBody body, float seconds)
 	{
@@ -86,12 +43,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 	    SageKizuna.EnergyGained(body);
 	    return true;
 	}
-
-        public void OnDamaged()
-        {
-            stillTime = 0f;
-            meditateTimer = 0f;
-        }
 
 	/// <summary>
 	/// Progress from blows is gained at most once per physics step, however many bodies are hit.
@@ -200,36 +151,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             // as 7.
             SetStacks(SageBuffs.energyProgressBuff, full ? 0 : Mathf.Clamp(Mathf.FloorToInt(progress * 10f), 0, 9));
             SetStacks(SageBuffs.meditatingBuff, meditating ? 1 : 0);
-        }
-
-        private bool KeepingStill()
-        {
-            Vector3 position = base.transform.position;
-            Vector3 move = position - lastPosition;
-            lastPosition = position;
-            move.y = 0f;
-            // Horizontal drift faster than 1 unit per second counts as moving; lastPosition is
-            // still updated first, so the next step measures from here.
-            if (move.magnitude > 1f * Time.fixedDeltaTime)
-            {
-                return false;
-            }
-            if (!motor || !motor.isGrounded || !inputs || inputs.moveVector.sqrMagnitude > 0.01f)
-            {
-                return false;
-            }
-            // A missing state machine does not block meditation; one that is present must be in
-            // its main state.
-            return (!bodyMachine || bodyMachine.IsInMainState()) && (!weaponMachine || weaponMachine.IsInMainState());
-        }
-
-        private void SetStacks(BuffDef buff, int stacks)
-        {
-            // Only writes when the count changes, which avoids needless buff updates every step.
-            if (body.GetBuffCount(buff) != stacks)
-            {
-                body.SetBuffCount(buff.buffIndex, stacks);
-            }
         }
 
 	private void Update()

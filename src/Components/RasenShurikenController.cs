@@ -253,7 +253,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 //The field only fights enemies; its owner is standing in it.
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = center, radius = radius, falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = projectileDamage.damage * damageCoefficient * (1f + poured * 0.467f),
+                baseDamage = projectileDamage.damage * damageCoefficient * (1f + poured * 0.35f),
                 crit = projectileDamage.crit, damageType = projectileDamage.damageType,
                 damageColorIndex = projectileDamage.damageColorIndex, procCoefficient = procCoefficient,
                 baseForce = force

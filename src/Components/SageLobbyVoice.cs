@@ -12,6 +12,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
     public class SageLobbyVoice : MonoBehaviour
     {
         const float delay = 0.25f;
+        const float believeItChance = 0.1f;
         float shownAt;
         bool said;
 
@@ -38,7 +39,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             SurvivorMannequinSlotController slot = GetComponentInParent<SurvivorMannequinSlotController>();
             // With no slot or no network user, the line is still spoken.
             if (slot && slot.networkUser && !slot.networkUser.isLocalPlayer) return;
-            StormVoice.Say(gameObject, SageVoiceLines.Lobby, interrupt: true);
+            StormVoice.Say(gameObject, UnityEngine.Random.value < believeItChance
+                ? SageVoiceLines.BelieveIt : SageVoiceLines.Lobby, 1f, true);
         }
     }
 }

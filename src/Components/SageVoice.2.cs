@@ -8,39 +8,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 {
     // Voice lines for the sage's body: a heavy hit, starting to meditate, natural energy
     // filling up while meditating, and death.
-    public class SageVoice : MonoBehaviour
+    public partial class SageVoice : MonoBehaviour
     {
-        /// <summary>
-        /// 0.15 means losing 15% of full combined health between two frames.
-        /// </summary>
-        const float heavyHit = 0.15f;    // of full combined health, in one drop
-        const float hurtCooldown = 4f;
-        const float meditateCooldown = 25f;
-        const float fullCooldown = 30f;
-        /// <summary>
-        /// No meditation or full-energy lines in the first 5 s after Start; hurt and death lines
-        /// still play.
-        /// </summary>
-        const float settleTime = 5f;     // nobody chatters over the spawn
-
-        CharacterBody body;
-        HealthComponent health;
-        float born;
-        float lastHealth;
-        bool wasMeditating;
-        int lastCharges;
-        bool wasAlive = true;
-        float lastHurt = -99f, lastMeditate = -99f, lastFull = -99f;
-
-        void Start()
-        {
-            body = GetComponent<CharacterBody>();
-            health = GetComponent<HealthComponent>();
-            born = Time.time;
-            // Seeded from current health so the first frame is not read as a hit from zero.
-            if (health) lastHealth = health.combinedHealth;
-        }
-
         void Update()
         {
             if (!body || !health)
@@ -95,43 +64,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 
             wasMeditating = meditating;
             lastCharges = charges;
-        }
-    }
-
-    // A lobby line shortly after the mannequin is shown, for the local player only.
-    public class SageLobbyVoice : MonoBehaviour
-    {
-        const float delay = 0.25f;
-        const float believeItChance = 0.1f;
-
-        float shownAt;
-        bool said;
-
-        void OnEnable()
-        {
-            // Unscaled time so the lobby delay runs even when time scale is zero.
-            shownAt = Time.unscaledTime;
-            said = false;
-        }
-
-        void OnDisable()
-        {
-            // Stops the line when the mannequin is hidden.
-            VoiceBox.Hush(gameObject);
-        }
-
-        void Update()
-        {
-            if (said || Time.unscaledTime - shownAt < delay) return;
-            said = true;
-
-            // Another player's mannequin stays quiet.
-            var slot = GetComponentInParent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
-            // Without a slot or network user the line still plays.
-            if (slot && slot.networkUser && !slot.networkUser.isLocalPlayer) return;
-
-            StormVoice.Say(gameObject, UnityEngine.Random.value < believeItChance
-                ? SageVoiceLines.BelieveIt : SageVoiceLines.Lobby, 1f, true);
         }
     }
 }

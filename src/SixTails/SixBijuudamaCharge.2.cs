@@ -14,16 +14,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails;
 /// so the orb, its age and the hold pose carry over through the shared SixBijuudamaCast component,
 /// not through fields here.
 /// </summary>
-public class SixBijuudamaCharge : BaseSkillState, IFormState, ISixBijuudamaCast
+public partial class SixBijuudamaCharge : BaseSkillState, IFormState, ISixBijuudamaCast
 {
-    /// <summary>
-    /// Pours done so far, from 0 up to bijuudamaMaxPours. It is synced in OnSerialize so remote
-    /// copies size the orb the same way.
-    /// </summary>
-    public int poured;
-    private SixBijuudamaCast cast;
-    private bool holding;
-
     public override void OnEnter()
     {
         base.OnEnter();
@@ -111,47 +103,5 @@ public class SixBijuudamaCharge : BaseSkillState, IFormState, ISixBijuudamaCast
             next.activatorSkillSlot = activatorSkillSlot;
             outer.SetNextState(next);
         }
-    }
-
-    public override void Update()
-    {
-        base.Update();
-
-        if (!cast || !cast.orb)
-            return;
-
-        float desired = SixTailsContent.BijuudamaOrbScale(poured);
-        // During the first 0.3 s the target grows from a quarter of full size to full size. After
-        // that the orb only eases toward the size for the current pour count.
-        float target = cast.age < SixTailsStaticValues.bijuudamaFormDuration
-            ? Mathf.Lerp(desired * 0.25f, desired, cast.age / SixTailsStaticValues.bijuudamaFormDuration)
-            : desired;
-        float current = cast.orb.transform.localScale.x;
-
-        // Grows at 4 times the target size per second. A new pour therefore animates toward its
-        // larger scale instead of snapping to it.
-        cast.orb.transform.localScale = Vector3.one * Mathf.MoveTowards(current, target, desired * 4f * Time.deltaTime);
-    }
-
-    public override void OnExit()
-    {
-        if (isAuthority && characterMotor)
-            characterMotor.moveDirection = Vector3.zero;
-
-        base.OnExit();
-    }
-
-    public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
-
-    public override void OnSerialize(NetworkWriter writer)
-    {
-        base.OnSerialize(writer);
-        writer.Write(poured);
-    }
-
-    public override void OnDeserialize(NetworkReader reader)
-    {
-        base.OnDeserialize(reader);
-        poured = reader.ReadInt32();
     }
 }

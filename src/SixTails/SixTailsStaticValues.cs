@@ -106,6 +106,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
         /// Levels run from 0 to 3. At 3, the charge fires on its own.
         /// </summary>
         public const int bijuudamaMaxPours = 3;
+        public const float bijuudamaFuryPerPour = 10f;
+        /// <summary>
+        /// Fury that must remain after a pour. See the pour check in SixBijuudamaCharge.
+        /// </summary>
+        public const float bijuudamaFuryReserve = 2f;
         /// <summary>
         /// The description shows these as 1500% plus 500% per level.
         /// </summary>

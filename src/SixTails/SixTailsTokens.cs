@@ -51,7 +51,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             Modules.Language.Add(
                 prefix + "SIXTAILS_BIJUUDAMA_DESCRIPTION",
                 $"Explodes for <style=cIsDamage>{P(SixTailsStaticValues.bijuudamaDamageCoefficient)}%</style> in {SixTailsStaticValues.bijuudamaRadius:0}m. " +
-                $"Hold to <style=cIsDamage>make it grow</style>: <style=cIsDamage>+{P(SixTailsStaticValues.bijuudamaDamagePerPour)}%</style> and +{SixTailsStaticValues.bijuudamaRadiusPerPour:0}m each, up to {SixTailsStaticValues.bijuudamaMaxPours}.");
+                $"Hold to <style=cIsDamage>pour fury</style> in: <style=cIsDamage>+{P(SixTailsStaticValues.bijuudamaDamagePerPour)}%</style> and +{SixTailsStaticValues.bijuudamaRadiusPerPour:0}m each, up to {SixTailsStaticValues.bijuudamaMaxPours}.");
 
             // The Spanish texts use the same keys and the same values. Each one goes to both
             // Spanish languages.
@@ -84,7 +84,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             AddSpanish(
                 prefix + "SIXTAILS_BIJUUDAMA_DESCRIPTION",
                 $"Explota con <style=cIsDamage>{P(SixTailsStaticValues.bijuudamaDamageCoefficient)}%</style> en {SixTailsStaticValues.bijuudamaRadius:0} m. " +
-                $"Mantén para <style=cIsDamage>hacerla crecer</style>: <style=cIsDamage>+{P(SixTailsStaticValues.bijuudamaDamagePerPour)}%</style> y +{SixTailsStaticValues.bijuudamaRadiusPerPour:0} m cada vez, hasta {SixTailsStaticValues.bijuudamaMaxPours}.");
+                $"Mantén para <style=cIsDamage>verterle furia</style>: <style=cIsDamage>+{P(SixTailsStaticValues.bijuudamaDamagePerPour)}%</style> y +{SixTailsStaticValues.bijuudamaRadiusPerPour:0} m cada vez, hasta {SixTailsStaticValues.bijuudamaMaxPours}.");
         }
 
         // The same text fills both Spanish languages.
