@@ -1,4 +1,7 @@
 using BepInEx;
+using NarutoSageMod.Modules;
+using NarutoSageMod.Survivors.NarutoSage;
+using NarutoSageMod.Survivors.NarutoSage.Bonds;
 
 [assembly: HG.Reflection.SearchableAttribute.OptIn]
 
@@ -16,6 +19,13 @@ namespace NarutoSageMod
         void Awake()
         {
             instance = this;
+            Log.Init(Logger);
+            Modules.Config.MyConfig = Config;
+
+            new NarutoSageSurvivor().Initialize();
+            SageGift.Init();
+
+            new ContentPacks().Initialize();
         }
     }
 }

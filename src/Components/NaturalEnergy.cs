@@ -1,6 +1,5 @@
 using System;
 using NarutoSageMod.Survivors.NarutoSage.Bonds;
-using NarutoSageMod.Survivors.NarutoSage.Skills;
 using NarutoSageMod.Survivors.NarutoSage.SixTails;
 using RoR2;
 using UnityEngine;

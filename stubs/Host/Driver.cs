@@ -1,7 +1,11 @@
 // The host driver (not the game's code): does what the loader and the game do around a plug-in, for the example and the tests.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BepInEx;
+using RoR2;
+using RoR2.Achievements;
+using RoR2.ContentManagement;
 using UnityEngine;
 
 namespace Host
@@ -9,24 +13,171 @@ namespace Host
     public class Driver
     {
         public BaseUnityPlugin plugin;
+        public LocalUser user;
+        public CharacterBody player;
         public List<string> Log => World.log;
+        readonly Dictionary<string, bool> buttons = new Dictionary<string, bool>();
+        readonly Dictionary<string, int> loadout = new Dictionary<string, int>();
+        Vector3 move, aim = Vector3.forward;
 
-        /// <summary>The loader's part: a fresh world, the plugin constructed on its own object and woken.</summary>
+        /// <summary>The loader's part: a fresh world, the plugin constructed on its own object and woken; then the game loads the content and its catalogs.</summary>
+        /// <remarks>The game loads a plugin once: a later call for the same plugin starts a new scene with the plugin and content already loaded.</remarks>
         public static Driver Load(Type pluginType)
         {
-            World.Reset();
             var d = new Driver();
+            GenericSkill.choose = d.Choice;
+            if (loaded && loaded.GetType() == pluginType)
+            {
+                World.ResetScene();
+                d.plugin = loaded;
+                return d;
+            }
+            World.Reset();
             var manager = new GameObject("BepInEx_Manager");
-            d.plugin = (BaseUnityPlugin)manager.AddComponent(pluginType);
+            UnityEngine.Object.DontDestroyOnLoad(manager);
+            d.plugin = loaded = (BaseUnityPlugin)manager.AddComponent(pluginType);
             World.Log($"[Host] loaded plugin {d.plugin.Info.Metadata.Name} {d.plugin.Info.Metadata.Version}");
+            ContentManager.LoadContent();
+            RoR2Application.Loaded();
             return d;
         }
+        static BaseUnityPlugin loaded;
+
+        /// <summary>A new run and stage, with the local user and its network user; the user's achievements start tracking.</summary>
+        public void StartRun(DifficultyIndex difficulty = DifficultyIndex.Normal)
+        {
+            AchievementManager.UninstallAll();
+            if (user == null)
+            {
+                user = new LocalUser();
+                var nu = new GameObject("NetworkUser").AddComponent<NetworkUser>();
+                nu.localUser = user;
+                user.currentNetworkUser = nu;
+            }
+            foreach (var old in UnityEngine.Object.FindObjectsOfType<Run>()) UnityEngine.Object.DestroyImmediate(old.gameObject);
+            new GameObject("Run").AddComponent<Run>().selectedDifficulty = difficulty;
+            new GameObject("Stage").AddComponent<Stage>();
+            AchievementManager.InstallFor(user);
+            World.Log($"[Host] run started ({difficulty})");
+        }
+
+        /// <summary>The run ends: won, or obliterated, or lost.</summary>
+        public void EndRun(string ending)
+        {
+            var def = ScriptableObject.CreateInstance<GameEndingDef>();
+            def.cachedName = ending; def.isWin = ending == "MainEnding";
+            Run.instance.EndGame(def);
+        }
+
+        /// <summary>The player's master spawns its body from the catalog, with the user's loadout.</summary>
+        public CharacterBody SpawnPlayer(string bodyName, Vector3 position = default)
+        {
+            if (Run.instance == null) StartRun();
+            var prefab = BodyCatalog.FindBodyPrefab(bodyName) ?? throw new ArgumentException("no body " + bodyName);
+            var masterObject = new GameObject("PlayerMaster");
+            var master = masterObject.AddComponent<CharacterMaster>();
+            masterObject.AddComponent<Inventory>();
+            master.teamIndex = TeamIndex.Player;
+            master.bodyPrefab = prefab;
+            masterObject.AddComponent<PlayerCharacterMasterController>().networkUser = user.currentNetworkUser;
+            user.currentNetworkUser.master = master;
+            player = master.SpawnBody(position + Vector3.up, Quaternion.identity);
+            var hud = new GameObject("HUD", typeof(RectTransform));
+            var h = hud.AddComponent<RoR2.UI.HUD>();
+            h.targetBodyObject = player.gameObject; h.targetMaster = master; h.localUserViewer = user;
+            World.Log($"[Host] player spawned as {bodyName}");
+            return player;
+        }
+
+        /// <summary>A monster of the game's, with its AI, on the monster team.</summary>
+        public CharacterBody SpawnMonster(Vector3 position, string name = "LemurianBody", float health = 480f)
+        {
+            var prefab = BodyCatalog.FindBodyPrefab(name) ?? GameAssets.Body(name, TeamIndex.Monster);
+            var body = prefab.GetComponent<CharacterBody>();
+            body.baseMaxHealth = health; body.levelMaxHealth = 0; body.baseArmor = 0;
+            return SpawnWithMaster(prefab, GameAssets.Master(name.Replace("Body", "Master"), prefab), position, TeamIndex.Monster);
+        }
+
+        /// <summary>A body from the catalog (a partner, a rival) with the given master prefab, as the game or the framework spawns it.</summary>
+        public CharacterBody SpawnWithMaster(GameObject bodyPrefab, GameObject masterPrefab, Vector3 position, TeamIndex team)
+        {
+            var masterObject = UnityEngine.Object.Instantiate(masterPrefab);
+            var master = masterObject.GetComponent<CharacterMaster>();
+            master.bodyPrefab = bodyPrefab;
+            master.teamIndex = team;
+            var body = master.SpawnBody(position + Vector3.up, Quaternion.identity);
+            World.Log($"[Host] spawned {body.name} ({team}) at {position}");
+            return body;
+        }
+
+        // ---- inputs --------------------------------------------------------------------------------------------
+        public void SetButton(string name, bool down) => buttons[name] = down;
+        public void Move(Vector3 direction) => move = direction;
+        public void Aim(Vector3 direction) => aim = direction;
+        public void Key(KeyCode key, bool down) => Input.SetKey(key, down);
+
+        void PushInputs()
+        {
+            var bank = player ? player.inputBank : null;
+            if (!bank) return;
+            bool B(string n) => buttons.TryGetValue(n, out bool b) && b;
+            bank.skill1.PushState(B("primary")); bank.skill2.PushState(B("secondary"));
+            bank.skill3.PushState(B("utility")); bank.skill4.PushState(B("special"));
+            bank.jump.PushState(B("jump")); bank.sprint.PushState(B("sprint"));
+            bank.moveVector = move; bank.aimDirection = aim;
+        }
+
+        // ---- loadout, profile, items, console ------------------------------------------------------------------
+        /// <summary>Chooses a skill variant for a slot of the player's next body; a locked variant needs its unlockable in the profile.</summary>
+        public bool Choose(string slot, int variant, string bodyName)
+        {
+            var prefab = BodyCatalog.FindBodyPrefab(bodyName);
+            var skill = prefab ? prefab.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillName == slot) : null;
+            if (!skill || variant < 0 || variant >= skill.skillFamily.variants.Length) return false;
+            var unlock = skill.skillFamily.variants[variant].unlockableDef;
+            if (unlock && (user == null || !user.userProfile.HasUnlockable(unlock))) { World.Log($"[Host] {slot} variant {variant} is locked ({unlock.cachedName})"); return false; }
+            loadout[bodyName + "/" + slot] = variant;
+            return true;
+        }
+        int Choice(GenericSkill skill) => loadout.TryGetValue(skill.gameObject.name + "/" + skill.skillName, out int v) ? v : 0;
+
+        public void Unlock(string unlockableName)
+        {
+            if (user == null) StartRun();
+            user.userProfile.GrantUnlockable(UnlockableCatalog.GetUnlockableDef(unlockableName));
+        }
+
+        public void Give(string itemName, int count)
+        {
+            var def = ItemCatalog.FindItemDef(itemName) ?? throw new ArgumentException("no item " + itemName);
+            player.master.inventory.GiveItem(def, count);
+        }
+
+        public void Command(string line) => RoR2.Console.SubmitCmd(user?.currentNetworkUser, line);
 
         /// <summary>Steps the world in fixed steps of Time.fixedDeltaTime for about this many seconds.</summary>
         public void Step(float seconds)
         {
             int n = Math.Max(1, (int)Math.Round(seconds / Time.fixedDeltaTime));
-            for (int i = 0; i < n; i++) World.Tick();
+            for (int i = 0; i < n; i++)
+            {
+                PushInputs();
+                World.Tick();
+                AchievementManager.Update();
+            }
+        }
+
+        /// <summary>The player's buffs with their counts.</summary>
+        public Dictionary<string, int> Buffs()
+        {
+            var result = new Dictionary<string, int>();
+            if (!player) return result;
+            for (int i = 0; i < BuffCatalog.buffCount; i++)
+            {
+                int n = player.GetBuffCount((BuffIndex)i);
+                if (n > 0) result[BuffCatalog.GetBuffDef((BuffIndex)i).name] = n;
+            }
+            return result;
         }
     }
 }

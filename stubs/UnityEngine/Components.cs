@@ -1,14 +1,14 @@
 // Stand-in for the engine's render and collider components (not the engine's code): plain holders; rendering draws nothing.
 namespace UnityEngine
 {
-    public class Mesh : Object { }
-    public class Material : Object
+    public partial class Mesh : Object { }
+    public partial class Material : Object
     {
         public Material() { }
         public Material(Material source) { name = source?.name; }
     }
     public class MeshFilter : Component { public Mesh mesh, sharedMesh; }
-    public class Renderer : Component
+    public partial class Renderer : Component
     {
         public bool enabled = true;
         public Material material, sharedMaterial;
@@ -19,6 +19,7 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public class SphereCollider : Collider { public float radius = 0.5f; public Vector3 center; }
     public class BoxCollider : Collider { public Vector3 size = Vector3.one; public Vector3 center; }

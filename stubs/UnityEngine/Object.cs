@@ -53,7 +53,8 @@ namespace UnityEngine
             World.destroyQueue.Add((obj, Time.time + t));
         }
         public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object obj) { }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => World.DestroyNow(obj);
+        public static void DontDestroyOnLoad(Object obj) { if (obj is GameObject g) g.persistent = true; else if (obj is Component c) c.gameObject.persistent = true; }
 
         public static T Instantiate<T>(T original) where T : Object => (T)World.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)World.Clone(original, parent, null, null);
@@ -93,6 +94,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) => go.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public new string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; else base.name = value; } }
     }
@@ -122,7 +124,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool asset;
+        internal bool asset, persistent;
         bool _active = true;
         public int layer;
         public string tag = "Untagged";
@@ -139,7 +141,7 @@ namespace UnityEngine
             foreach (var type in types) AddComponent(type);
         }
 
-        public Transform transform { get; }
+        public Transform transform { get; private set; }
         public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !destroyed && (transform.parent == null ? !asset : transform.parent.gameObject.activeInHierarchy);
@@ -157,6 +159,18 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (type.IsInstanceOfType(transform)) return transform;
+                var rt = (Transform)Activator.CreateInstance(type, true);
+                rt.go = this; rt._parent = transform._parent; rt.children.AddRange(transform.children);
+                rt.localPosition = transform.localPosition; rt.localRotation = transform.localRotation; rt.localScale = transform.localScale;
+                foreach (var ch in rt.children) ch._parent = rt;
+                if (rt._parent != null) rt._parent.children[rt._parent.children.IndexOf(transform)] = rt;
+                components[components.IndexOf(transform)] = rt;
+                transform = rt;
+                return rt;
+            }
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
@@ -174,6 +188,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) =>
+            GetComponentsInChildren<Component>(includeInactive).Where(type.IsInstanceOfType).ToArray();
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -273,9 +289,15 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public void GetPositionAndRotation(out Vector3 p, out Quaternion r) { p = position; r = rotation; }
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+        public void Rotate(Vector3 axis, float angle, Space space)
+        {
+            if (space == Space.Self) Rotate(axis, angle);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
         public void Rotate(Vector3 euler, Space space)
         {
             if (space == Space.Self) Rotate(euler);

@@ -42,6 +42,17 @@ namespace UnityEngine
             return t;
         }
         public static void MarkPlaceholder(GameObject model) => placeholderRoots.Add(model.transform);
+        /// <summary>Keeps a root object out of the world as a prefab: nothing in it wakes until it is instantiated.</summary>
+        public static void MakePrefab(GameObject root) => root.asset = true;
+
+        /// <summary>A new scene: every object in the world goes, but prefabs and what was kept from loading.</summary>
+        public static void ResetScene()
+        {
+            foreach (var g in objects.ToArray())
+                if (!g.destroyed && g.transform.parent == null && !g.asset && !g.persistent) DestroyNow(g);
+            destroyQueue.Clear(); later.Clear(); log.Clear();
+            Time.time = Time.fixedTime = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
+        }
 
         public static void Reset()
         {
@@ -130,7 +141,7 @@ namespace UnityEngine
         }
 
         // ---- cloning -------------------------------------------------------------------------------------------
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
+        public static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool asPrefab = false)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -148,6 +159,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component src && !(src is Transform))
                     CopyFields(src, (Component)pair.Value, map, typeof(Component));
+            root.asset = asPrefab;
             root.transform.SetParent(parent, false);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;

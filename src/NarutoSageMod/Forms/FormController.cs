@@ -207,7 +207,7 @@ namespace NarutoSageMod.Forms
         const float cameraBlend = 0.5f;
 
         /// <summary>Shows or hides the form at once on this client, ahead of the server's buff.</summary>
-        public static void ShowNow(GameObject bodyObject, bool on)
+        public static void ShowNow(GameObject bodyObject, bool on = true)
         {
             var controller = bodyObject ? bodyObject.GetComponent<FormController>() : null;
             if (!controller) return;
