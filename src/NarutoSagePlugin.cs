@@ -2,6 +2,8 @@ using BepInEx;
 using NarutoSageMod.Modules;
 using NarutoSageMod.Survivors.NarutoSage;
 using NarutoSageMod.Survivors.NarutoSage.Bonds;
+using NarutoSageMod.Survivors.NarutoSage.Boss;
+using NarutoSageMod.Survivors.NarutoSage.Items;
 
 [assembly: HG.Reflection.SearchableAttribute.OptIn]
 
@@ -23,7 +25,10 @@ namespace NarutoSageMod
             Modules.Config.MyConfig = Config;
 
             new NarutoSageSurvivor().Initialize();
+            var sage = NarutoSageSurvivor.instance;
             SageGift.Init();
+            SageItems.Init(sage.assetBundle);
+            SageBoss.Init(sage.bodyPrefab, sage.assetBundle);
 
             new ContentPacks().Initialize();
         }

@@ -145,7 +145,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 }
             }
             Util.PlaySound(SageSounds.frogCall, base.gameObject);
-            bubbleMaterial = BossVfx.Shell(new Color(0.45f, 1f, 0.35f), new Color(0.7f, 1.4f, 0.5f), 0.025f, 0.4f, wavy: true);
+            bubbleMaterial = BossVfx.Shell(new Color(0.45f, 1f, 0.35f), new Color(0.7f, 1.4f, 0.5f), 0.025f, 0.4f, glow: true);
             if (!bubbleMaterial)
             {
                 return;

@@ -21,7 +21,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (NetworkServer.active)
             {
                 SageBoss.SetCharges(base.characterBody, 0);
-                SageBossMechanics.SetDown(base.characterBody, down: true);
+                SageBossMechanics.SetDown(base.characterBody, on: true);
             }
         }
 
@@ -46,7 +46,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             if (NetworkServer.active)
             {
-                SageBossMechanics.SetDown(base.characterBody, down: false);
+                SageBossMechanics.SetDown(base.characterBody, on: false);
             }
             Release(0.25f);
             base.OnExit();

@@ -69,7 +69,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             if (!NetworkServer.active) {
                 return;
             }
-            BossStrike.Blast(characterBody, to, 7f, 3f, 1800f, 400f);
+            BossStrike.Blast(characterBody, to, 7f, 3f, 1800f, 400f, DamageTypeCombo.Generic);
             if (SageAssets.impactEffect) {
                 EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = to, scale = 7f }, true);
             }
@@ -380,7 +380,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // Bodies in a 15-unit circle around his feet take the hit and are knocked away from
             // it.
             BossStrike.Hit(characterBody, body => BossStrike.InCircle(origin, 15f, body, 10f, 6f),
-                3f, BossStrike.Away(origin, 3200f, 700f));
+                3f, BossStrike.Away(origin, 3200f, 700f), DamageTypeCombo.Generic);
             if (SixTails.SixTailsContent.roarEffect) {
                 EffectManager.SpawnEffect(SixTails.SixTailsContent.roarEffect, new EffectData { origin = characterBody.corePosition, scale = 15f }, true);
             }

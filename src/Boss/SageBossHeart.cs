@@ -175,8 +175,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             heartPart = null;
             // If either material fails, no cage is built and heart stays null.
-            Material material = BossVfx.Chakra(new Color(1.05f, 0.32f, 0.1f), 0.8f, wavy: false, 0.25f, 0.3f);
-            Material material2 = BossVfx.Chakra(new Color(1.15f, 0.06f, 0.05f), 0.95f, wavy: false, 0.4f, 0.6f);
+            Material material = BossVfx.Chakra(new Color(1.05f, 0.32f, 0.1f), 0.8f, glow: false, 0.25f, 0.3f);
+            Material material2 = BossVfx.Chakra(new Color(1.15f, 0.06f, 0.05f), 0.95f, glow: false, 0.4f, 0.6f);
             if (!material || !material2)
             {
                 return null;

@@ -60,7 +60,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             head = children ? children.FindChild("Head") : null;
             for (int i = 0; i < marks.Length; i++) {
                 // Each mark gets its own material so each intensity can fade on its own.
-                markMaterials[i] = BossVfx.Shell(BossVfx.orange * 1.2f, new Color(1f, 0.75f, 0.2f) * 1.3f, 0.9f, 1f);
+                markMaterials[i] = BossVfx.Shell(BossVfx.orange * 1.2f, new Color(1f, 0.75f, 0.2f) * 1.3f, 0.9f, 1f, true);
                 // A mark exists only when its material does, so Marks can use markMaterials[i]
                 // once marks[i] passes.
                 if (markMaterials[i]) {

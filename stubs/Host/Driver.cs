@@ -110,6 +110,13 @@ namespace Host
             return body;
         }
 
+        /// <summary>A rival registered with the bond framework, spawned as the framework spawns it: its master, on the monster team.</summary>
+        public CharacterBody SpawnRival(string rivalName, Vector3 position)
+        {
+            var master = KizunaMod.KizunaRivals.masters.TryGetValue(rivalName, out var m) ? m : throw new ArgumentException("no rival " + rivalName);
+            return SpawnWithMaster(master.GetComponent<CharacterMaster>().bodyPrefab, master, position, TeamIndex.Monster);
+        }
+
         // ---- inputs --------------------------------------------------------------------------------------------
         public void SetButton(string name, bool down) => buttons[name] = down;
         public void Move(Vector3 direction) => move = direction;

@@ -110,7 +110,8 @@ namespace RoR2
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public EquipmentSlot equipmentSlot => GetComponent<EquipmentSlot>();
         public HurtBox mainHurtBox => GetComponentsInChildren<HurtBox>().FirstOrDefault(h => h.isBullseye) ?? GetComponentInChildren<HurtBox>();
-        public BodyIndex bodyIndex { get; set; } = BodyIndex.None;
+        [SerializeField] BodyIndex _bodyIndex = BodyIndex.None;
+        public BodyIndex bodyIndex { get => _bodyIndex; set => _bodyIndex = value; }
         public bool hasEffectiveAuthority => true;
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
         public bool isBoss => teamComponent && teamComponent.teamIndex == TeamIndex.Monster && master && master.isBoss;
