@@ -26,6 +26,7 @@ namespace Host
         {
             var d = new Driver();
             GenericSkill.choose = d.Choice;
+            UnityEngine.Random.InitState(1);
             if (loaded && loaded.GetType() == pluginType)
             {
                 World.ResetScene();
@@ -146,7 +147,7 @@ namespace Host
             loadout[bodyName + "/" + slot] = variant;
             return true;
         }
-        int Choice(GenericSkill skill) => loadout.TryGetValue(skill.gameObject.name + "/" + skill.skillName, out int v) ? v : 0;
+        int Choice(GenericSkill skill) => loadout.TryGetValue(skill.gameObject.name.Replace("(Clone)", "") + "/" + skill.skillName, out int v) ? v : 0;
 
         public void Unlock(string unlockableName)
         {

@@ -83,6 +83,15 @@ namespace RoR2
             if (Motor.ungroundTimer > 0) Motor.ungroundTimer -= dt;
             Vector3 pos = transform.position + velocity * dt + rootMotion;
             rootMotion = Vector3.zero;
+            // Walls of the world stop the body; the velocity into them is lost.
+            Vector3 push = Physics.Depenetrate(pos, capsuleRadius, gameObject);
+            if (push != Vector3.zero)
+            {
+                pos += push;
+                Vector3 n = push.normalized;
+                float into = Vector3.Dot(velocity, n);
+                if (into < 0f) velocity -= n * into;
+            }
             float foot = pos.y - FootOffset;
             if (foot <= 0f && Motor.ungroundTimer <= 0f && velocity.y <= 0f)
             {

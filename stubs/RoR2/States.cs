@@ -169,16 +169,17 @@ namespace EntityStates
         protected virtual void PerformInputs()
         {
             if (!hasInputBank || !hasSkillLocator) return;
-            Handle(skillLocator.primary, inputBank.skill1);
-            Handle(skillLocator.secondary, inputBank.skill2);
-            Handle(skillLocator.utility, inputBank.skill3);
-            Handle(skillLocator.special, inputBank.skill4);
+            var bank = inputBank;
+            Handle(skillLocator.primary, ref bank.skill1);
+            Handle(skillLocator.secondary, ref bank.skill2);
+            Handle(skillLocator.utility, ref bank.skill3);
+            Handle(skillLocator.special, ref bank.skill4);
         }
-        static void Handle(GenericSkill skill, InputBankTest.ButtonState button)
+        // A skill that must be pressed fires once per press: the press is claimed until the button is let go.
+        static void Handle(GenericSkill skill, ref InputBankTest.ButtonState button)
         {
-            if (!skill || !button.down) return;
-            if (skill.mustKeyPress && !button.justPressed) return;
-            skill.ExecuteIfReady();
+            if (skill && button.down && (!skill.mustKeyPress || !button.hasPressBeenClaimed) && skill.ExecuteIfReady())
+                button.hasPressBeenClaimed = true;
         }
     }
 

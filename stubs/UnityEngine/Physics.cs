@@ -55,6 +55,30 @@ namespace UnityEngine
             return true;
         }
 
+        // A box, grown by the cast's radius, in its own frame: the slab test.
+        static bool RayBox(Vector3 o, Vector3 d, BoxCollider box, float grow, out float t, out Vector3 normal)
+        {
+            var tr = box.transform;
+            Quaternion inv = Quaternion.Inverse(tr.rotation);
+            Vector3 lo = inv * (o - tr.TransformPoint(box.center)), ld = inv * d;
+            Vector3 half = Vector3.Scale(box.size * 0.5f, new Vector3(Mathf.Abs(tr.lossyScale.x), Mathf.Abs(tr.lossyScale.y), Mathf.Abs(tr.lossyScale.z))) + Vector3.one * grow;
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity; int axis = -1; float sign = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Mathf.Abs(ld[i]) < 1e-8f) { if (lo[i] < -half[i] || lo[i] > half[i]) { t = 0; normal = default; return false; } continue; }
+                float t1 = (-half[i] - lo[i]) / ld[i], t2 = (half[i] - lo[i]) / ld[i];
+                float s = -1f;
+                if (t1 > t2) { (t1, t2) = (t2, t1); s = 1f; }
+                if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
+                tmax = Mathf.Min(tmax, t2);
+            }
+            t = Mathf.Max(0f, tmin);
+            Vector3 n = Vector3.zero;
+            if (axis >= 0) n[axis] = sign;
+            normal = tr.rotation * n;
+            return tmin <= tmax && tmax >= 0f;
+        }
+
         internal static bool Cast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance, int mask, QueryTriggerInteraction q, GameObject ignore = null)
         {
             hit = default; bool found = false; float best = maxDistance;
@@ -67,6 +91,15 @@ namespace UnityEngine
             foreach (var c in Colliders(mask, q))
             {
                 if (ignore && c.transform.IsChildOf(ignore.transform)) continue;
+                if (c is BoxCollider box)
+                {
+                    if (RayBox(origin, d, box, radius, out float tb, out Vector3 nb) && tb <= best)
+                    {
+                        best = tb; found = true;
+                        hit = new RaycastHit { point = origin + d * tb - nb * radius, normal = nb, distance = tb, collider = c };
+                    }
+                    continue;
+                }
                 var (cen, r) = Sphere(c);
                 if (!RaySphere(origin, d, cen, r + radius, out float t) || t > best) continue;
                 best = t; found = true;
@@ -88,16 +121,68 @@ namespace UnityEngine
             Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask, q);
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Cast(start, 0f, end - start, out _, (end - start).magnitude, layerMask, q);
+        // How far a point is from the collider's surface (0 inside); a box is exact, other shapes are taken as spheres.
+        static float Gap(Collider c, Vector3 p)
+        {
+            if (c is BoxCollider box)
+            {
+                var tr = box.transform;
+                Vector3 local = Quaternion.Inverse(tr.rotation) * (p - tr.TransformPoint(box.center));
+                Vector3 half = Vector3.Scale(box.size * 0.5f, new Vector3(Mathf.Abs(tr.lossyScale.x), Mathf.Abs(tr.lossyScale.y), Mathf.Abs(tr.lossyScale.z)));
+                Vector3 outside = new Vector3(Mathf.Max(0, Mathf.Abs(local.x) - half.x), Mathf.Max(0, Mathf.Abs(local.y) - half.y), Mathf.Max(0, Mathf.Abs(local.z) - half.z));
+                return outside.magnitude;
+            }
+            var (cen, r) = Sphere(c);
+            return Mathf.Max(0f, (cen - p).magnitude - r);
+        }
+
+        /// <summary>The point of a box collider nearest to p, and whether p is inside it.</summary>
+        internal static Vector3 Closest(BoxCollider box, Vector3 p, out bool inside)
+        {
+            var tr = box.transform;
+            Vector3 c = tr.TransformPoint(box.center);
+            Vector3 local = Quaternion.Inverse(tr.rotation) * (p - c);
+            Vector3 half = Vector3.Scale(box.size * 0.5f, new Vector3(Mathf.Abs(tr.lossyScale.x), Mathf.Abs(tr.lossyScale.y), Mathf.Abs(tr.lossyScale.z)));
+            Vector3 q = new Vector3(Mathf.Clamp(local.x, -half.x, half.x), Mathf.Clamp(local.y, -half.y, half.y), Mathf.Clamp(local.z, -half.z, half.z));
+            inside = q == local;
+            if (inside)
+            {
+                // Out through the nearest face.
+                int axis = 0; float best = float.PositiveInfinity;
+                for (int i = 0; i < 3; i++) { float d = half[i] - Mathf.Abs(local[i]); if (d < best) { best = d; axis = i; } }
+                q[axis] = local[axis] >= 0 ? half[axis] : -half[axis];
+            }
+            return c + tr.rotation * q;
+        }
+
+        /// <summary>Pushes a sphere out of the world's box colliders; returns the push.</summary>
+        public static Vector3 Depenetrate(Vector3 center, float radius, GameObject ignore = null)
+        {
+            Vector3 push = Vector3.zero;
+            foreach (var c in Colliders(1 << groundLayer, QueryTriggerInteraction.Ignore))
+            {
+                if (!(c is BoxCollider box) || (ignore && c.transform.IsChildOf(ignore.transform))) continue;
+                Vector3 q = Closest(box, center + push, out bool inside);
+                Vector3 away = center + push - q;
+                float d = away.magnitude;
+                if (!inside && d >= radius) continue;
+                Vector3 n = inside ? -away.normalized : away / Mathf.Max(d, 1e-6f);
+                push += n * (inside ? radius + d : radius - d);
+            }
+            return push;
+        }
+
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Colliders(layerMask, q).Where(c => { var (cen, r) = Sphere(c); return (cen - position).magnitude <= r + radius; }).ToArray();
+            Colliders(layerMask, q).Where(c => Gap(c, position) <= radius).ToArray();
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             if ((layerMask & (1 << groundLayer)) != 0 && Mathf.Min(start.y, end.y) - radius < 0f) return true;
+            // The capsule is sampled along its axis.
             return Colliders(layerMask, q).Any(c =>
             {
-                var (cen, r) = Sphere(c);
-                Vector3 ab = end - start; float t = ab.sqrMagnitude > 0 ? Mathf.Clamp01(Vector3.Dot(cen - start, ab) / ab.sqrMagnitude) : 0f;
-                return (start + ab * t - cen).magnitude <= r + radius;
+                for (int i = 0; i <= 8; i++)
+                    if (Gap(c, Vector3.Lerp(start, end, i / 8f)) <= radius) return true;
+                return false;
             });
         }
         public static bool ComputePenetration(Collider a, Vector3 posA, Quaternion rotA, Collider b, Vector3 posB, Quaternion rotB, out Vector3 direction, out float distance)

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Host;
 using NarutoSageMod;
 using NarutoSageMod.Survivors.NarutoSage.SkillStates;
@@ -21,6 +24,51 @@ static class Sage
 
     public static string StateOf(CharacterBody body, string machine = "Body") =>
         EntityStateMachine.FindByCustomName(body.gameObject, machine).state?.GetType().Name;
+
+    /// <summary>Out of the intro, standing in the main state.</summary>
+    public static Driver Ready(bool spawn = true)
+    {
+        var driver = Start(spawn);
+        if (spawn) driver.Step(6f);
+        return driver;
+    }
+
+    /// <summary>Monsters with this much health, standing still (their AI off), at these places from the player's feet (x right, z ahead).</summary>
+    public static List<CharacterBody> Monsters(Driver driver, float health, params (float x, float z)[] at) =>
+        at.Select(p =>
+        {
+            var m = driver.SpawnMonster(driver.player.footPosition + new Vector3(p.x, 0, p.z), "LemurianBody", health);
+            m.master.GetComponent<RoR2.CharacterAI.BaseAI>().enabled = false;
+            return m;
+        }).ToList();
+
+    /// <summary>The damage the server dealt while the action ran.</summary>
+    public static List<DamageReport> Hits(Action act)
+    {
+        var hits = new List<DamageReport>();
+        Action<DamageReport> add = hits.Add;
+        GlobalEventManager.onServerDamageDealt += add;
+        try { act(); } finally { GlobalEventManager.onServerDamageDealt -= add; }
+        return hits;
+    }
+
+    /// <summary>The states a machine of the body went through, tick by tick, with what the probe reads of each.</summary>
+    public static List<string> Trace(Driver driver, float seconds, string machine, Func<EntityStates.EntityState, string> probe = null)
+    {
+        var seen = new List<string>();
+        var esm = EntityStateMachine.FindByCustomName(driver.player.gameObject, machine);
+        object last = esm.state;
+        for (float t = 0; t < seconds; t += Time.fixedDeltaTime)
+        {
+            driver.Step(Time.fixedDeltaTime);
+            if (esm.state == last) continue;
+            last = esm.state;
+            seen.Add(esm.state.GetType().Name + (probe == null ? "" : probe(esm.state)));
+        }
+        return seen;
+    }
+
+    public static int Buff(Driver driver, string name) => driver.Buffs().TryGetValue(name, out int n) ? n : 0;
 }
 
 public class StartTests
