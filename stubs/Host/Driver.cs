@@ -118,6 +118,18 @@ namespace Host
             return SpawnWithMaster(master.GetComponent<CharacterMaster>().bodyPrefab, master, position, TeamIndex.Monster);
         }
 
+        /// <summary>The character select: the survivor's display model on the local user's mannequin slot.</summary>
+        public GameObject ShowLobby(string bodyName)
+        {
+            if (user == null) StartRun();
+            var survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.bodyPrefab && s.bodyPrefab.name == bodyName);
+            var slot = new GameObject("SurvivorMannequinSlot").AddComponent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
+            slot.networkUser = user.currentNetworkUser;
+            var display = UnityEngine.Object.Instantiate(survivor.displayPrefab, slot.transform);
+            World.Log($"[Host] lobby shows {display.name}");
+            return display;
+        }
+
         // ---- inputs --------------------------------------------------------------------------------------------
         public void SetButton(string name, bool down) => buttons[name] = down;
         public void Move(Vector3 direction) => move = direction;
