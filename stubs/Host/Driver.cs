@@ -24,8 +24,11 @@ namespace Host
         /// <remarks>The game loads a plugin once: a later call for the same plugin starts a new scene with the plugin and content already loaded.</remarks>
         public static Driver Load(Type pluginType)
         {
+            // The game's texts and the log's numbers are written the same way on every machine.
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             var d = new Driver();
             GenericSkill.choose = d.Choice;
+            CharacterMaster.chooseSkin = d.SkinOf;
             UnityEngine.Random.InitState(1);
             if (loaded && loaded.GetType() == pluginType)
             {
@@ -115,7 +118,9 @@ namespace Host
         public CharacterBody SpawnRival(string rivalName, Vector3 position)
         {
             var master = KizunaMod.KizunaRivals.masters.TryGetValue(rivalName, out var m) ? m : throw new ArgumentException("no rival " + rivalName);
-            return SpawnWithMaster(master.GetComponent<CharacterMaster>().bodyPrefab, master, position, TeamIndex.Monster);
+            var body = SpawnWithMaster(master.GetComponent<CharacterMaster>().bodyPrefab, master, position, TeamIndex.Monster);
+            body.master.isBoss = true;
+            return body;
         }
 
         /// <summary>The character select: the survivor's display model on the local user's mannequin slot.</summary>
@@ -159,6 +164,20 @@ namespace Host
             loadout[bodyName + "/" + slot] = variant;
             return true;
         }
+        /// <summary>Chooses the skin of the player's next body; a locked skin needs its unlockable in the profile.</summary>
+        public bool ChooseSkin(string bodyName, int skin)
+        {
+            var prefab = BodyCatalog.FindBodyPrefab(bodyName);
+            var skins = prefab ? prefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>() : null;
+            if (!skins || skin < 0 || skin >= skins.skins.Length) return false;
+            var unlock = skins.skins[skin].unlockableDef;
+            if (unlock && (user == null || !user.userProfile.HasUnlockable(unlock))) { World.Log($"[Host] skin {skin} is locked ({unlock.cachedName})"); return false; }
+            skinChoice[bodyName] = skin;
+            return true;
+        }
+        readonly Dictionary<string, int> skinChoice = new Dictionary<string, int>();
+        int SkinOf(CharacterMaster master) => master.bodyPrefab && skinChoice.TryGetValue(master.bodyPrefab.name, out int s) ? s : 0;
+
         int Choice(GenericSkill skill) => loadout.TryGetValue(skill.gameObject.name.Replace("(Clone)", "") + "/" + skill.skillName, out int v) ? v : 0;
 
         public void Unlock(string unlockableName)

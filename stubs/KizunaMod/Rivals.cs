@@ -29,17 +29,22 @@ namespace KizunaMod
 
         public void OnIncomingDamageServer(DamageInfo damageInfo)
         {
+            if (changing) damageInfo.rejected = true;
+        }
+
+        /// <summary>The final amount of a blow: in the first bar, one that would kill leaves him at 1 and starts the change.</summary>
+        internal float Floor(float amount)
+        {
             var hc = GetComponent<HealthComponent>();
-            if (!hc) return;
-            if (changing) { damageInfo.rejected = true; return; }
-            if (phase != 1 || damageInfo.damage < hc.combinedHealth) return;
-            damageInfo.damage = Mathf.Max(0f, hc.combinedHealth - 1f);
+            if (!hc || phase != 1 || changing || amount < hc.combinedHealth) return amount;
+            amount = Mathf.Max(0f, hc.combinedHealth - 1f);
             changing = true;
             changeStarted = Time.fixedTime;
             World.Log($"[Rival] {name}: first bar empty, changing");
             var machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
             var s = transitionState.Instantiate();
             if (machine && s != null) machine.SetState(s);
+            return amount;
         }
 
         public void PhaseTwo()
@@ -115,7 +120,11 @@ namespace KizunaMod
             new Row { icon = skill ? skill.icon : null, nameToken = skill ? skill.skillNameToken : null, descriptionToken = skill ? skill.skillDescriptionToken : null, color = color };
     }
 
-    public static class KizunaExpansion { public static ExpansionDef def; }
+    public static class KizunaExpansion
+    {
+        public static readonly ExpansionDef def = Make();
+        static ExpansionDef Make() { var e = ScriptableObject.CreateInstance<ExpansionDef>(); e.name = "KizunaExpansion"; return e; }
+    }
 
     public static class KizunaValley
     {

@@ -32,6 +32,9 @@ namespace RoR2
 
     public static class TeamManager
     {
+        static readonly Dictionary<TeamIndex, ulong> experience = new Dictionary<TeamIndex, ulong>();
+        public static void GiveExperience(TeamIndex team, ulong amount) => experience[team] = GetTeamExperience(team) + amount;
+        public static ulong GetTeamExperience(TeamIndex team) => experience.TryGetValue(team, out var x) ? x : 0;
         public static bool IsTeamEnemy(TeamIndex a, TeamIndex b) => a != b || a == TeamIndex.None;
     }
 
@@ -115,7 +118,7 @@ namespace RoR2
         public bool hasEffectiveAuthority => true;
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
         public bool isBoss => teamComponent && teamComponent.teamIndex == TeamIndex.Monster && master && master.isBoss;
-        public bool isElite => false;
+        public bool isElite;
         public bool isFlying => characterMotor == null || characterMotor.isFlying;
         public bool outOfCombat => combatStopwatch >= 5f;
         public float radius { get { var m = characterMotor; return m ? m.capsuleRadius : 1f; } }
@@ -135,6 +138,7 @@ namespace RoR2
             var hc = healthComponent;
             if (hc) hc.health = maxHealth;
             onBodyStartGlobal?.Invoke(this);
+            if (inventory) OnInventoryChanged();
         }
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
@@ -295,12 +299,10 @@ namespace RoR2
         void ApplyDamage(DamageInfo damageInfo)
         {
             if (!alive) return;
-            foreach (var r in GetComponents<IOnIncomingDamageServerReceiver>()) r.OnIncomingDamageServer(damageInfo);
-            if (damageInfo.rejected || godMode || (body && (body.HasBuff(RoR2Content.Buffs.HiddenInvincibility) || body.HasBuff(RoR2Content.Buffs.Immune))))
-            {
+            if (godMode || (body && (body.HasBuff(RoR2Content.Buffs.HiddenInvincibility) || body.HasBuff(RoR2Content.Buffs.Immune))))
                 damageInfo.rejected = true;
-                return;
-            }
+            foreach (var r in GetComponents<IOnIncomingDamageServerReceiver>()) r.OnIncomingDamageServer(damageInfo);
+            if (damageInfo.rejected) return;
             float amount = damageInfo.damage;
             if (!damageInfo.damageType.damageType.HasFlag(DamageType.BypassArmor) && body)
             {
@@ -309,6 +311,7 @@ namespace RoR2
             }
             if (damageInfo.crit) amount *= 2f;
             if (amount < 0) amount = 0;
+            foreach (var rival in GetComponents<KizunaMod.KizunaRivalBoss>()) amount = rival.Floor(amount);
             float before = combinedHealth;
             health -= amount;
             bool killed = health <= 0f;
@@ -317,6 +320,7 @@ namespace RoR2
             if (body) body.OnCombat();
             if (attackerBody) attackerBody.OnCombat();
             if (damageInfo.force != Vector3.zero) TakeDamageForce(damageInfo, false, false);
+            if (body && damageInfo.damageType.damageType.HasFlag(DamageType.SlowOnHit)) body.AddTimedBuff(RoR2Content.Buffs.Slow50, 2f);
             var report = new DamageReport(damageInfo, this, amount, before);
             World.Log($"[Damage] {report.attackerBody?.name ?? damageInfo.attacker?.name ?? "world"} -> {name}: {amount:F1} ({damageInfo.damageType.damageSource})");
             foreach (var r in GetComponents<IOnTakeDamageServerReceiver>()) r.OnTakeDamageServer(report);
@@ -371,6 +375,8 @@ namespace RoR2
         public GameObject GetBodyObject() => bodyInstance;
         public CharacterBody GetBody() => bodyInstance ? bodyInstance.GetComponent<CharacterBody>() : null;
         public bool hasBody => bodyInstance;
+        /// <summary>The skin the loadout gives a body this master spawns.</summary>
+        public static Func<CharacterMaster, int> chooseSkin = m => 0;
         public void GiveMoney(uint amount) => money += amount;
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
@@ -380,9 +386,11 @@ namespace RoR2
             bodyInstance.name = prefab.name;
             var body = bodyInstance.GetComponent<CharacterBody>();
             body.master = this;
+            body.skinIndex = (uint)chooseSkin(this);
             if (body.teamComponent) body.teamComponent.teamIndex = teamIndex;
             foreach (var ai in GetComponents<CharacterAI.BaseAI>()) ai.body = body;
             body.RecalculateStats();
+            if (body.healthComponent) body.healthComponent.health = body.maxHealth;
             body.SetBodyStateToPreferredInitialState();
             return body;
         }

@@ -103,7 +103,18 @@ namespace RoR2
             if (body)
             {
                 var rewards = body.GetComponent<DeathRewards>();
-                if (rewards && r.attackerMaster) { r.attackerMaster.GiveMoney(rewards.goldReward); }
+                if (rewards && r.attackerMaster)
+                {
+                    r.attackerMaster.GiveMoney(rewards.goldReward);
+                    TeamManager.GiveExperience(r.attackerTeamIndex, rewards.expReward);
+                    World.Log($"[Reward] {rewards.goldReward} gold, {rewards.expReward} experience");
+                    if (rewards.bossDropTable && body.master && body.master.isBoss && Run.instance)
+                    {
+                        var drop = rewards.bossDropTable.GenerateDrop(Run.instance.treasureRng);
+                        World.Log($"[Drop] {drop?.name}");
+                        if (drop is ItemDef item) r.attackerMaster.inventory.GiveItem(item);
+                    }
+                }
                 var death = body.GetComponent<CharacterDeathBehavior>();
                 if (death) death.OnDeath();
                 else Destroy(body.gameObject);

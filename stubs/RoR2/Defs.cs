@@ -155,7 +155,7 @@ namespace RoR2
             {
                 if (!a.gameObject) continue;
                 var target = modelObject.transform.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == a.gameObject.name);
-                (target ? target.gameObject : a.gameObject).SetActive(a.shouldActivate);
+                if (target) target.gameObject.SetActive(a.shouldActivate);
             }
         }
     }

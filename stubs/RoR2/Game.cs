@@ -132,7 +132,11 @@ namespace RoR2
         public static RoR2Application instance => _instance ? _instance : (_instance = new GameObject("RoR2Application").AddComponent<RoR2Application>());
         public static event Action onLoad, onUpdate, onFixedUpdate;
         public static bool isInSinglePlayer => true;
-        internal static void Loaded() => onLoad?.Invoke();
+        internal static void Loaded()
+        {
+            DontDestroyOnLoad(instance.gameObject);
+            onLoad?.Invoke();
+        }
         void Update() => onUpdate?.Invoke();
         void FixedUpdate() => onFixedUpdate?.Invoke();
     }

@@ -60,7 +60,7 @@ namespace RoR2
             var motor = g.AddComponent<CharacterMotor>();
             motor.Motor.SetCapsuleDimensions(0.5f, 1.8f, 0f);
             g.AddComponent<CharacterDirection>();
-            g.AddComponent<CameraTargetParams>();
+            g.AddComponent<CameraTargetParams>().cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
             g.AddComponent<EquipmentSlot>();
             var modelBase = new GameObject("ModelBase");
             modelBase.transform.SetParent(g.transform, false);

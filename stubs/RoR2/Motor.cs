@@ -183,6 +183,11 @@ namespace RoR2
     {
         public SkinDef[] skins = new SkinDef[0];
         public int currentSkinIndex = -1;
+        void Start()
+        {
+            var model = GetComponent<CharacterModel>();
+            if (model && model.body) ApplySkin((int)model.body.skinIndex);
+        }
         public void ApplySkin(int skinIndex)
         {
             if (skinIndex < 0 || skinIndex >= skins.Length || !skins[skinIndex]) return;

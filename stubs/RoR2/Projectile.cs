@@ -60,6 +60,15 @@ namespace RoR2.Projectile
         public float procCoefficient = 1f;
         public TeamFilter teamFilter => GetComponent<TeamFilter>() ?? gameObject.AddComponent<TeamFilter>();
         bool impacted;
+        Vector3 last;
+        bool moved;
+        // The distance from a point to the path flown since the last step.
+        float Gap(Vector3 p)
+        {
+            Vector3 a = moved ? last : transform.position, ab = transform.position - a;
+            float t = ab.sqrMagnitude > 1e-8f ? Mathf.Clamp01(Vector3.Dot(p - a, ab) / ab.sqrMagnitude) : 0f;
+            return Vector3.Distance(p, a + ab * t);
+        }
         float Radius { get { var sc = GetComponent<SphereCollider>(); return sc ? sc.radius * transform.lossyScale.x : 0.5f; } }
 
         void FixedUpdate()
@@ -68,8 +77,9 @@ namespace RoR2.Projectile
             var ownerHc = owner ? owner.GetComponent<HealthComponent>() : null;
             var hit = HurtBox.Live().FirstOrDefault(h => h.healthComponent != ownerHc
                 && FriendlyFireManager.ShouldDirectHitProceed(h.healthComponent, teamFilter.teamIndex)
-                && Vector3.Distance(h.transform.position, transform.position) <= h.Radius + Radius);
+                && Gap(h.transform.position) <= h.Radius + Radius);
             bool ground = transform.position.y - Radius <= 0f;
+            last = transform.position; moved = true;
             if (!hit && !ground) return;
             var info = new ProjectileImpactInfo
             {

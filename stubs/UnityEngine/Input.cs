@@ -16,6 +16,7 @@ namespace UnityEngine
             if (!down) held.Remove(key);
         }
         public static bool GetKey(KeyCode key) => held.Contains(key);
+        internal static void Clear() { held.Clear(); downAt.Clear(); }
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && downAt.TryGetValue(key, out int f) && f == Time.frameCount;
     }
 }

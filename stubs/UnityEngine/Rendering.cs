@@ -255,6 +255,8 @@ namespace UnityEngine
             {
                 var g = new GameObject(name) { asset = true };
                 World.MarkPlaceholder(g);
+                // A model in the bundle carries the locator of its parts.
+                if (name.StartsWith("mdl")) g.AddComponent<RoR2.ChildLocator>();
                 o = g;
             }
             else if (type == typeof(Sprite)) o = Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), Vector2.zero);

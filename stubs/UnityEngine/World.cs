@@ -50,7 +50,7 @@ namespace UnityEngine
         {
             foreach (var g in objects.ToArray())
                 if (!g.destroyed && g.transform.parent == null && !g.asset && !g.persistent) DestroyNow(g);
-            destroyQueue.Clear(); later.Clear(); log.Clear();
+            destroyQueue.Clear(); later.Clear(); log.Clear(); Input.Clear();
             Time.time = Time.fixedTime = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
         }
 
