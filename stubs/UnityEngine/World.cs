@@ -48,8 +48,11 @@ namespace UnityEngine
         /// <summary>A new scene: every object in the world goes, but prefabs and what was kept from loading.</summary>
         public static void ResetScene()
         {
+            bool rethrow = Rethrow;
+            Rethrow = false;
             foreach (var g in objects.ToArray())
                 if (!g.destroyed && g.transform.parent == null && !g.asset && !g.persistent) DestroyNow(g);
+            Rethrow = rethrow;
             destroyQueue.Clear(); later.Clear(); log.Clear(); Input.Clear();
             Time.time = Time.fixedTime = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
         }
@@ -114,30 +117,28 @@ namespace UnityEngine
             if (obj is Transform tr) obj = tr.gameObject;
             if (obj is GameObject g)
             {
-                foreach (var t in g.transform.children.ToArray()) DestroyNow(t.gameObject);
-                bool active = g.activeInHierarchy;
-                foreach (var c in g.components.ToArray()) Remove(c, active);
+                // Every part of the tree hears OnDisable and OnDestroy while the others still stand; then all go.
+                var tree = Tree(g).ToList();
+                var parts = tree.SelectMany(o => o.components.Where(c => !c.destroyed).Select(c => (c, active: o.activeInHierarchy))).ToList();
+                foreach (var (c, active) in parts) if (active && c.awoken && c is Behaviour b && b.enabled) Send(c, "OnDisable");
+                foreach (var (c, _) in parts) if (c.awoken) Send(c, "OnDestroy");
+                foreach (var (c, _) in parts) c.destroyed = true;
                 g.transform._parent?.children.Remove(g.transform);
-                g.destroyed = true;
-                objects.Remove(g);
+                foreach (var o in tree) { o.destroyed = true; objects.Remove(o); }
             }
             else if (obj is Component c)
             {
+                if (c.destroyed) return;
                 bool active = c.go != null && c.go.activeInHierarchy;
-                Remove(c, active);
+                if (active && c.awoken && c is Behaviour b && b.enabled) Send(c, "OnDisable");
+                if (c.awoken) Send(c, "OnDestroy");
+                c.destroyed = true;
                 c.go?.components.Remove(c);
             }
             else
             {
                 obj.destroyed = true;
             }
-        }
-        static void Remove(Component c, bool active)
-        {
-            if (c.destroyed) return;
-            if (active && c.awoken && c is Behaviour b && b.enabled) Send(c, "OnDisable");
-            if (c.awoken) Send(c, "OnDestroy");
-            c.destroyed = true;
         }
 
         // ---- cloning -------------------------------------------------------------------------------------------
