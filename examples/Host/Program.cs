@@ -29,6 +29,7 @@ foreach (var arg in args)
         case "run": driver.StartRun(); break;
         case "spawn": driver.SpawnPlayer(value == "" ? "NarutoSageBody" : value); break;
         case "monster": driver.SpawnMonster((driver.player ? driver.player.footPosition : Vector3.zero) + V(value)); break;
+        case "partner": driver.SpawnPartner(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
         case "rival": driver.SpawnRival(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
         case "lobby": driver.ShowLobby(value == "" ? "NarutoSageBody" : value); break;
         case "step": driver.Step(F(value == "" ? "1" : value)); break;

@@ -114,6 +114,24 @@ namespace Host
             return body;
         }
 
+        /// <summary>A partner character, as a partner mod would register it with the bond framework and the game, spawned by its body name.</summary>
+        public CharacterBody SpawnPartner(string bodyName, Vector3 position, Func<CharacterBody, bool> transformed = null, TeamIndex team = TeamIndex.Player)
+        {
+            KizunaMod.Kizuna.RegisterCharacter(bodyName, transformed ?? (b => false), null);
+            var prefab = BodyCatalog.FindBodyPrefab(bodyName);
+            if (!prefab)
+            {
+                prefab = GameAssets.Body(bodyName, team);
+                BodyCatalog.Register(new[] { prefab });
+                var survivor = ScriptableObject.CreateInstance<SurvivorDef>();
+                survivor.cachedName = bodyName; survivor.bodyPrefab = prefab;
+                SurvivorCatalog.Register(new[] { survivor });
+            }
+            var master = GameAssets.Master(bodyName.Replace("Body", "Master"), prefab);
+            master.GetComponent<RoR2.CharacterAI.BaseAI>().enabled = false;
+            return SpawnWithMaster(prefab, master, position, team);
+        }
+
         /// <summary>A rival registered with the bond framework, spawned as the framework spawns it: its master, on the monster team.</summary>
         public CharacterBody SpawnRival(string rivalName, Vector3 position)
         {

@@ -97,8 +97,8 @@ namespace KizunaMod
         public float radius = 8f;
         public readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public float this[string key] { get => values.TryGetValue(key, out var v) ? v : 0f; set => values[key] = value; }
-        /// <summary>The time the part ends: after its last beat.</summary>
-        public float end => values.Values.DefaultIfEmpty(0f).Max() + 0.5f;
+        /// <summary>The time the part ends: its "end" value, or half a second after its latest value.</summary>
+        public float end => values.TryGetValue("end", out var e) ? e : values.Values.DefaultIfEmpty(0f).Max() + 0.5f;
     }
 
     public abstract class KizunaPart : BaseState

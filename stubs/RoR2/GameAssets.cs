@@ -113,6 +113,7 @@ namespace RoR2
         static GameObject Fireball()
         {
             var g = Prefab("LemurianBigFireball");
+            g.layer = LayerIndex.projectile.intVal;
             g.AddComponent<UnityEngine.Networking.NetworkIdentity>();
             g.AddComponent<ProjectileController>().ghostPrefab = Prefab("LemurianBigFireballGhost");
             g.AddComponent<TeamFilter>();

@@ -214,6 +214,9 @@ namespace RoR2.ContentManagement
     {
         public delegate void AddContentPackProviderDelegate(IContentPackProvider provider);
         public static event Action<AddContentPackProviderDelegate> collectContentPackProviders;
+        static readonly List<ContentPack> packs = new List<ContentPack>();
+        /// <summary>The content packs the providers handed in.</summary>
+        public static IReadOnlyList<ContentPack> loadedPacks => packs;
 
         static void Run(IEnumerator e) { while (e != null && e.MoveNext()) Run(e.Current as IEnumerator); }
 
@@ -222,7 +225,6 @@ namespace RoR2.ContentManagement
         {
             var providers = new List<IContentPackProvider>();
             collectContentPackProviders?.Invoke(providers.Add);
-            var packs = new List<ContentPack>();
             foreach (var p in providers)
             {
                 Run(p.LoadStaticContentAsync(new LoadStaticContentAsyncArgs()));
