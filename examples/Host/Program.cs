@@ -39,6 +39,7 @@ foreach (var arg in args)
         case "aim": driver.Aim(V(value)); break;
         case "key": driver.Key(Enum.Parse<KeyCode>(value), parts.Length < 3 || parts[2] != "up"); break;
         case "choose": driver.Choose(value, int.Parse(parts[2]), parts.Length > 3 ? parts[3] : "NarutoSageBody"); break;
+        case "skin": driver.ChooseSkin(parts.Length > 2 ? parts[2] : "NarutoSageBody", int.Parse(value)); break;
         case "unlock": driver.Unlock(value); break;
         case "give": driver.Give(value, parts.Length > 2 ? int.Parse(parts[2]) : 1); break;
         case "cmd": driver.Command(arg.Substring(4)); break;

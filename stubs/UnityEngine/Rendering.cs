@@ -259,6 +259,7 @@ namespace UnityEngine
                 if (name.StartsWith("mdl")) g.AddComponent<RoR2.ChildLocator>();
                 o = g;
             }
+            else if (type == typeof(Material)) o = new Material(new Shader { name = name });
             else if (type == typeof(Sprite)) o = Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), Vector2.zero);
             else if (type == typeof(Texture2D) || type == typeof(Texture)) o = new Texture2D(4, 4);
             else if (typeof(ScriptableObject).IsAssignableFrom(type)) o = ScriptableObject.CreateInstance(type);
