@@ -14,15 +14,6 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency : Attribute
-    {
-        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID;
-        public DependencyFlags Flags;
-        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { DependencyGUID = guid; Flags = flags; }
-    }
-
     public class PluginInfo
     {
         public BepInPlugin Metadata;
@@ -52,10 +43,8 @@ namespace BepInEx.Logging
         public ManualLogSource(string name) { SourceName = name; }
         void Write(string level, object data) => World.Log($"[{level,-7}:{SourceName}] {data}");
         public void LogInfo(object data) => Write("Info", data);
-        public void LogMessage(object data) => Write("Message", data);
         public void LogWarning(object data) => Write("Warning", data);
         public void LogError(object data) => Write("Error", data);
-        public void LogDebug(object data) => Write("Debug", data);
     }
 }
 
@@ -86,8 +75,6 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(section, key, defaultValue, new ConfigDescription(description));
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description = null)
         {
             if (entries.TryGetValue((section, key), out var e)) return (ConfigEntry<T>)e;
@@ -104,9 +91,7 @@ namespace BepInEx.Configuration
         public KeyCode MainKey { get; }
         public IEnumerable<KeyCode> Modifiers { get; }
         public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers) { MainKey = mainKey; Modifiers = modifiers ?? new KeyCode[0]; }
-        public static KeyboardShortcut Empty => new KeyboardShortcut(KeyCode.None);
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && (Modifiers ?? new KeyCode[0]).All(Input.GetKey);
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && (Modifiers ?? new KeyCode[0]).All(Input.GetKey);
         public override string ToString() => MainKey == KeyCode.None ? "Not set" : string.Join(" + ", (Modifiers ?? new KeyCode[0]).Concat(new[] { MainKey }));
     }
 }

@@ -112,8 +112,6 @@ namespace KizunaMod
         public class Row { public Sprite icon; public string nameToken, descriptionToken, keyLabel; public Color color; }
         static readonly Dictionary<string, Func<IEnumerable<Row>>> lists = new Dictionary<string, Func<IEnumerable<Row>>>();
         public static void Register(string bodyName, Func<IEnumerable<Row>> rows) => lists[bodyName] = rows;
-        /// <summary>The rows shown for a body, built anew each time.</summary>
-        public static IEnumerable<Row> Rows(string bodyName) => lists.TryGetValue(bodyName, out var f) ? f() : new Row[0];
         public static Row Key(Sprite icon, string nameToken, string descriptionToken, Color color, string keyLabel) =>
             new Row { icon = icon, nameToken = nameToken, descriptionToken = descriptionToken, color = color, keyLabel = keyLabel };
         public static Row Skill(SkillDef skill, Color color) =>

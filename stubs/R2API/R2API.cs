@@ -22,7 +22,7 @@ namespace R2API
         public class StatHookEventArgs
         {
             public float baseHealthAdd, healthMultAdd, baseRegenAdd, regenMultAdd, armorAdd, baseDamageAdd, damageMultAdd;
-            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, attackSpeedMultAdd, critAdd, jumpPowerMultAdd, cooldownMultAdd;
+            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, attackSpeedMultAdd, critAdd, jumpPowerMultAdd;
             public int jumpCountAdd;
         }
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);
@@ -37,10 +37,7 @@ namespace R2API
         public static ModdedDamageType ReserveDamageType() => new ModdedDamageType { bit = next++ };
         static ulong Bit(ModdedDamageType t) => 1UL << t.bit;
         public static void AddModdedDamageType(this BlastAttack blast, ModdedDamageType t) => blast.damageType.modded |= Bit(t);
-        public static void AddModdedDamageType(this DamageInfo info, ModdedDamageType t) => info.damageType.modded |= Bit(t);
-        public static void AddModdedDamageType(this OverlapAttack attack, ModdedDamageType t) => attack.damageType.modded |= Bit(t);
         public static bool HasModdedDamageType(this DamageInfo info, ModdedDamageType t) => info != null && (info.damageType.modded & Bit(t)) != 0;
-        public static bool HasModdedDamageType(this BlastAttack blast, ModdedDamageType t) => (blast.damageType.modded & Bit(t)) != 0;
     }
 
     public static class LanguageAPI

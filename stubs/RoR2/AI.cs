@@ -6,12 +6,12 @@ namespace RoR2.CharacterAI
 {
     public class AISkillDriver : MonoBehaviour
     {
-        public enum TargetType { CurrentEnemy, NearestFriendlyInSkillRange, CurrentLeader, Custom }
+        public enum TargetType { CurrentEnemy }
         public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
         public enum AimType { None, AtMoveTarget, AtCurrentEnemy, MoveDirection }
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
-        public bool requireSkillReady, activationRequiresTargetLoS, activationRequiresAimConfirmation;
+        public bool requireSkillReady, activationRequiresTargetLoS;
         public float minDistance, maxDistance = float.PositiveInfinity, moveInputScale = 1f;
         public TargetType moveTargetType;
         public MovementType movementType;

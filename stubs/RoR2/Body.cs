@@ -25,7 +25,6 @@ namespace RoR2
     {
         public int a;
         public bool HasTeam(TeamIndex t) => t >= 0 && (a & (1 << (int)t)) != 0;
-        public void AddTeam(TeamIndex t) { if (t >= 0) a |= 1 << (int)t; }
         public static TeamMask all => new TeamMask { a = ~0 };
         public static TeamMask GetEnemyTeams(TeamIndex t) { var m = new TeamMask { a = ~0 }; if (t >= 0) m.a &= ~(1 << (int)t); return m; }
     }
@@ -62,7 +61,6 @@ namespace RoR2
         static readonly List<CharacterBody> instances = new List<CharacterBody>();
         public static IReadOnlyList<CharacterBody> readOnlyInstancesList => instances;
         public static event Action<CharacterBody> onBodyInventoryChangedGlobal;
-        public static event Action<CharacterBody> onBodyStartGlobal;
         public event Action<GenericSkill> onSkillActivatedServer;
 
         public string baseNameToken, subtitleNameToken;
@@ -72,12 +70,12 @@ namespace RoR2
         public HullClassification hullClassification;
         public GameObject preferredPodPrefab;
         public SerializableEntityStateType preferredInitialStateType;
-        public float baseMaxHealth = 100, levelMaxHealth = 30, baseRegen = 1, levelRegen = 0.2f, baseMaxShield, levelMaxShield;
+        public float baseMaxHealth = 100, levelMaxHealth = 30, baseRegen = 1, levelRegen = 0.2f;
         public float baseArmor, levelArmor, baseDamage = 12, levelDamage = 2.4f, baseMoveSpeed = 7, levelMoveSpeed;
         public float baseAttackSpeed = 1, levelAttackSpeed, baseCrit = 1, levelCrit, baseAcceleration = 80, baseJumpPower = 15, levelJumpPower;
         public float sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
-        public bool isChampion, autoCalculateLevelStats;
+        public bool isChampion;
         public bool shouldAim;
         public uint skinIndex;
         public Transform coreTransform;
@@ -111,7 +109,6 @@ namespace RoR2
         public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
-        public EquipmentSlot equipmentSlot => GetComponent<EquipmentSlot>();
         public HurtBox mainHurtBox => GetComponentsInChildren<HurtBox>().FirstOrDefault(h => h.isBullseye) ?? GetComponentInChildren<HurtBox>();
         [SerializeField] BodyIndex _bodyIndex = BodyIndex.None;
         public BodyIndex bodyIndex { get => _bodyIndex; set => _bodyIndex = value; }
@@ -119,7 +116,6 @@ namespace RoR2
         public bool isPlayerControlled => master && master.playerCharacterMasterController;
         public bool isBoss => teamComponent && teamComponent.teamIndex == TeamIndex.Monster && master && master.isBoss;
         public bool isElite;
-        public bool isFlying => characterMotor == null || characterMotor.isFlying;
         public bool outOfCombat => combatStopwatch >= 5f;
         public float radius { get { var m = characterMotor; return m ? m.capsuleRadius : 1f; } }
         public Vector3 corePosition => coreTransform ? coreTransform.position : transform.position;
@@ -137,7 +133,6 @@ namespace RoR2
             RecalculateStats();
             var hc = healthComponent;
             if (hc) hc.health = maxHealth;
-            onBodyStartGlobal?.Invoke(this);
             if (inventory) OnInventoryChanged();
         }
 
@@ -150,7 +145,6 @@ namespace RoR2
             var state = preferredInitialStateType.Instantiate();
             if (machine && state != null) machine.SetState(state);
         }
-        public string GetUserName() => GetDisplayName();
 
         public bool HasBuff(BuffDef def) => def != null && GetBuffCount(def.buffIndex) > 0;
         public bool HasBuff(BuffIndex i) => GetBuffCount(i) > 0;
@@ -227,7 +221,6 @@ namespace RoR2
             onBodyInventoryChangedGlobal?.Invoke(this);
         }
 
-        public void MarkAllStatsDirty() => statsDirty = true;
         public void RecalculateStats()
         {
             statsDirty = false;
@@ -280,9 +273,7 @@ namespace RoR2
         public float fullShield => 0f;
         public float combinedHealth => health + shield;
         public float fullCombinedHealth => fullHealth + fullShield;
-        public float combinedHealthFraction => fullCombinedHealth > 0 ? combinedHealth / fullCombinedHealth : 0f;
         public bool alive => health > 0f;
-        public bool isInFrozenState;
 
         public void TakeDamage(DamageInfo damageInfo)
         {
@@ -312,7 +303,6 @@ namespace RoR2
             if (damageInfo.crit) amount *= 2f;
             if (amount < 0) amount = 0;
             foreach (var rival in GetComponents<KizunaMod.KizunaRivalBoss>()) amount = rival.Floor(amount);
-            float before = combinedHealth;
             health -= amount;
             bool killed = health <= 0f;
             if (killed) health = 0f;
@@ -321,19 +311,11 @@ namespace RoR2
             if (attackerBody) attackerBody.OnCombat();
             if (damageInfo.force != Vector3.zero) TakeDamageForce(damageInfo, false, false);
             if (body && damageInfo.damageType.damageType.HasFlag(DamageType.SlowOnHit)) body.AddTimedBuff(RoR2Content.Buffs.Slow50, 2f);
-            var report = new DamageReport(damageInfo, this, amount, before);
+            var report = new DamageReport(damageInfo, this, amount);
             World.Log($"[Damage] {report.attackerBody?.name ?? damageInfo.attacker?.name ?? "world"} -> {name}: {amount:F1} ({damageInfo.damageType.damageSource})");
             foreach (var r in GetComponents<IOnTakeDamageServerReceiver>()) r.OnTakeDamageServer(report);
             GlobalEventManager.ServerDamageDealt(report);
             if (killed) GlobalEventManager.instance.OnCharacterDeath(report);
-        }
-
-        public float Heal(float amount, ProcChainMask procChainMask, bool nonRegen = true)
-        {
-            if (!alive || amount <= 0) return 0f;
-            float before = health;
-            health = Mathf.Min(fullHealth, health + amount);
-            return health - before;
         }
 
         public void Suicide(GameObject killer = null)
@@ -372,9 +354,7 @@ namespace RoR2
         public Inventory inventory => GetComponent<Inventory>() ?? gameObject.AddComponent<Inventory>();
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
         GameObject bodyInstance;
-        public GameObject GetBodyObject() => bodyInstance;
         public CharacterBody GetBody() => bodyInstance ? bodyInstance.GetComponent<CharacterBody>() : null;
-        public bool hasBody => bodyInstance;
         /// <summary>The skin the loadout gives a body this master spawns.</summary>
         public static Func<CharacterMaster, int> chooseSkin = m => 0;
         public void GiveMoney(uint amount) => money += amount;
@@ -405,7 +385,6 @@ namespace RoR2
         public static IReadOnlyList<PlayerCharacterMasterController> instances => list;
         public NetworkUser networkUser;
         public CharacterMaster master => GetComponent<CharacterMaster>();
-        public CharacterBody body => master ? master.GetBody() : null;
         void OnEnable() => list.Add(this);
         void OnDisable() => list.Remove(this);
     }

@@ -32,7 +32,6 @@ namespace RoR2
         public static DamageTypeCombo GenericSpecial => new DamageTypeCombo(DamageType.Generic, DamageSource.Special);
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo(t, DamageSource.NoneSpecified);
         public static DamageTypeCombo operator |(DamageTypeCombo c, DamageType t) { c.damageType |= t; return c; }
-        public static DamageTypeCombo operator |(DamageTypeCombo a, DamageTypeCombo b) => new DamageTypeCombo(a.damageType | b.damageType, a.damageSource | b.damageSource) { modded = a.modded | b.modded };
         public override string ToString() => $"{damageType}/{damageSource}";
     }
 
@@ -42,7 +41,6 @@ namespace RoR2
     {
         public uint mask;
         public void AddProc(ProcType p) => mask |= 1u << (int)p;
-        public bool HasProc(ProcType p) => (mask & (1u << (int)p)) != 0;
         public bool Equals(ProcChainMask other) => mask == other.mask;
         public override bool Equals(object o) => o is ProcChainMask m && Equals(m);
         public override int GetHashCode() => (int)mask;
@@ -66,16 +64,14 @@ namespace RoR2
         public DamageInfo damageInfo;
         public HealthComponent victim;
         public CharacterBody victimBody, attackerBody;
-        public CharacterMaster victimMaster, attackerMaster;
+        public CharacterMaster attackerMaster;
         public GameObject attacker;
         public TeamIndex attackerTeamIndex = TeamIndex.None, victimTeamIndex = TeamIndex.None;
-        public float damageDealt, combinedHealthBeforeDamage;
-        public bool isFallDamage;
-        public DamageReport(DamageInfo info, HealthComponent victim, float damageDealt, float before)
+        public float damageDealt;
+        public DamageReport(DamageInfo info, HealthComponent victim, float damageDealt)
         {
-            damageInfo = info; this.victim = victim; this.damageDealt = damageDealt; combinedHealthBeforeDamage = before;
+            damageInfo = info; this.victim = victim; this.damageDealt = damageDealt;
             victimBody = victim ? victim.body : null;
-            victimMaster = victimBody ? victimBody.master : null;
             victimTeamIndex = victimBody && victimBody.teamComponent ? victimBody.teamComponent.teamIndex : TeamIndex.None;
             attacker = info.attacker;
             attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
@@ -90,10 +86,9 @@ namespace RoR2
         public static GlobalEventManager instance => _instance ? _instance : (_instance = new GameObject("GlobalEventManager").AddComponent<GlobalEventManager>());
         public static event Action<DamageReport> onServerDamageDealt;
         public static event Action<DamageReport> onCharacterDeathGlobal;
-        public static event Action<DamageInfo, GameObject> onHitEnemyGlobal;
 
         internal static void ServerDamageDealt(DamageReport r) => onServerDamageDealt?.Invoke(r);
-        public void OnHitEnemy(DamageInfo damageInfo, GameObject victim) => onHitEnemyGlobal?.Invoke(damageInfo, victim);
+        public void OnHitEnemy(DamageInfo damageInfo, GameObject victim) { }
         public void OnHitAll(DamageInfo damageInfo, GameObject hitObject) { }
 
         internal void OnCharacterDeath(DamageReport r)
@@ -135,11 +130,9 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => 1 << intVal;
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
         public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 14 };
         public static readonly LayerIndex projectile = new LayerIndex { intVal = 13 };
-        public static readonly LayerIndex debris = new LayerIndex { intVal = 10 };
     }
 
     public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
@@ -188,7 +181,7 @@ namespace RoR2
     {
         public enum FalloffModel { None, Linear, SweetSpot }
         public struct Result { public int hitCount; }
-        public GameObject attacker, inflictor, impactEffect;
+        public GameObject attacker, inflictor;
         public TeamIndex teamIndex = TeamIndex.None;
         public AttackerFiltering attackerFiltering;
         public Vector3 position, bonusForce;
@@ -249,7 +242,6 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
         public ProcChainMask procChainMask;
-        public float retriggerTimeout = float.PositiveInfinity;
         readonly List<HealthComponent> ignored = new List<HealthComponent>();
 
         public void ResetIgnoredHealthComponents() => ignored.Clear();

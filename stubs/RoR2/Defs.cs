@@ -22,7 +22,7 @@ namespace RoR2
     {
         public Sprite iconSprite;
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isCooldown, isHidden;
+        public bool canStack, isDebuff, isHidden;
         public BuffIndex buffIndex { get; set; } = BuffIndex.None;
     }
 
@@ -55,13 +55,11 @@ namespace RoR2
         public ItemTier tier { get => _itemTierDef ? _itemTierDef.tier : deprecatedTier; set => deprecatedTier = value; }
         public ExpansionManagement.ExpansionDef requiredExpansion;
         public ItemIndex itemIndex { get; set; } = ItemIndex.None;
-        public bool ContainsTag(ItemTag t) => tags.Contains(t);
     }
 
     public static class ItemCatalog
     {
         static readonly List<ItemDef> defs = new List<ItemDef>();
-        public static IReadOnlyList<ItemDef> allItemDefs => defs;
         public static void Register(IEnumerable<ItemDef> add)
         {
             foreach (var d in add) if (d && !defs.Contains(d)) { d.itemIndex = (ItemIndex)defs.Count; defs.Add(d); }
@@ -72,15 +70,12 @@ namespace RoR2
     public class Inventory : MonoBehaviour
     {
         readonly Dictionary<ItemDef, int> counts = new Dictionary<ItemDef, int>();
-        public event Action onInventoryChanged;
         public int GetItemCountEffective(ItemDef def) => def != null && counts.TryGetValue(def, out int n) ? n : 0;
-        public int GetItemCount(ItemDef def) => GetItemCountEffective(def);
         public void GiveItem(ItemDef def, int count = 1)
         {
             if (!def || count == 0) return;
             counts[def] = Math.Max(0, GetItemCountEffective(def) + count);
             World.Log($"[Item] {name}: {def.name} x{counts[def]}");
-            onInventoryChanged?.Invoke();
             var body = GetComponent<CharacterMaster>()?.GetBody();
             if (body) body.OnInventoryChanged();
         }
@@ -140,14 +135,11 @@ namespace RoR2
     public class SkinDef : ScriptableObject
     {
         [Serializable] public struct GameObjectActivation { public GameObject gameObject; public bool shouldActivate; }
-        [Serializable] public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
         public string nameToken;
         public Sprite icon;
         public GameObject rootObject;
-        public SkinDef[] baseSkins = new SkinDef[0];
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
-        public MeshReplacement[] meshReplacements = new MeshReplacement[0];
         public UnlockableDef unlockableDef;
         public void Apply(GameObject modelObject)
         {
@@ -164,8 +156,6 @@ namespace RoR2
     {
         public GameObject prefab;
         public EffectIndex index = EffectIndex.Invalid;
-        public string prefabName => prefab ? prefab.name : null;
-        public EffectDef() { }
         public EffectDef(GameObject effectPrefab) { prefab = effectPrefab; }
     }
 
@@ -185,7 +175,6 @@ namespace RoR2
     public class NetworkSoundEventDef : ScriptableObject
     {
         public string eventName;
-        public uint akId;
         public NetworkSoundEventIndex index { get; set; } = NetworkSoundEventIndex.Invalid;
     }
 
@@ -233,7 +222,6 @@ namespace RoR2
         static readonly List<GameObject> masters = new List<GameObject>();
         public static void Register(IEnumerable<GameObject> add) { foreach (var m in add) if (m && !masters.Contains(m)) masters.Add(m); }
         public static GameObject FindMasterPrefab(string name) => masters.FirstOrDefault(m => m.name == name);
-        public static GameObject GetMasterPrefab(string name) => FindMasterPrefab(name);
     }
 
     public static class SurvivorCatalog
@@ -260,6 +248,5 @@ namespace RoR2
             if (language != "en" && strings.TryGetValue("en", out var en) && en.TryGetValue(token, out var e)) return e;
             return token;
         }
-        public static string GetStringFormatted(string token, params object[] args) => string.Format(GetString(token), args);
     }
 }

@@ -16,7 +16,6 @@ namespace RoR2
         public Color32 color = new Color32(255, 255, 255, 255);
         GameObject _root;
         public GameObject rootObject { get => _root; set => _root = value; }
-        public void SetNetworkedObjectReference(GameObject o) => _root = o;
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
 
@@ -24,8 +23,7 @@ namespace RoR2
     {
         public EffectData effectData;
         public string soundName;
-        public bool applyScale, parentToReferencedTransform, positionAtReferencedTransform, disregardZScale;
-        public EffectIndex effectIndex = EffectIndex.Invalid;
+        public bool applyScale, parentToReferencedTransform, positionAtReferencedTransform;
         void Start()
         {
             if (effectData == null) return;
@@ -59,7 +57,6 @@ namespace RoR2
             if (ec) ec.effectData = effectData?.Clone();
             if (!copy.GetComponent<DestroyOnTimer>()) UnityEngine.Object.Destroy(copy, 2f);
         }
-        public static void SpawnEffect(EffectIndex index, EffectData effectData, bool transmit) { }
         public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 position, bool transmit)
         {
             if (soundEventIndex != NetworkSoundEventIndex.Invalid) World.Log($"[Sound] {NetworkSoundEventCatalog.GetEventNameFromNetworkIndex(soundEventIndex)}");
@@ -102,8 +99,6 @@ namespace RoR2
         }
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward) =>
             forward.sqrMagnitude > 1e-10f ? Quaternion.LookRotation(forward) : Quaternion.identity;
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards) =>
-            forward.sqrMagnitude > 1e-10f ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
         public static bool CheckRoll(float percentChance, CharacterMaster master = null) =>
             percentChance > 0 && (percentChance >= 100 || UnityEngine.Random.value * 100f < percentChance);
         public static bool CharacterRaycast(GameObject bodyObject, Ray ray, out RaycastHit hitInfo, float maxDistance, LayerMask layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
@@ -131,7 +126,6 @@ namespace RoR2
         static RoR2Application _instance;
         public static RoR2Application instance => _instance ? _instance : (_instance = new GameObject("RoR2Application").AddComponent<RoR2Application>());
         public static event Action onLoad, onUpdate, onFixedUpdate;
-        public static bool isInSinglePlayer => true;
         internal static void Loaded()
         {
             DontDestroyOnLoad(instance.gameObject);
@@ -161,9 +155,9 @@ namespace RoR2
 
     public static class DifficultyCatalog
     {
-        public static DifficultyDef GetDifficultyDef(DifficultyIndex i) => new DifficultyDef { scalingValue = i == DifficultyIndex.Easy ? 1f : i == DifficultyIndex.Normal ? 2f : 3f, countsAsHardMode = i >= DifficultyIndex.Hard };
+        public static DifficultyDef GetDifficultyDef(DifficultyIndex i) => new DifficultyDef { scalingValue = i == DifficultyIndex.Easy ? 1f : i == DifficultyIndex.Normal ? 2f : 3f };
     }
-    public class DifficultyDef { public float scalingValue; public bool countsAsHardMode; }
+    public class DifficultyDef { public float scalingValue; }
 
     public class Stage : MonoBehaviour
     {
@@ -229,14 +223,14 @@ namespace RoR2
     public struct CharacterCameraParamsData
     {
         public BlendableVector3 idealLocalCameraPos;
-        public BlendableFloat pivotVerticalOffset, fov, maxPitch, minPitch;
+        public BlendableFloat pivotVerticalOffset;
     }
     public class CharacterCameraParams : ScriptableObject { public CharacterCameraParamsData data; }
 
     public class CameraTargetParams : MonoBehaviour
     {
         public struct CameraParamsOverrideRequest { public CharacterCameraParamsData cameraParamsData; public float priority; }
-        public class CameraParamsOverrideHandle { public CameraParamsOverrideRequest request; public bool isValid => true; }
+        public class CameraParamsOverrideHandle { public CameraParamsOverrideRequest request; }
         public CharacterCameraParams cameraParams;
         readonly List<CameraParamsOverrideHandle> overrides = new List<CameraParamsOverrideHandle>();
         public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
@@ -264,16 +258,6 @@ namespace RoR2
         public UserProfile userProfile = new UserProfile();
         public NetworkUser currentNetworkUser;
         public UI.MPEventSystem eventSystem;
-        public CharacterMaster cachedMaster => currentNetworkUser ? currentNetworkUser.master : null;
-    }
-
-    public static class LocalUserManager
-    {
-        static readonly List<LocalUser> users = new List<LocalUser>();
-        public static IReadOnlyList<LocalUser> readOnlyLocalUsersList => users;
-        public static LocalUser GetFirstLocalUser() => users.FirstOrDefault();
-        internal static void Add(LocalUser u) => users.Add(u);
-        internal static void Clear() => users.Clear();
     }
 
     public class UserProfile
@@ -290,14 +274,10 @@ namespace RoR2
 
     public class NetworkUser : MonoBehaviour
     {
-        static readonly List<NetworkUser> list = new List<NetworkUser>();
-        public static IReadOnlyList<NetworkUser> readOnlyInstancesList => list;
         public LocalUser localUser;
         public CharacterMaster master;
         public bool isLocalPlayer => localUser != null;
         public CharacterBody GetCurrentBody() => master ? master.GetBody() : null;
-        void OnEnable() => list.Add(this);
-        void OnDisable() => list.Remove(this);
     }
 
     public static class RoR2Content

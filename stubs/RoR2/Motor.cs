@@ -54,7 +54,6 @@ namespace RoR2
         public bool useGravity => gravityParameters.CheckShouldUseGravity();
         public float capsuleRadius => Motor.CurrentCapsuleRadius;
         public float capsuleHeight => Motor.CurrentCapsuleHeight;
-        public Vector3 estimatedGroundNormal => Vector3.up;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {
@@ -132,8 +131,6 @@ namespace RoR2
     {
         [SerializeField] Transform _modelTransform;
         public Transform modelBaseTransform;
-        public string modelChildName;
-        public bool autoUpdateModelTransform = true, dontDetatchFromParent, noCorpse, dontReleaseModelOnDeath, preserveModel, normalizeToFloor;
         public Transform modelTransform { get => _modelTransform; set => _modelTransform = value; }
     }
 
@@ -149,8 +146,6 @@ namespace RoR2
                 ?? World_AnswerChild(childName);
         }
         Transform World_AnswerChild(string childName) => transform.Find(childName);
-        public GameObject FindChildGameObject(string childName) { var t = FindChild(childName); return t ? t.gameObject : null; }
-        public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
     }
 
     public class CharacterModel : MonoBehaviour
@@ -160,23 +155,16 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath;
+            public bool ignoreOverlays;
         }
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
         public int invisibilityCount;
-        public bool autoPopulateLightInfos = true;
-        public ItemDisplayRuleSet itemDisplayRuleSet;
-        public Renderer mainSkinnedMeshRenderer;
     }
 
-    public class ItemDisplayRuleSet : ScriptableObject { }
 
     public class AimAnimator : MonoBehaviour
     {
-        public Animator inputBank;
-        public float pitchRangeMin = -70, pitchRangeMax = 70, yawRangeMin = -135, yawRangeMax = 135;
     }
 
     public class ModelSkinController : MonoBehaviour

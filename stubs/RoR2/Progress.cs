@@ -11,17 +11,17 @@ namespace RoR2
     [AttributeUsage(AttributeTargets.Class)]
     public class RegisterAchievementAttribute : Attribute
     {
-        public readonly string identifier, unlockableRewardIdentifier, prerequisiteAchievementIdentifier;
+        public readonly string identifier, unlockableRewardIdentifier;
         public readonly uint lunarCoinReward;
         public readonly Type serverTrackerType;
         public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier, string prerequisiteAchievementIdentifier, uint lunarCoinReward, Type serverTrackerType = null)
         {
             this.identifier = identifier; this.unlockableRewardIdentifier = unlockableRewardIdentifier;
-            this.prerequisiteAchievementIdentifier = prerequisiteAchievementIdentifier; this.lunarCoinReward = lunarCoinReward; this.serverTrackerType = serverTrackerType;
+            this.lunarCoinReward = lunarCoinReward; this.serverTrackerType = serverTrackerType;
         }
     }
 
-    [Flags] public enum ConVarFlags { None = 0, ExecuteOnServer = 1, Cheat = 2 }
+    [Flags] public enum ConVarFlags { None = 0, ExecuteOnServer = 1 }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class ConCommandAttribute : Attribute
@@ -33,8 +33,6 @@ namespace RoR2
     public struct ConCommandArgs
     {
         public List<string> userArgs;
-        public NetworkUser sender;
-        public string commandName;
         public int Count => userArgs?.Count ?? 0;
         public string this[int i] => userArgs[i];
         public float GetArgFloat(int i) => float.TryParse(userArgs[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : throw new ConCommandException($"Argument \"{userArgs[i]}\" is not a number.");
@@ -64,10 +62,9 @@ namespace RoR2
             var parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
             if (!commands.TryGetValue(parts[0], out var method)) { World.Log($"[Console] unknown command \"{parts[0]}\""); return; }
-            try { method.Invoke(null, new object[] { new ConCommandArgs { userArgs = parts.Skip(1).ToList(), sender = sender, commandName = parts[0] } }); }
+            try { method.Invoke(null, new object[] { new ConCommandArgs { userArgs = parts.Skip(1).ToList() } }); }
             catch (TargetInvocationException e) when (e.InnerException is ConCommandException c) { World.Log($"[Console] {c.Message}"); }
         }
-        internal static void Reset() => commands = null;
     }
 }
 
@@ -82,7 +79,6 @@ namespace RoR2.Achievements
         internal bool bodyMet, granted;
         BaseServerAchievement server;
 
-        protected bool meetsBodyRequirement => bodyMet;
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         public virtual void OnInstall() { }
         public virtual void OnUninstall() { SetServerTracked(false); }
@@ -122,7 +118,6 @@ namespace RoR2.Achievements
     {
         public NetworkUser networkUser;
         internal BaseAchievement owner;
-        protected CharacterBody GetCurrentBody() => networkUser ? networkUser.GetCurrentBody() : null;
         public virtual void OnInstall() { }
         public virtual void OnUninstall() { }
         protected void Grant() => owner.Grant();
@@ -132,7 +127,6 @@ namespace RoR2.Achievements
     public static class AchievementManager
     {
         static readonly List<BaseAchievement> installed = new List<BaseAchievement>();
-        public static IReadOnlyList<BaseAchievement> active => installed;
 
         public static void InstallFor(LocalUser user)
         {

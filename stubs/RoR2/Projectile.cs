@@ -7,7 +7,7 @@ namespace RoR2.Projectile
     public struct ProjectileImpactInfo
     {
         public Collider collider;
-        public Vector3 estimatedPointOfImpact, estimatedImpactNormal;
+        public Vector3 estimatedPointOfImpact;
     }
 
     public interface IProjectileImpactBehavior { void OnProjectileImpact(ProjectileImpactInfo impactInfo); }
@@ -85,7 +85,6 @@ namespace RoR2.Projectile
             {
                 collider = hit ? hit.collider : null,
                 estimatedPointOfImpact = hit ? hit.transform.position : new Vector3(transform.position.x, 0, transform.position.z),
-                estimatedImpactNormal = Vector3.up,
             };
             foreach (var b in GetComponents<IProjectileImpactBehavior>()) b.OnProjectileImpact(info);
             if (GetComponent<ProjectileSingleTargetImpact>() && hit) impacted = true;
@@ -125,12 +124,11 @@ namespace RoR2.Projectile
 
     public class ProjectileSteerTowardTarget : MonoBehaviour { public float rotationSpeed = 90f; public bool yAxisOnly; }
 
-    public class ProjectileDotZone : MonoBehaviour { public float damageCoefficient, resetFrequency, lifetime; }
+    public class ProjectileDotZone : MonoBehaviour { }
 
     public class ProjectileSingleTargetImpact : MonoBehaviour, IProjectileImpactBehavior
     {
-        public GameObject impactEffect;
-        public bool destroyOnWorld = true, destroyWhenNotAlive = true;
+        public bool destroyOnWorld = true;
         public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
         {
             var c = GetComponent<ProjectileController>();
@@ -152,7 +150,7 @@ namespace RoR2.Projectile
 
     public class ProjectileImpactExplosion : MonoBehaviour, IProjectileImpactBehavior
     {
-        public float blastRadius = 5f, blastDamageCoefficient = 1f, blastProcCoefficient = 1f, lifetimeAfterImpact, lifetime = 10f;
+        public float blastRadius = 5f, blastDamageCoefficient = 1f, blastProcCoefficient = 1f, lifetime = 10f;
         public bool timerAfterImpact;
         public BlastAttack.FalloffModel falloffModel = BlastAttack.FalloffModel.Linear;
         public Vector3 bonusBlastForce;

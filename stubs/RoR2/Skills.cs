@@ -17,7 +17,6 @@ namespace RoR2
         {
             public bool down, wasDown, hasPressBeenClaimed;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) { hasPressBeenClaimed &= newState; wasDown = down; down = newState; }
         }
         public Vector3 moveVector;
@@ -27,7 +26,7 @@ namespace RoR2
         {
             get { var b = GetComponent<CharacterBody>(); return b ? b.aimOrigin : transform.position; }
         }
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact, activateEquipment, ping;
+        public ButtonState skill1, skill2, skill3, skill4, jump, sprint;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
 
@@ -37,12 +36,11 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
         public GenericSkill GetSkill(SkillSlot s) => s == SkillSlot.Primary ? primary : s == SkillSlot.Secondary ? secondary : s == SkillSlot.Utility ? utility : s == SkillSlot.Special ? special : null;
         public SkillSlot FindSkillSlot(GenericSkill skill)
         {
@@ -57,7 +55,7 @@ namespace RoR2
 
     public class GenericSkill : MonoBehaviour
     {
-        public enum SkillOverridePriority { Default, Loadout, Upgrade, Contextual, Replacement, Network }
+        public enum SkillOverridePriority { Contextual }
         public string skillName;
         public bool hideInCharacterSelect;
         [SerializeField] Skills.SkillFamily _skillFamily;
@@ -127,8 +125,6 @@ namespace RoR2
             return true;
         }
         public void DeductStock(int n) { stock = Math.Max(0, stock - n); }
-        public void AddOneStock() { stock = Math.Min(maxStock, stock + 1); }
-        public void Reset() { stock = maxStock; rechargeStopwatch = 0; }
         public void RunRecharge(float dt)
         {
             if (stock >= maxStock) { rechargeStopwatch = 0; return; }
@@ -161,13 +157,11 @@ namespace RoR2.Skills
         {
             public SkillDef skillDef;
             public UnlockableDef unlockableDef;
-            public string unlockableName;
             public ViewablesCatalog.Node viewableNode;
         }
         public Variant[] variants = new Variant[0];
         public uint defaultVariantIndex;
         public SkillDef defaultSkillDef => variants.Length > defaultVariantIndex ? variants[defaultVariantIndex].skillDef : null;
-        public int catalogIndex;
     }
 
     public class SkillDef : ScriptableObject
@@ -183,8 +177,6 @@ namespace RoR2.Skills
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
         public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd;
         public bool isCombatSkill = true, canceledFromSprinting, cancelSprintingOnActivation = true, forceSprintDuringState, mustKeyPress;
-        public bool autoHandleLuminousShot, hideStockCount;
-        public int skillIndex;
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
         public virtual void OnUnassigned(GenericSkill skillSlot) { }
@@ -219,7 +211,6 @@ namespace RoR2.Skills
         public class InstanceData : BaseSkillInstanceData { public int step; public float timeSinceLastExecute; }
         public int stepCount = 2;
         public float stepGraceDuration = 0.1f;
-        public bool resetStepsOnIdle;
         public override BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => new InstanceData();
         protected override EntityState InstantiateNextState(GenericSkill skillSlot)
         {

@@ -46,14 +46,11 @@ namespace EntityStates
         public virtual void OnDeserialize(NetworkReader reader) { }
 
         public Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
-        public Transform GetModelBaseTransform() => modelLocator ? modelLocator.modelBaseTransform : null;
         public ChildLocator GetModelChildLocator() { var m = GetModelTransform(); return m ? m.GetComponent<ChildLocator>() : null; }
         public Animator GetModelAnimator() { var m = GetModelTransform(); return m ? m.GetComponent<Animator>() : null; }
         public AimAnimator GetAimAnimator() { var m = GetModelTransform(); return m ? m.GetComponent<AimAnimator>() : null; }
         public Transform FindModelChild(string name) { var c = GetModelChildLocator(); return c ? c.FindChild(name) : null; }
 
-        public void PlayAnimation(string layerName, string animationStateName) => GetModelAnimator()?.Play(animationStateName, 0, 0f);
-        public void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration) => GetModelAnimator()?.Play(animationStateName, 0, 0f);
         public void PlayCrossfade(string layerName, string animationStateName, float crossfadeDuration) => GetModelAnimator()?.Play(animationStateName, 0, 0f);
         public void PlayCrossfade(string layerName, string animationStateName, string playbackRateParam, float duration, float crossfadeDuration) => GetModelAnimator()?.Play(animationStateName, 0, 0f);
 
@@ -62,13 +59,13 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        public float damageStat, attackSpeedStat = 1f, critStat, moveSpeedStat;
+        public float damageStat, attackSpeedStat = 1f, moveSpeedStat;
         public bool isGrounded => characterMotor && characterMotor.isGrounded;
         public override void OnEnter()
         {
             base.OnEnter();
             var b = characterBody;
-            if (b) { damageStat = b.damage; attackSpeedStat = b.attackSpeed; critStat = b.crit; moveSpeedStat = b.moveSpeed; }
+            if (b) { damageStat = b.damage; attackSpeedStat = b.attackSpeed; moveSpeedStat = b.moveSpeed; }
         }
         public Ray GetAimRay()
         {

@@ -7,12 +7,11 @@ namespace RoR2.UI
     public class MPEventSystem : UnityEngine.EventSystems.EventSystem { }
 
     public class BuffDisplay : MonoBehaviour { public GameObject buffIconPrefab; }
-    public class SkillIcon : MonoBehaviour { public GenericSkill targetSkill; }
+    public class SkillIcon : MonoBehaviour { }
 
     public class HUD : MonoBehaviour
     {
-        public static readonly List<HUD> readOnlyInstanceList = new List<HUD>();
-        public GameObject mainContainer, mainUIPanel;
+        public GameObject mainContainer;
         public BuffDisplay buffDisplay;
         public SkillIcon[] skillIcons = new SkillIcon[0];
         public LocalUser localUserViewer;
@@ -23,7 +22,6 @@ namespace RoR2.UI
         void Awake() => On.RoR2.UI.HUD.Invoke_Awake(this, self => self.AwakeCore());
         void AwakeCore()
         {
-            readOnlyInstanceList.Add(this);
             if (!mainContainer)
             {
                 mainContainer = new GameObject("MainContainer", typeof(RectTransform));
@@ -37,13 +35,12 @@ namespace RoR2.UI
                 buffDisplay.buffIconPrefab = new GameObject("BuffIcon", typeof(RectTransform));
             }
         }
-        void OnDestroy() => readOnlyInstanceList.Remove(this);
     }
 
     public class PositionIndicator : MonoBehaviour
     {
         public Transform targetTransform;
-        public GameObject insideViewObject, outsideViewObject, alwaysVisibleObject;
+        public GameObject insideViewObject, outsideViewObject;
     }
 }
 

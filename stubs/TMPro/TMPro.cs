@@ -5,8 +5,8 @@ using UnityEngine.UI;
 namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, Left = 513, Center = 514, MidlineLeft = 4097, Midline = 4098 }
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
-    public class TMP_FontAsset : ScriptableObject { public Material material; }
+    public enum FontStyles { Normal = 0, Bold = 1 }
+    public class TMP_FontAsset : ScriptableObject { }
     public class TMP_Text : MaskableGraphic
     {
         public string text;

@@ -4,15 +4,12 @@ namespace UnityEngine
     public partial class Mesh : Object { }
     public partial class Material : Object
     {
-        public Material() { }
-        public Material(Material source) { name = source?.name; }
     }
-    public class MeshFilter : Component { public Mesh mesh, sharedMesh; }
+    public class MeshFilter : Component { public Mesh sharedMesh; }
     public partial class Renderer : Component
     {
         public bool enabled = true;
-        public Material material, sharedMaterial;
-        public Material[] materials = new Material[0], sharedMaterials = new Material[0];
+        public Material sharedMaterial;
     }
     public class MeshRenderer : Renderer { }
     public class Collider : Component
@@ -23,5 +20,5 @@ namespace UnityEngine
     }
     public class SphereCollider : Collider { public float radius = 0.5f; public Vector3 center; }
     public class BoxCollider : Collider { public Vector3 size = Vector3.one; public Vector3 center; }
-    public class CapsuleCollider : Collider { public float radius = 0.5f, height = 2f; public int direction = 1; public Vector3 center; }
+    public class CapsuleCollider : Collider { public float radius = 0.5f, height = 2f; public Vector3 center; }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.Networking
     public static class NetworkServer
     {
         public static bool active = true;
-        public static void Spawn(GameObject obj) { }
     }
 
     public struct NetworkInstanceId { public uint Value; }
@@ -17,20 +16,16 @@ namespace UnityEngine.Networking
         static uint next = 1;
         readonly uint id = next++;
         public NetworkInstanceId netId => new NetworkInstanceId { Value = id };
-        public bool localPlayerAuthority, serverOnly;
-        public bool hasAuthority => true;
     }
 
     public class NetworkWriter
     {
         internal readonly List<object> values = new List<object>();
         public void Write(int v) => values.Add(v);
-        public void Write(uint v) => values.Add(v);
         public void Write(float v) => values.Add(v);
         public void Write(bool v) => values.Add(v);
         public void Write(string v) => values.Add(v);
         public void Write(Vector3 v) => values.Add(v);
-        public void Write(Quaternion v) => values.Add(v);
         public void Write(GameObject v) => values.Add(v);
     }
 
@@ -40,12 +35,10 @@ namespace UnityEngine.Networking
         public NetworkReader(NetworkWriter w) { values = w.values; }
         T Next<T>() => (T)values[at++];
         public int ReadInt32() => Next<int>();
-        public uint ReadUInt32() => Next<uint>();
         public float ReadSingle() => Next<float>();
         public bool ReadBoolean() => Next<bool>();
         public string ReadString() => Next<string>();
         public Vector3 ReadVector3() => Next<Vector3>();
-        public Quaternion ReadQuaternion() => Next<Quaternion>();
         public GameObject ReadGameObject() => Next<GameObject>();
     }
 }
@@ -72,7 +65,6 @@ namespace UnityEngine.AddressableAssets
 
     public class AssetReference { public string AssetGUID; public AssetReference(string guid) { AssetGUID = guid; } }
     public class AssetReferenceT<T> : AssetReference where T : Object { public AssetReferenceT(string guid) : base(guid) { } }
-    public class AssetReferenceGameObject : AssetReferenceT<GameObject> { public AssetReferenceGameObject(string guid) : base(guid) { } }
 }
 
 namespace UnityEngine.EventSystems
@@ -80,7 +72,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         public GameObject currentSelectedGameObject;
-        public static EventSystem current;
     }
 }
 
@@ -90,7 +81,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform => transform as RectTransform ?? (RectTransform)gameObject.AddComponent<RectTransform>();
     }
     public class MaskableGraphic : Graphic { }
@@ -109,5 +99,5 @@ namespace UnityEngine.UI
         public float fillAmount = 1f, pixelsPerUnitMultiplier = 1f;
     }
     public class RectMask2D : Behaviour { }
-    public class LayoutElement : Behaviour { public bool ignoreLayout; public float preferredWidth, preferredHeight; }
+    public class LayoutElement : Behaviour { public bool ignoreLayout; }
 }

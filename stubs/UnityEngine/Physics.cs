@@ -26,7 +26,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public static Vector3 gravity = new Vector3(0, -30f, 0);
         /// <summary>The layer of the flat ground at y = 0 (the game's "world" layer).</summary>
         public const int groundLayer = 11;
 
@@ -109,14 +108,10 @@ namespace UnityEngine
             return found;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Cast(origin, 0f, direction, out _, maxDistance, layerMask, q);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Cast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, q);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q, GameObject ignore) =>
             Cast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, q, ignore);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Cast(ray.origin, 0f, ray.direction, out hitInfo, maxDistance, layerMask, q);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask, q);
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>

@@ -14,8 +14,6 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2, y + height / 2);
     }
 
     public struct Bounds
@@ -26,7 +24,6 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
         public void Encapsulate(Vector3 p) { var mn = Vector3.Min(min, p); var mx = Vector3.Max(max, p); center = (mn + mx) * 0.5f; extents = (mx - mn) * 0.5f; }
-        public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
         public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
     }
@@ -41,22 +38,10 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => Linear(t0, v0, t1, v1);
-        public float Evaluate(float t)
-        {
-            if (keys == null || keys.Length == 0) return 0f;
-            if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time) return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
-            return keys[keys.Length - 1].value;
-        }
     }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public partial class Material
@@ -68,14 +53,9 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; name = shader?.name; }
         public void SetColor(string n, Color c) => props[n] = c;
         public void SetFloat(string n, float f) => props[n] = f;
-        public void SetInt(string n, int i) => props[n] = i;
         public void SetVector(string n, Vector4 v) => props[n] = v;
-        public void SetTexture(string n, Texture t) => props[n] = t;
         public float GetFloat(string n) => props.TryGetValue(n, out var v) && v is float f ? f : 0f;
-        public Color GetColor(string n) => props.TryGetValue(n, out var v) && v is Color c ? c : Color.white;
-        public bool HasProperty(string n) => true;
         public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
     }
 
     public class Texture : Object { public int width, height; public TextureWrapMode wrapMode; public FilterMode filterMode; }
@@ -88,11 +68,9 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; pixels = new Color32[width * height]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void SetPixels(Color[] c) { for (int i = 0; i < Math.Min(c.Length, pixels.Length); i++) pixels[i] = c[i]; }
         public void SetPixels32(Color32[] c) { Array.Copy(c, pixels, Math.Min(c.Length, pixels.Length)); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
     public static class ImageConversion
     {
@@ -139,13 +117,10 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         public int positionCount, numCapVertices;
-        public float widthMultiplier = 1f, startWidth, endWidth;
+        public float widthMultiplier = 1f;
         public AnimationCurve widthCurve;
-        public Color startColor, endColor;
-        public bool useWorldSpace = true;
         Vector3[] points = new Vector3[0];
         public void SetPosition(int i, Vector3 p) { if (points.Length < positionCount) Array.Resize(ref points, positionCount); if (i < points.Length) points[i] = p; }
-        public void SetPositions(Vector3[] p) { points = p; positionCount = p.Length; }
     }
     public class TrailRenderer : Renderer
     {
@@ -159,32 +134,16 @@ namespace UnityEngine
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public class ParticleSystem : Component
     {
-        public bool isPlaying = true;
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Stop(bool withChildren) => isPlaying = false;
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => isPlaying = false;
-        public void Clear() { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { }
     }
-    public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f, range = 10f; }
-    public class Camera : Behaviour
-    {
-        public float fieldOfView = 60f;
-        public static Camera main => null;
-    }
+    public class Light : Behaviour { }
     public class Rigidbody : Component
     {
-        public Vector3 velocity, angularVelocity;
-        public float mass = 1f, drag, angularDrag;
-        public bool isKinematic, useGravity = true, detectCollisions = true;
-        public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) => velocity += mode == ForceMode.VelocityChange ? f : f / Mathf.Max(mass, 1e-3f);
+        public Vector3 velocity;
+        public float mass = 1f;
+        public bool isKinematic;
     }
-    public enum RigidbodyInterpolation { None, Interpolate }
-    public enum CollisionDetectionMode { Discrete, Continuous }
-    public enum ForceMode { Force, Impulse = 1, VelocityChange = 2 }
-    public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
+    public class MeshCollider : Collider { public Mesh sharedMesh; }
 
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     public class AnimatorControllerParameter { public string name; }
@@ -203,18 +162,12 @@ namespace UnityEngine
         float playedAt;
         public float speed = 1f;
         public AnimatorCullingMode cullingMode;
-        public bool applyRootMotion;
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
         public RuntimeAnimatorController runtimeAnimatorController;
         public static int StringToHash(string name) => name == null ? 0 : name.GetHashCode();
         public void SetFloat(string n, float v) => floats[n] = v;
         public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetBool(string n, bool v) => floats[n] = v ? 1 : 0;
-        public bool GetBool(string n) => GetFloat(n) != 0;
-        public void SetInteger(string n, int v) => floats[n] = v;
-        public void SetTrigger(string n) { }
         public int GetLayerIndex(string layerName) => 0;
-        public void SetLayerWeight(int layer, float w) { }
         public bool HasState(int layerIndex, int stateId) => true; // a placeholder controller has every state
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { current = stateName; playedAt = Time.time; }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer);
@@ -227,8 +180,7 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f), sizeDelta, anchoredPosition, offsetMin, offsetMax;
-        public Rect rect => new Rect(0, 0, sizeDelta.x, sizeDelta.y);
+        public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f), sizeDelta, anchoredPosition;
         public void GetWorldCorners(Vector3[] corners)
         {
             Vector3 p = position;
@@ -242,10 +194,6 @@ namespace UnityEngine
     {
         public static AssetBundle LoadFromFile(string path) => new AssetBundle { name = System.IO.Path.GetFileName(path) };
         public T LoadAsset<T>(string name) where T : Object => Placeholder<T>(name);
-        public Object LoadAsset(string name, Type type) => Placeholder(type, name);
-        public bool Contains(string name) => true;
-        public string[] GetAllAssetNames() => new string[0];
-        public void Unload(bool unloadAllLoadedObjects) { }
         static readonly Dictionary<(Type, string), Object> cache = new Dictionary<(Type, string), Object>();
         public static T Placeholder<T>(string name) where T : Object => (T)Placeholder(typeof(T), name);
         public static Object Placeholder(Type type, string name)
@@ -267,6 +215,5 @@ namespace UnityEngine
             o.name = name;
             return cache[(type, name)] = o;
         }
-        internal static void ClearCache() => cache.Clear();
     }
 }

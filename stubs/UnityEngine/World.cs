@@ -12,13 +12,11 @@ namespace UnityEngine
         internal const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
-        static readonly List<(float at, Action act)> later = new List<(float, Action)>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>The host's log: every line the engine, the game or the mod writes.</summary>
         public static readonly List<string> log = new List<string>();
-        public static event Action<string> onLog;
-        public static void Log(string line) { log.Add(line); onLog?.Invoke(line); }
+        public static void Log(string line) => log.Add(line);
 
         /// <summary>Models that answer every child name they are asked for with an empty child (missing art).</summary>
         internal static readonly HashSet<Transform> placeholderRoots = new HashSet<Transform>();
@@ -53,18 +51,16 @@ namespace UnityEngine
             foreach (var g in objects.ToArray())
                 if (!g.destroyed && g.transform.parent == null && !g.asset && !g.persistent) DestroyNow(g);
             Rethrow = rethrow;
-            destroyQueue.Clear(); later.Clear(); log.Clear(); Input.Clear();
+            destroyQueue.Clear(); log.Clear(); Input.Clear();
             Time.time = Time.fixedTime = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
         }
 
         public static void Reset()
         {
             foreach (var g in objects.ToArray()) g.destroyed = true;
-            objects.Clear(); destroyQueue.Clear(); later.Clear(); placeholderRoots.Clear(); log.Clear();
+            objects.Clear(); destroyQueue.Clear(); placeholderRoots.Clear(); log.Clear();
             Time.time = Time.fixedTime = Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
         }
-
-        internal static void Later(float delay, Action act) => later.Add((Time.time + delay, act));
 
         static MethodInfo Message(Type t, string name)
         {
@@ -258,21 +254,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>One fixed step of the world: Start, FixedUpdate, timers, Update, LateUpdate, destruction.</summary>
+        /// <summary>One fixed step of the world: Start, FixedUpdate, Update, LateUpdate, destruction.</summary>
         public static void Tick()
         {
             float dt = Time.fixedDeltaTime * Time.timeScale;
             Time.deltaTime = dt; Time.unscaledDeltaTime = Time.fixedDeltaTime;
             foreach (var b in Running()) if (!b.started && !b.destroyed) { b.started = true; Send(b, "Start"); }
             Pass("FixedUpdate");
-            BeforeUpdate?.Invoke();
             Time.time += dt; Time.fixedTime += dt; Time.unscaledTime += Time.fixedDeltaTime; Time.frameCount++;
-            foreach (var due in later.Where(l => l.at <= Time.time).ToList()) { later.Remove(due); due.act(); }
             Pass("Update");
             Pass("LateUpdate");
             foreach (var d in destroyQueue.Where(d => d.at <= Time.time).ToList()) { destroyQueue.Remove(d); DestroyNow(d.obj); }
         }
-        /// <summary>Game systems that run after the fixed update of every step (physics, projectiles, timers).</summary>
-        public static event Action BeforeUpdate;
     }
 }
