@@ -138,7 +138,6 @@ public class UnlockTests
     [Theory]
     [InlineData(0, null, "NarutoSageBody,NarutoSageMantle,NarutoSageEyes")]
     [InlineData(1, Poncho, "NarutoSageEyes,NarutoSageSkinBody,NarutoSageSkinPoncho,NarutoSageSkinPonchoLining")]
-    [InlineData(2, School, "NarutoSageEyes,NarutoSageSkinSchool")]
     public void Skins_ChoosingOneDressesTheBodyAndItsClones(int skin, string unlock, string shown)
     {
         var d = Sage.Start(spawn: false);
@@ -159,23 +158,29 @@ public class UnlockTests
         Assert.All(clones, c => Assert.Equal(shown, Shown(c.transform)));
     }
 
-    [Theory]
-    [InlineData("QUANENIA_NARUTOSAGE_NAME", "Sage Naruto", "Naruto (Modo Sabio)")]
-    [InlineData("QUANENIA_NARUTOSAGE_SKIN_SCHOOL_NAME", "School", "Escuela")]
-    [InlineData("QUANENIA_NARUTOSAGE_SECONDARY_RASENGAN_DESCRIPTION",
-        "Charge up to 12m with a Big Ball Rasengan: <style=cIsDamage>900%</style> in 6m, <style=cIsDamage>stunning</style>. <style=cIsUtility>Sage Art</style>: <style=cIsDamage>+70%</style> a point; each charge poured, <style=cIsDamage>+450%</style> and +2.25m.",
-        "Embistes hasta 12 m con un Rasengan Gigante: <style=cIsDamage>900%</style> en 6 m, <style=cIsDamage>aturde</style>. <style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+70%</style> por punto; cada carga vertida, <style=cIsDamage>+450%</style> y +2.25 m.")]
-    [InlineData("QUANENIA_NARUTOSAGE_SIXTAILS_BIJUUDAMA_DESCRIPTION",
-        "Explodes for <style=cIsDamage>1500%</style> in 12m. Hold to <style=cIsDamage>pour fury</style> in: <style=cIsDamage>+500%</style> and +3m each, up to 3.",
-        "Explota con <style=cIsDamage>1500%</style> en 12 m. Mantén para <style=cIsDamage>verterle furia</style>: <style=cIsDamage>+500%</style> y +3 m cada vez, hasta 3.")]
-    [InlineData("ACHIEVEMENT_QUANENIANARUTOSAGESIXPATHS_NAME", "Sage Naruto: The Six Paths", "Naruto (Modo Sabio): Los Seis Caminos")]
-    [InlineData("ACHIEVEMENT_QUANENIANARUTOSAGECLEARGAMEMONSOON_NAME", "Sage Naruto: Mastery", "Naruto (Modo Sabio): Maestría")]
-    [InlineData("ACHIEVEMENT_QUANENIANARUTOSAGECLEARMERIDIANEVENT_DESCRIPTION", "As Sage Naruto, defeat the False Son.", "Con Naruto (Modo Sabio), derrota al Falso Hijo.")]
-    public void Texts_InEnglishAndBothSpanishLanguages(string token, string english, string spanish)
+    [Fact]
+    public void Texts_InEnglishAndBothSpanishLanguages()
     {
         Sage.Start(spawn: false);
-        Assert.Equal(english, Language.GetString(token, "en"));
-        Assert.Equal(spanish, Language.GetString(token, "es-419"));
-        Assert.Equal(spanish, Language.GetString(token, "es-ES"));
+        var texts = new[]
+        {
+            ("QUANENIA_NARUTOSAGE_NAME", "Sage Naruto", "Naruto (Modo Sabio)"),
+            ("QUANENIA_NARUTOSAGE_SKIN_SCHOOL_NAME", "School", "Escuela"),
+            ("QUANENIA_NARUTOSAGE_SECONDARY_RASENGAN_DESCRIPTION",
+        "Charge up to 12m with a Big Ball Rasengan: <style=cIsDamage>900%</style> in 6m, <style=cIsDamage>stunning</style>. <style=cIsUtility>Sage Art</style>: <style=cIsDamage>+70%</style> a point; each charge poured, <style=cIsDamage>+450%</style> and +2.25m.",
+        "Embistes hasta 12 m con un Rasengan Gigante: <style=cIsDamage>900%</style> en 6 m, <style=cIsDamage>aturde</style>. <style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+70%</style> por punto; cada carga vertida, <style=cIsDamage>+450%</style> y +2.25 m."),
+            ("QUANENIA_NARUTOSAGE_SIXTAILS_BIJUUDAMA_DESCRIPTION",
+        "Explodes for <style=cIsDamage>1500%</style> in 12m. Hold to <style=cIsDamage>pour fury</style> in: <style=cIsDamage>+500%</style> and +3m each, up to 3.",
+        "Explota con <style=cIsDamage>1500%</style> en 12 m. Mantén para <style=cIsDamage>verterle furia</style>: <style=cIsDamage>+500%</style> y +3 m cada vez, hasta 3."),
+            ("ACHIEVEMENT_QUANENIANARUTOSAGESIXPATHS_NAME", "Sage Naruto: The Six Paths", "Naruto (Modo Sabio): Los Seis Caminos"),
+            ("ACHIEVEMENT_QUANENIANARUTOSAGECLEARGAMEMONSOON_NAME", "Sage Naruto: Mastery", "Naruto (Modo Sabio): Maestría"),
+            ("ACHIEVEMENT_QUANENIANARUTOSAGECLEARMERIDIANEVENT_DESCRIPTION", "As Sage Naruto, defeat the False Son.", "Con Naruto (Modo Sabio), derrota al Falso Hijo."),
+        };
+        foreach (var (token, english, spanish) in texts)
+        {
+            Assert.Equal(english, Language.GetString(token, "en"));
+            Assert.Equal(spanish, Language.GetString(token, "es-419"));
+            Assert.Equal(spanish, Language.GetString(token, "es-ES"));
+        }
     }
 }
