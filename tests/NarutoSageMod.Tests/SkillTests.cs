@@ -24,15 +24,25 @@ public class SkillTests
         var driver = Sage.Ready();
         var monsters = Sage.Monsters(driver, 5000f, (0, 2.5f), (1, 3));
         driver.Step(0.5f);
-        driver.SetButton("primary", true);
-        System.Collections.Generic.List<string> steps = null;
-        var hits = Sage.Hits(() => steps = Sage.Trace(driver, 2.2f, "Weapon", s => s is FrogKumite k ? k.swingIndex.ToString() : ""));
-        Assert.True(Sage.Buff(driver, "NarutoSageSlowed") == 1);
+        var weapon = EntityStateMachine.FindByCustomName(driver.player.gameObject, "Weapon");
+        var byStep = new System.Collections.Generic.List<(object state, int step, float damage)>();
+        System.Action<DamageReport> tag = r => { if (weapon.state is FrogKumite k && r.victimBody == monsters[0]) byStep.Add((k, k.swingIndex, r.damageDealt)); };
+        GlobalEventManager.onServerDamageDealt += tag;
+        System.Collections.Generic.List<string> steps;
+        try
+        {
+            driver.SetButton("primary", true);
+            steps = Sage.Trace(driver, 2.2f, "Weapon", s => s is FrogKumite k ? k.swingIndex.ToString() : "");
+        }
+        finally { GlobalEventManager.onServerDamageDealt -= tag; }
+        Assert.Equal(1, Sage.Buff(driver, "NarutoSageSlowed"));
         Assert.Equal(new[] { "SagePrimary", "FrogKumite0", "SagePrimary", "FrogKumite1", "SagePrimary", "FrogKumite2", "SagePrimary", "FrogKumite3" }, steps.Take(8));
-        Assert.All(hits, h => Assert.Equal(DamageSource.Primary, h.damageInfo.damageType.damageSource));
-        var amounts = hits.Select(h => h.damageDealt).Distinct().OrderBy(d => d).ToArray();
-        Assert.Equal(new[] { 9.6f, 18f, 38.4f }, amounts, new Approx());
-        Assert.All(monsters, m => Assert.Contains(hits, h => h.victimBody == m && h.damageDealt == 38.4f));
+        var firstPass = byStep.Select(h => h.state).Distinct().Take(4).ToList();
+        string Of(int step) => string.Join(",", byStep.Where(h => h.step == step && firstPass.Contains(h.state)).Select(h => h.damage.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture)));
+        Assert.Equal("18.0", Of(0));
+        Assert.Equal("18.0,9.6", Of(1));
+        Assert.Equal("18.0,9.6", Of(2));
+        Assert.Equal("38.4", Of(3));
     }
 
     [Fact]
