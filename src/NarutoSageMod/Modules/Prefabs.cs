@@ -68,7 +68,7 @@ namespace NarutoSageMod.Modules
                 Renderer renderer = child ? child.GetComponent<Renderer>() ?? child.gameObject.AddComponent<SkinnedMeshRenderer>() : null;
                 if (!renderer) Log.Error("no renderer " + info.childName + " on " + model.name);
                 if (renderer && info.material) renderer.sharedMaterial = info.material;
-                return new CharacterModel.RendererInfo { renderer = renderer, defaultMaterial = info.material, ignoreOverlays = info.ignoreOverlays };
+                return new CharacterModel.RendererInfo { renderer = renderer, defaultMaterial = info.material };
             }).ToArray();
             SetupHurtBoxes(bodyPrefab, model, childLocator);
             return characterModel;
@@ -183,9 +183,9 @@ namespace NarutoSageMod.Modules
         public Texture characterPortrait;
         public float sortPosition = 100f;
         public GameObject crosshair, podPrefab;
-        public float maxHealth = 100f, healthRegen = 1f, armor, shield;
+        public float maxHealth = 100f, healthRegen = 1f, armor;
         public int jumpCount = 1;
-        public float damage = 12f, attackSpeed = 1f, crit = 1f, moveSpeed = 7f, acceleration = 80f, jumpPower = 15f;
+        public float damage = 12f, attackSpeed = 1f, crit = 1f, moveSpeed = 7f, jumpPower = 15f;
         public float healthGrowth = 30f, regenGrowth = 0.2f, armorGrowth, damageGrowth = 2.4f;
     }
 
@@ -194,6 +194,5 @@ namespace NarutoSageMod.Modules
     {
         public string childName;
         public Material material;
-        public bool ignoreOverlays;
     }
 }
