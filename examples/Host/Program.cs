@@ -24,29 +24,38 @@ foreach (var arg in args)
 {
     var parts = arg.Split(':');
     string what = parts[0], value = parts.Length > 1 ? parts[1] : "";
-    switch (what)
+    try
     {
-        case "run": driver.StartRun(); break;
-        case "spawn": driver.SpawnPlayer(value == "" ? "NarutoSageBody" : value); break;
-        case "monster": driver.SpawnMonster((driver.player ? driver.player.footPosition : Vector3.zero) + V(value)); break;
-        case "partner": driver.SpawnPartner(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
-        case "rival": driver.SpawnRival(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
-        case "lobby": driver.ShowLobby(value == "" ? "NarutoSageBody" : value); break;
-        case "step": driver.Step(F(value == "" ? "1" : value)); break;
-        case "press": driver.SetButton(value, true); break;
-        case "release": driver.SetButton(value, false); break;
-        case "move": driver.Move(V(value)); break;
-        case "aim": driver.Aim(V(value)); break;
-        case "key": driver.Key(Enum.Parse<KeyCode>(value), parts.Length < 3 || parts[2] != "up"); break;
-        case "choose": driver.Choose(value, int.Parse(parts[2]), parts.Length > 3 ? parts[3] : "NarutoSageBody"); break;
-        case "skin": driver.ChooseSkin(parts.Length > 2 ? parts[2] : "NarutoSageBody", int.Parse(value)); break;
-        case "unlock": driver.Unlock(value); break;
-        case "give": driver.Give(value, parts.Length > 2 ? int.Parse(parts[2]) : 1); break;
-        case "cmd": driver.Command(arg.Substring(4)); break;
-        case "end": driver.EndRun(value); break;
-        default:
-            Console.WriteLine($"unknown step '{arg}'");
-            return 2;
+        switch (what)
+        {
+            case "run": driver.StartRun(); break;
+            case "spawn": driver.SpawnPlayer(value == "" ? "NarutoSageBody" : value); break;
+            case "monster": driver.SpawnMonster((driver.player ? driver.player.footPosition : Vector3.zero) + V(value)); break;
+            case "partner": driver.SpawnPartner(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
+            case "rival": driver.SpawnRival(parts[1], (driver.player ? driver.player.footPosition : Vector3.zero) + V(parts[2])); break;
+            case "lobby": driver.ShowLobby(value == "" ? "NarutoSageBody" : value); break;
+            case "step": driver.Step(F(value == "" ? "1" : value)); break;
+            case "press": driver.SetButton(value, true); break;
+            case "release": driver.SetButton(value, false); break;
+            case "move": driver.Move(V(value)); break;
+            case "aim": driver.Aim(V(value)); break;
+            case "key": driver.Key(Enum.Parse<KeyCode>(value), parts.Length < 3 || parts[2] != "up"); break;
+            case "choose": driver.Choose(value, int.Parse(parts[2]), parts.Length > 3 ? parts[3] : "NarutoSageBody"); break;
+            case "skin": driver.ChooseSkin(parts.Length > 2 ? parts[2] : "NarutoSageBody", int.Parse(value)); break;
+            case "unlock": driver.Unlock(value); break;
+            case "give": driver.Give(value, parts.Length > 2 ? int.Parse(parts[2]) : 1); break;
+            case "cmd": driver.Command(arg.Substring(4)); break;
+            case "end": driver.EndRun(value); break;
+            case "combo": driver.Combo(value); break;
+            default:
+                Console.WriteLine($"unknown step '{arg}'");
+                return 2;
+        }
+    }
+    catch (ArgumentException e)
+    {
+        Console.WriteLine($"{arg}: {e.Message}");
+        return 2;
     }
     Report(arg);
 }

@@ -210,6 +210,19 @@ namespace Host
             player.master.inventory.GiveItem(def, count);
         }
 
+        /// <summary>The bond framework plays a combo for the player: on his nearest enemy ahead, with his nearest bonded partner as the part's partner.</summary>
+        public KizunaMod.KizunaPart Combo(string name)
+        {
+            var combo = KizunaMod.KizunaCombos.Data(name) ?? throw new ArgumentException("no combo " + name);
+            var foe = KizunaMod.KizunaKit.Enemies(player, player.corePosition, float.MaxValue)
+                .Where(b => Vector3.Dot(b.corePosition - player.corePosition, aim) > 0f)
+                .OrderBy(b => (b.corePosition - player.corePosition).sqrMagnitude).FirstOrDefault() ?? throw new ArgumentException("no enemy ahead for combo " + name);
+            var partner = CharacterBody.readOnlyInstancesList.Where(b => KizunaMod.Kizuna.AreBonded(player, b))
+                .OrderBy(b => (b.corePosition - player.corePosition).sqrMagnitude).FirstOrDefault();
+            return KizunaMod.KizunaCombos.Play(name, combo, player, foe.corePosition, partner)
+                ?? throw new ArgumentException($"no part of {player.name} is registered for combo {name}");
+        }
+
         public void Command(string line) => RoR2.Console.SubmitCmd(user?.currentNetworkUser, line);
 
         /// <summary>Steps the world in fixed steps of Time.fixedDeltaTime for about this many seconds.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the KizunaMod bond framework (not its code): a small working replacement written from the mod's calls — registries, signals, partners, marks, reactions, kit, gifts and a combo runner.
+// Stand-in for the KizunaMod bond framework (not its code): a small working replacement written from the mod's calls — registries, signals, partners, marks, reactions, kit, gifts and a combo runner with each combo's data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +32,12 @@ namespace KizunaMod
         public static bool Check(string key, CharacterBody body) => body && checks.TryGetValue(key, out var c) && c(body);
         public static void Share(string key, GameObject prefab) => shared[key] = prefab;
         public static GameObject Shared(string key) => shared.TryGetValue(key, out var g) ? g : null;
-        public static void Publish(GameObject owner, string key, Transform place) { places.RemoveAll(p => !p.place); places.Add((owner, key, place)); }
+        public static void Publish(GameObject owner, string key, Transform place)
+        {
+            places.RemoveAll(p => !p.place);
+            places.Add((owner, key, place));
+            World.Log($"[Kizuna] {owner.name} publishes {key} at {place.position}");
+        }
         public static IEnumerable<Vector3> Places(string key, CharacterBody owner) =>
             places.Where(p => p.place && p.key == key && owner && p.owner == owner.gameObject).Select(p => p.place.position).ToList();
 
@@ -97,8 +102,8 @@ namespace KizunaMod
         public float radius = 8f;
         public readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public float this[string key] { get => values.TryGetValue(key, out var v) ? v : 0f; set => values[key] = value; }
-        /// <summary>The time the part ends: its "end" value, or half a second after its latest value.</summary>
-        public float end => values.TryGetValue("end", out var e) ? e : values.Values.DefaultIfEmpty(0f).Max() + 0.5f;
+        /// <summary>The time the part ends: its "end" value.</summary>
+        public float end => this["end"];
     }
 
     public abstract class KizunaPart : BaseState
@@ -176,6 +181,27 @@ namespace KizunaMod
 
     public static class KizunaCombos
     {
+        /// <summary>The framework's data of each combo: its beats in seconds from the start, its sizes and damage, and its end.</summary>
+        static readonly Dictionary<string, string> data = new Dictionary<string, string>
+        {
+            ["EntonRasenShuriken"] = "sageSide=1.5 standDistance=3 sphereShare=.6 ticks=4 ignite=.9 throw=1.3 release=1.6 burst=2 explode=3 damage=6 end=3.5",
+            ["RasenTarengan"] = "standSide=1.5 standDistance=3 apexHeight=6 sage=.2 form=.6 leap=1.4 apex=2 dive=2.4 impact=2.7 damage=8 end=3.2",
+            ["Goemon"] = "standSide=1.5 standDistance=4 ticks=4 toads=.2 seals=.6 oil=1.2 breath=1.6 wave=1.8 flood=2.4 burst=3.4 waveWidth=6 tickDamage=1 damage=6 end=3.9",
+            ["HiraishinRasenShuriken"] = "sageSide=1.5 standDistance=3 sphereShare=.6 stopCount=4 ticks=4 throw=1 release=1.3 catch=1.6 hops=1.8 hopInterval=.25 smallRadius=4 smallDamage=2 final=2.9 burst=3.3 explode=4.3 damage=6 end=4.8",
+            ["KuramaKumite"] = "sageSide=1.5 sageStand=3 gather=.2 arms=.7 blow1=1.1 blow2=1.5 blow3=1.9 landDelay=.3 hammer=2.4 slam=2.8 blowRadius=3 blowDamage=2 damage=6 end=3.3",
+            ["SwapShuriken"] = "standDistance=3 sphereShare=.6 ticks=4 skyHeight=6 sphereHeight=3 form=.2 throw=1.3 release=1.6 swap=2 explode=3 tickDamage=1 damage=6 end=3.5",
+            ["IceSong"] = "sageSide=1.5 standDistance=3 toadsAhead=2 toadsApart=1.5 toads=.2 croak=.8 song=1.4 implode=2.4 songTicks=4 burst=2.8 croakRadius=6 croakDamage=2 mirrorRadius=4 songDamage=1 damage=6 end=3.3",
+            ["MistKumite"] = "sageSide=1.5 standDistance=3 sense=.2 mark=.6 vanish=1 drop=2.4 last=2.8 strikeReach=3 strikeDamage=2 sageLast=2.5 damage=6 end=3.3",
+        };
+        /// <summary>A new copy of the combo's data, or null for a combo the framework doesn't have.</summary>
+        public static KizunaCombo Data(string comboName)
+        {
+            if (!data.TryGetValue(comboName, out var line)) return null;
+            var combo = new KizunaCombo { name = comboName };
+            foreach (var pair in line.Split(' ')) combo[pair.Split('=')[0]] = float.Parse(pair.Split('=')[1], System.Globalization.CultureInfo.InvariantCulture);
+            return combo;
+        }
+
         /// <summary>The combo runner: plays the part registered for this body in this combo, with its data, target and facing.</summary>
         public static KizunaPart Play(string comboName, KizunaCombo combo, CharacterBody body, Vector3 target, CharacterBody partner = null)
         {
@@ -199,7 +225,8 @@ namespace KizunaMod
         public static int HakuMirrorCount(KizunaCombo c) => 6;
         public static Vector3 HakuMirror(KizunaCombo c, Vector3 target, Vector3 forward, int i) => Ring(target, forward, c["mirrorRadius"], i * 60f) + Vector3.up;
         public static int MistStrikeCount(KizunaCombo c) => 6;
-        public static float MistStrikeTime(KizunaCombo c, int k) => c["drop"] + k * 0.2f;
+        /// <summary>The strikes fall evenly, strictly between "vanish" and "drop".</summary>
+        public static float MistStrikeTime(KizunaCombo c, int k) => c["vanish"] + (k + 1) * (c["drop"] - c["vanish"]) / (MistStrikeCount(c) + 1);
         public static Vector3 MistStrikeSpot(KizunaCombo c, Vector3 target, Vector3 forward, int k) => Ring(target, forward, c["strikeReach"], k * 60f);
     }
 

@@ -208,41 +208,31 @@ public class BondTests
         Assert.True(second);
     }
 
-    static KizunaCombo Combo(string values)
-    {
-        var c = new KizunaCombo();
-        foreach (var pair in values.Split(' '))
-            c[pair.Split('=')[0]] = float.Parse(pair.Split('=')[1], CultureInfo.InvariantCulture);
-        return c;
-    }
-
     [Theory]
-    [InlineData("EntonRasenShuriken", "sageSide=1 standDistance=1.5 sphereShare=.75 ticks=3 ignite=.31 throw=.51 release=.71 burst=1.01 explode=1.81 damage=2",
-        "1.22 9.6 Special|1.42 9.6 Special|1.62 9.6 Special|1.82 24.0 Special", 1)]
-    [InlineData("RasenTarengan", "standSide=1 standDistance=1.5 apexHeight=3 sage=.11 form=.31 leap=.81 apex=1.21 dive=1.61 impact=1.91 damage=2",
-        "1.92 24.0 Secondary", 1)]
-    [InlineData("Goemon", "standSide=1 standDistance=1.5 ticks=2 toads=.11 seals=.31 oil=.61 breath=.91 wave=1.01 flood=1.41 burst=2.21 waveWidth=3 tickDamage=.5 damage=2",
-        "1.54 6.0 Secondary|1.94 6.0 Secondary|2.22 24.0 Secondary", 1)]
-    [InlineData("HiraishinRasenShuriken", "sageSide=1 standDistance=1.5 sphereShare=.75 stopCount=3 ticks=2 throw=.31 release=.51 catch=.71 hops=.91 hopInterval=.2 smallRadius=5 smallDamage=.5 final=1.61 burst=1.81 explode=2.41 damage=2 end=2.91",
-        "0.92 6.0 Special|1.12 6.0 Special|1.32 6.0 Special|2.02 9.6 Special|2.22 9.6 Special|2.42 24.0 Special", 1)]
-    [InlineData("KuramaKumite", "sageSide=1 sageStand=1.5 gather=.11 arms=.41 blow1=.71 blow2=1.01 blow3=1.31 landDelay=.2 hammer=1.71 slam=2.01 blowRadius=3 blowDamage=.5 damage=2",
-        "0.92 6.0 Primary|1.22 6.0 Primary|1.52 6.0 Primary|2.02 24.0 Primary", 0)]
-    [InlineData("SwapShuriken", "standDistance=1.5 sphereShare=.75 ticks=3 skyHeight=2 sphereHeight=1.5 form=.11 throw=1.11 release=1.31 swap=1.61 explode=2.41 tickDamage=.5 damage=2",
-        "1.82 6.0 Special|2.02 6.0 Special|2.22 6.0 Special|2.42 24.0 Special", 1)]
-    [InlineData("IceSong", "sageSide=1 standDistance=1.5 toadsAhead=1 toadsApart=1 toads=.11 croak=.61 song=1.01 implode=1.61 songTicks=2 burst=2.05 croakRadius=3 croakDamage=1 mirrorRadius=2 songDamage=.5 damage=2",
-        "0.62 12.0 Utility|1.28 6.0 Utility|1.80 6.0 Utility|2.06 24.0 Utility", 1)]
-    [InlineData("MistKumite", "sageSide=1 standDistance=1.5 sense=.11 mark=.41 vanish=.61 drop=1.01 last=2.21 strikeReach=2 strikeDamage=.5 sageLast=1.5 damage=2",
-        "1.02 6.0 Primary|1.42 6.0 Primary|1.82 6.0 Primary|2.22 24.0 Primary", 0)]
-    public void BondPart_TheRunnerPlaysItsBeatsInOrder_AndItsBlastsLandOnTheTarget(string name, string values, string hits, int arts)
+    [InlineData("EntonRasenShuriken",
+        "2.22 9.6 Special|2.42 9.6 Special|2.62 9.6 Special|2.82 9.6 Special|3.02 72.0 Special", 1)]
+    [InlineData("RasenTarengan", "2.72 96.0 Secondary", 1)]
+    [InlineData("Goemon",
+        "2.48 12.0 Secondary|2.74 12.0 Secondary|2.98 12.0 Secondary|3.24 12.0 Secondary|3.42 72.0 Secondary", 1)]
+    [InlineData("HiraishinRasenShuriken",
+        "1.82 24.0 Special|2.06 24.0 Special|2.32 24.0 Special|2.56 24.0 Special|3.52 9.6 Special|3.72 9.6 Special|3.92 9.6 Special|4.12 9.6 Special|4.32 72.0 Special", 2)]
+    [InlineData("KuramaKumite",
+        "1.42 24.0 Primary|1.82 24.0 Primary|2.22 24.0 Primary|2.82 72.0 Primary", 0)]
+    [InlineData("SwapShuriken",
+        "2.22 12.0 Special|2.42 12.0 Special|2.62 12.0 Special|2.82 12.0 Special|3.02 72.0 Special", 1)]
+    [InlineData("IceSong",
+        "0.82 24.0 Utility|1.58 12.0 Utility|1.94 12.0 Utility|2.28 12.0 Utility|2.64 12.0 Utility|2.82 72.0 Utility", 2)]
+    [InlineData("MistKumite",
+        "1.22 24.0 Primary|1.62 24.0 Primary|2.02 24.0 Primary|2.82 72.0 Primary", 0)]
+    public void BondPart_TheFrameworkPlaysItsBeatsInOrder_AndItsBlastsLandOnTheTarget(string name, string hits, int arts)
     {
         var d = Start();
-        var m = Foe(d, new Vector3(0, 0, 10));
+        Foe(d, new Vector3(0, 0, 10));
         d.Step(0.1f);
-        var combo = Combo(values);
         int seen = d.Log.Count;
         var got = new List<string>();
-        Assert.NotNull(KizunaCombos.Play(name, combo, d.player, m.corePosition));
-        for (int i = 1; i <= Mathf.RoundToInt((combo.end + 0.1f) / 0.02f); i++)
+        var part = d.Combo(name);
+        for (int i = 1; i <= Mathf.RoundToInt((part.combo.end + 0.1f) / 0.02f); i++)
         {
             d.Step(0.02f);
             for (; seen < d.Log.Count; seen++)
