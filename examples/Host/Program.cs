@@ -7,7 +7,7 @@ using UnityEngine;
 
 var driver = Driver.Load(typeof(NarutoSageMod.NarutoSagePlugin));
 int seen = 0;
-string buffs = "";
+string buffs = "", hud = "";
 void Report(string step)
 {
     Console.WriteLine($"== {step}");
@@ -15,6 +15,10 @@ void Report(string step)
     string now = string.Join(", ", driver.Buffs().Select(b => $"{b.Key} x{b.Value}"));
     if (now != buffs) Console.WriteLine("  buffs: " + (now == "" ? "none" : now));
     buffs = now;
+    var strip = UnityEngine.Object.FindObjectsOfType<RectTransform>().FirstOrDefault(t => t.name == "SageEnergyHud");
+    string place = strip ? $"the energy strip in {strip.parent.name} at {strip.localPosition}" : "";
+    if (place != hud) Console.WriteLine("  hud: " + place);
+    hud = place;
     if (driver.player) Console.WriteLine($"  player: health {driver.player.healthComponent.health:0}/{driver.player.healthComponent.fullHealth:0} at {driver.player.transform.position}");
 }
 float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -34,6 +34,21 @@ namespace RoR2.UI
                 buffDisplay = b.AddComponent<BuffDisplay>();
                 buffDisplay.buffIconPrefab = new GameObject("BuffIcon", typeof(RectTransform));
             }
+            if (skillIcons.Length == 0)
+            {
+                // The game's four skill icons, 64 wide, side by side in one holder.
+                var holder = new GameObject("SkillIconContainer", typeof(RectTransform));
+                holder.transform.SetParent(mainContainer.transform, false);
+                skillIcons = new SkillIcon[4];
+                for (int i = 0; i < 4; i++)
+                {
+                    var icon = new GameObject("SkillIcon" + i, typeof(RectTransform));
+                    icon.transform.SetParent(holder.transform, false);
+                    ((RectTransform)icon.transform).sizeDelta = new Vector2(64f, 64f);
+                    icon.transform.localPosition = new Vector3(-140f + i * 72f, 0f, 0f);
+                    skillIcons[i] = icon.AddComponent<SkillIcon>();
+                }
+            }
         }
     }
 

@@ -152,7 +152,8 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             var root = CopyTree(source, map);
             root.name = source.name + "(Clone)";
-            if (placeholderRoots.Contains(source.transform)) placeholderRoots.Add(root.transform);
+            foreach (var pair in map.ToList())
+                if (pair.Key is Transform t && placeholderRoots.Contains(t)) placeholderRoots.Add((Transform)pair.Value);
             foreach (var pair in map.ToList())
                 if (pair.Key is Component src && !(src is Transform))
                     CopyFields(src, (Component)pair.Value, map, typeof(Component));
@@ -177,6 +178,7 @@ namespace UnityEngine
                 if (c is Transform || c.destroyed) continue;
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.go = g;
+                if (c is Behaviour b) ((Behaviour)copy)._enabled = b._enabled;
                 g.components.Add(copy);
                 map[c] = copy;
             }
@@ -249,6 +251,8 @@ namespace UnityEngine
         {
             foreach (var b in Running())
             {
+                // One added during this tick hears Start before its first FixedUpdate or Update.
+                if (!b.started && !b.destroyed) { b.started = true; Send(b, "Start"); }
                 if (b.destroyed || !b.isActiveAndEnabled) continue;
                 Send(b, message);
             }

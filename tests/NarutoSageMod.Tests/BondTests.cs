@@ -235,6 +235,8 @@ public class BondTests
         for (int i = 1; i <= Mathf.RoundToInt((part.combo.end + 0.1f) / 0.02f); i++)
         {
             d.Step(0.02f);
+            // The Rasen-Shuriken parts form the orb in his hand and publish its place for partners.
+            if (i == 50) Assert.Equal(name.EndsWith("RasenShuriken") ? 1 : 0, Kizuna.Places("RasenShuriken", d.player).Count());
             for (; seen < d.Log.Count; seen++)
                 if (d.Log[seen].StartsWith("[Damage] NarutoSageBody -> LemurianBody: "))
                     got.Add((i * 0.02f).ToString("F2", CultureInfo.InvariantCulture) + " " + d.Log[seen].Substring(41).Replace("(", "").Replace(")", ""));

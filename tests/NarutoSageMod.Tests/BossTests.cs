@@ -68,11 +68,14 @@ public class BossTests
     {
         var d = Sage.Ready();
         var boss = Spawn(d);
+        bool ToadsOn() { d.Command("sgboss_toad 0"); return d.Log.Last(l => l.StartsWith("[NarutoSage] toad box 1")).EndsWith("on True"); }
+        Assert.False(ToadsOn());
         d.Command("sgboss_charges 3");
         d.Command("sgboss_pattern Song");
         d.Step(4f);
         Assert.Equal("BossFrogSong", Sage.StateOf(boss));
         d.Step(0.7f);
+        Assert.True(ToadsOn());
         d.Command("sgboss_toad");
         d.Command("sgboss_toad");
         Assert.Contains("[NarutoSage] the song: 0.20 left, cut False", d.Log);

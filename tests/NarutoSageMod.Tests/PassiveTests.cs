@@ -117,6 +117,11 @@ public class PassiveTests
         driver.Step(4.1f);
         var fills = Enumerable.Range(0, 4).Select(i => hud.GetComponentsInChildren<UnityEngine.UI.Image>(true).First(img => img.name == "Fill" + i)).ToArray();
         Assert.Equal(new[] { 1f, 1f, 0.5f, 0f }, fills.Select(f => f.fillAmount));
+        // Over the skill icons: centred on the top edges of the first and third, 14 above, scaled 2.2.
+        var strip = fills[0].transform.parent;
+        Assert.Same(hud.skillIcons[1].transform.parent, strip.parent);
+        Assert.Equal(new Vector3(-36f, 78f, 0f), strip.localPosition);
+        Assert.Equal(2.2f, strip.localScale.x, 3);
         Senjutsu.Add(driver.player, 3f);
         driver.Step(0.1f);
         var label = hud.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.name == "SageSenjutsuLabel");

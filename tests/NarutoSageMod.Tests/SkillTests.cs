@@ -204,12 +204,22 @@ public class SageArtTests
         Sage.Monsters(driver, 5000f, (0, 8), (2, 9));
         driver.Step(1.5f);
         driver.SetButton("special", true);
-        var weapon = Sage.Trace(driver, 2.2f, "Weapon");
+        var weapon = Sage.Trace(driver, 1f, "Weapon");
         Assert.Equal(nameof(SageMain), Sage.StateOf(driver.player));
-        driver.SetButton("special", false);
-        var hits = Sage.Hits(() => driver.Step(3f));
+        int Blasts() => driver.Log.Count(l => l.StartsWith("[Effect] SageRasenganBlast"));
+        var hits = Sage.Hits(() =>
+        {
+            // The fourth pour releases; the first twin lands about 0.55 s later, the second 0.12 s after it.
+            while (Sage.StateOf(driver.player, "Weapon") != nameof(OdamaRasenganRelease)) driver.Step(0.02f);
+            driver.SetButton("special", false);
+            driver.Step(0.5f);
+            Assert.Equal(0, Blasts());
+            driver.Step(0.1f);
+            Assert.Equal(1, Blasts());
+            driver.Step(3f);
+        });
         Assert.Contains(nameof(OdamaRasenganCharge), weapon);
-        Assert.Equal(2, driver.Log.Count(l => l.StartsWith("[Effect] SageRasenganBlast")));
+        Assert.Equal(2, Blasts());
         Assert.NotEmpty(hits);
         Assert.All(hits, h => Assert.Equal((8f + 2.5f * 4) * 12f, h.damageDealt, 2));
         Assert.All(hits, h => Assert.Equal(DamageSource.Special, h.damageInfo.damageType.damageSource));
