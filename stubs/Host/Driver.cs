@@ -71,6 +71,7 @@ namespace Host
             var def = ScriptableObject.CreateInstance<GameEndingDef>();
             def.cachedName = ending; def.isWin = ending == "MainEnding";
             Run.instance.EndGame(def);
+            World.Log($"[Host] run ended ({ending})");
         }
 
         /// <summary>The player's master spawns its body from the catalog, with the user's loadout.</summary>
@@ -93,13 +94,27 @@ namespace Host
             return player;
         }
 
-        /// <summary>A monster of the game's, with its AI, on the monster team.</summary>
-        public CharacterBody SpawnMonster(Vector3 position, string name = "LemurianBody", float health = 480f)
+        /// <summary>A body of the catalog on the monster team, with the AI master the game finds for it; a test may give it other health.</summary>
+        public CharacterBody SpawnMonster(Vector3 position, string name = "LemurianBody", float health = 0f)
         {
-            var prefab = BodyCatalog.FindBodyPrefab(name) ?? GameAssets.Body(name, TeamIndex.Monster);
-            var body = prefab.GetComponent<CharacterBody>();
-            body.baseMaxHealth = health; body.levelMaxHealth = 0; body.baseArmor = 0;
-            return SpawnWithMaster(prefab, GameAssets.Master(name.Replace("Body", "Master"), prefab), position, TeamIndex.Monster);
+            var prefab = BodyCatalog.FindBodyPrefab(name) ?? throw new ArgumentException("no body " + name);
+            var master = MasterCatalog.FindAiMaster(prefab) ?? throw new ArgumentException("no AI master for " + name);
+            var body = SpawnWithMaster(prefab, master, position, TeamIndex.Monster);
+            if (health <= 0f) return body;
+            body.baseMaxHealth = health; body.levelMaxHealth = 0;
+            body.RecalculateStats();
+            body.healthComponent.health = body.maxHealth;
+            return body;
+        }
+
+        /// <summary>A wall of the world, 1 m thick, across the way ahead: its near face stands on the ground at this place.</summary>
+        public GameObject Wall(Vector3 at, float width, float height)
+        {
+            var wall = new GameObject("Wall") { layer = LayerIndex.world.intVal };
+            wall.AddComponent<BoxCollider>().size = new Vector3(width, height, 1f);
+            wall.transform.position = at + new Vector3(0, height / 2f, 0.5f);
+            World.Log($"[Host] wall {width} wide, {height} high at {at}");
+            return wall;
         }
 
         /// <summary>A body from the catalog (a partner, a rival) with the given master prefab, as the game or the framework spawns it.</summary>
@@ -145,12 +160,25 @@ namespace Host
         public GameObject ShowLobby(string bodyName)
         {
             if (user == null) StartRun();
-            var survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.bodyPrefab && s.bodyPrefab.name == bodyName);
+            var survivor = SurvivorCatalog.allSurvivorDefs.FirstOrDefault(s => s.bodyPrefab && s.bodyPrefab.name == bodyName) ?? throw new ArgumentException("no survivor " + bodyName);
             var slot = new GameObject("SurvivorMannequinSlot").AddComponent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
             slot.networkUser = user.currentNetworkUser;
             var display = UnityEngine.Object.Instantiate(survivor.displayPrefab, slot.transform);
             World.Log($"[Host] lobby shows {display.name}");
+            string Locked(UnlockableDef unlock) => unlock && !user.userProfile.HasUnlockable(unlock) ? " (locked)" : "";
+            World.Log($"[Lobby] {Language.GetString(survivor.displayNameToken)}: {Language.GetString(survivor.descriptionToken).Replace("\n", " ")}");
+            foreach (var skill in survivor.bodyPrefab.GetComponents<GenericSkill>())
+                World.Log($"[Lobby] {skill.skillName}: " + string.Join(", ", skill.skillFamily.variants.Select(v => Language.GetString(v.skillDef.skillNameToken) + Locked(v.unlockableDef))));
+            var skins = survivor.bodyPrefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
+            World.Log("[Lobby] skins: " + string.Join(", ", skins.skins.Select(s => Language.GetString(s.nameToken) + Locked(s.unlockableDef))));
             return display;
+        }
+
+        /// <summary>The game's language, by its code.</summary>
+        public void SetLanguage(string code)
+        {
+            if (!Language.strings.ContainsKey(code)) throw new ArgumentException("no language " + code);
+            Language.currentLanguageName = code;
         }
 
         // ---- inputs --------------------------------------------------------------------------------------------
@@ -176,7 +204,7 @@ namespace Host
         {
             var prefab = BodyCatalog.FindBodyPrefab(bodyName);
             var skill = prefab ? prefab.GetComponents<GenericSkill>().FirstOrDefault(s => s.skillName == slot) : null;
-            if (!skill || variant < 0 || variant >= skill.skillFamily.variants.Length) return false;
+            if (!skill || variant < 0 || variant >= skill.skillFamily.variants.Length) throw new ArgumentException($"no {slot} variant {variant} for {bodyName}");
             var unlock = skill.skillFamily.variants[variant].unlockableDef;
             if (unlock && (user == null || !user.userProfile.HasUnlockable(unlock))) { World.Log($"[Host] {slot} variant {variant} is locked ({unlock.cachedName})"); return false; }
             loadout[bodyName + "/" + slot] = variant;
@@ -187,7 +215,7 @@ namespace Host
         {
             var prefab = BodyCatalog.FindBodyPrefab(bodyName);
             var skins = prefab ? prefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>() : null;
-            if (!skins || skin < 0 || skin >= skins.skins.Length) return false;
+            if (!skins || skin < 0 || skin >= skins.skins.Length) throw new ArgumentException($"no skin {skin} for {bodyName}");
             var unlock = skins.skins[skin].unlockableDef;
             if (unlock && (user == null || !user.userProfile.HasUnlockable(unlock))) { World.Log($"[Host] skin {skin} is locked ({unlock.cachedName})"); return false; }
             skinChoice[bodyName] = skin;
@@ -201,7 +229,7 @@ namespace Host
         public void Unlock(string unlockableName)
         {
             if (user == null) StartRun();
-            user.userProfile.GrantUnlockable(UnlockableCatalog.GetUnlockableDef(unlockableName));
+            user.userProfile.GrantUnlockable(UnlockableCatalog.GetUnlockableDef(unlockableName) ?? throw new ArgumentException("no unlockable " + unlockableName));
         }
 
         public void Give(string itemName, int count)
@@ -235,6 +263,16 @@ namespace Host
                 World.Tick();
                 AchievementManager.Update();
             }
+        }
+
+        /// <summary>The parts of the player's model that its skins switch, and that it wears now.</summary>
+        public List<string> Meshes()
+        {
+            var model = player ? player.modelLocator.modelTransform : null;
+            var skins = model ? model.GetComponent<ModelSkinController>() : null;
+            if (!skins) return new List<string>();
+            var worn = model.GetComponentsInChildren<Transform>(true).Where(t => t.gameObject.activeSelf).Select(t => t.gameObject.name).ToList();
+            return skins.skins.SelectMany(s => s.gameObjectActivations).Select(a => a.gameObject.name).Distinct().Where(worn.Contains).ToList();
         }
 
         /// <summary>The player's buffs with their counts.</summary>

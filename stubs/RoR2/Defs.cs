@@ -222,6 +222,9 @@ namespace RoR2
         static readonly List<GameObject> masters = new List<GameObject>();
         public static void Register(IEnumerable<GameObject> add) { foreach (var m in add) if (m && !masters.Contains(m)) masters.Add(m); }
         public static GameObject FindMasterPrefab(string name) => masters.FirstOrDefault(m => m.name == name);
+        /// <summary>The AI master that spawns this body, as the game finds it.</summary>
+        public static GameObject FindAiMaster(GameObject bodyPrefab) =>
+            masters.FirstOrDefault(m => m.GetComponent<CharacterMaster>().bodyPrefab == bodyPrefab && m.GetComponent<CharacterAI.BaseAI>());
     }
 
     public static class SurvivorCatalog
@@ -233,7 +236,10 @@ namespace RoR2
 
     public class Language
     {
-        static readonly Dictionary<string, Dictionary<string, string>> strings = new Dictionary<string, Dictionary<string, string>>();
+        internal static readonly Dictionary<string, Dictionary<string, string>> strings = new Dictionary<string, Dictionary<string, string>>
+        {
+            ["en"] = new Dictionary<string, string> { ["DEFAULT_SKIN"] = "Default" },
+        };
         public static string currentLanguageName = "en";
         public static void SetString(string language, string token, string text)
         {

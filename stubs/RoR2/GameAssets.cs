@@ -1,4 +1,4 @@
-// Stand-in for the game's assets that the mod copies and edits (not the game's code): the survivor body it clones, the monster master, the projectile, and their address keys.
+// Stand-in for the game's assets that the mod copies and edits (not the game's code): the survivor body it clones, the monster master, the projectile, their address keys, and the game's monsters the host spawns.
 using System;
 using System.Collections.Generic;
 using EntityStates;
@@ -97,6 +97,21 @@ namespace RoR2
             var hurtState = g.AddComponent<SetStateOnHurt>();
             hurtState.targetStateMachine = bodyMachine; hurtState.idleStateMachine = new[] { weapon };
             return g;
+        }
+
+        /// <summary>The game's monsters that the host spawns, for its catalogs: 480 health and no armor; the False Son dies in his sky jump.</summary>
+        public static List<GameObject> Monsters()
+        {
+            var bodies = new List<GameObject>();
+            foreach (var name in new[] { "LemurianBody", "BeetleBody", "FalseSonBossBody" })
+            {
+                var g = Body(name, TeamIndex.Monster);
+                var body = g.GetComponent<CharacterBody>();
+                body.baseMaxHealth = 480f; body.levelMaxHealth = 0f; body.baseArmor = 0f;
+                bodies.Add(g);
+            }
+            bodies[2].GetComponent<CharacterDeathBehavior>().deathState = new SerializableEntityStateType(typeof(EntityStates.FalseSonBoss.SkyJumpDeathState));
+            return bodies;
         }
 
         /// <summary>A monster master: its inventory and its AI.</summary>

@@ -228,8 +228,9 @@ namespace RoR2.ContentManagement
             }
             foreach (var p in providers) Run(p.FinalizeAsync(new FinalizeAsyncArgs()));
             BuffCatalog.Register(RoR2Content.Buffs.All.Concat(new[] { DLC2Content.Buffs.DisableAllSkills }).Concat(packs.SelectMany(p => p.buffDefs.All)));
-            BodyCatalog.Register(packs.SelectMany(p => p.bodyPrefabs.All));
-            MasterCatalog.Register(packs.SelectMany(p => p.masterPrefabs.All));
+            var monsters = GameAssets.Monsters();
+            BodyCatalog.Register(monsters.Concat(packs.SelectMany(p => p.bodyPrefabs.All)));
+            MasterCatalog.Register(monsters.Select(b => GameAssets.Master(b.name.Replace("Body", "Master"), b)).Concat(packs.SelectMany(p => p.masterPrefabs.All)));
             SurvivorCatalog.Register(packs.SelectMany(p => p.survivorDefs.All));
             UnlockableCatalog.Register(packs.SelectMany(p => p.unlockableDefs.All));
             ItemCatalog.Register(packs.SelectMany(p => p.itemDefs.All));

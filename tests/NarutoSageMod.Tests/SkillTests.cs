@@ -76,6 +76,17 @@ public class SkillTests
 public class SageArtTests
 {
     [Fact]
+    public void MonsterMaster_TheAiPlaysTheSage_TheRasenShurikenFromAfar_ThenTheBigBall_ThenTheKumite()
+    {
+        var driver = Sage.Ready();
+        driver.player.baseMaxHealth = 1e5f;
+        driver.player.RecalculateStats();
+        var ai = driver.SpawnMonster(driver.player.footPosition + new Vector3(0, 0, 30), "NarutoSageBody");
+        var sources = Sage.Hits(() => driver.Step(10f)).Where(h => h.attackerBody == ai).Select(h => h.damageInfo.damageType.damageSource).Distinct();
+        Assert.Equal(new[] { DamageSource.Special, DamageSource.Secondary, DamageSource.Primary }, sources);
+    }
+
+    [Fact]
     public void BigBall_TapAndFullCharge_PoursOneChargeEach04sUpToFour_AndTheBlastGrows()
     {
         var driver = Sage.Ready();
@@ -228,19 +239,11 @@ public class SageArtTests
 
 public class MovementTests
 {
-    static GameObject Wall(Driver driver, float ahead, float height)
-    {
-        var wall = new GameObject("Wall") { layer = LayerIndex.world.intVal };
-        wall.AddComponent<BoxCollider>().size = new Vector3(12f, height, 1f);
-        wall.transform.position = driver.player.footPosition + new Vector3(0, height / 2f, ahead + 0.5f);
-        return wall;
-    }
-
     [Fact]
     public void WallClimb_JumpHeldAgainstAWall_ClimbsThenVaultsTheLedge()
     {
         var driver = Sage.Ready();
-        Wall(driver, 1.2f, 9f);
+        driver.Wall(driver.player.footPosition + new Vector3(0, 0, 1.2f), 12f, 9f);
         driver.Move(Vector3.forward);
         driver.SetButton("jump", true);
         driver.Step(0.4f);
@@ -257,7 +260,7 @@ public class MovementTests
     public void WallHold_ACastOnTheWallKeepsClinging()
     {
         var driver = Sage.Ready();
-        Wall(driver, 1.2f, 30f);
+        driver.Wall(driver.player.footPosition + new Vector3(0, 0, 1.2f), 12f, 30f);
         driver.Move(Vector3.forward);
         driver.SetButton("jump", true);
         driver.Step(0.4f);

@@ -113,9 +113,7 @@ public class UnlockTests
 
     static void FalseSonDies(Driver d)
     {
-        var boss = d.SpawnMonster(new Vector3(0, 0, 15), "FalseSonBossBody", 1f);
-        boss.GetComponent<CharacterDeathBehavior>().deathState = new EntityStates.SerializableEntityStateType(typeof(EntityStates.FalseSonBoss.SkyJumpDeathState));
-        boss.healthComponent.Suicide();
+        d.SpawnMonster(new Vector3(0, 0, 15), "FalseSonBossBody", 1f).healthComponent.Suicide();
     }
 
     [Fact]
