@@ -62,6 +62,7 @@ foreach (var arg in args)
             case "move": driver.Move(V(Need(1, "direction X,Z"))); break;
             case "aim": driver.Aim(V(Need(1, "direction X,Y,Z"))); break;
             case "key": driver.Key(E<KeyCode>(Need(1, "key")), parts.Length < 3 || parts[2] != "up"); break;
+            case "pad": driver.Pad(Need(1, "direction"), parts.Length < 3 || parts[2] != "up"); break;
             case "choose": driver.Choose(Need(1, "slot"), I(Need(2, "variant")), parts.Length > 3 ? parts[3] : "NarutoSageBody"); break;
             case "skin": driver.ChooseSkin(parts.Length > 2 ? parts[2] : "NarutoSageBody", I(Need(1, "skin"))); break;
             case "unlock": driver.Unlock(Need(1, "unlockable")); break;

@@ -566,7 +566,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         {
             if (SageAssets.impactEffect)
             {
-                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = feet, scale = 1.5f }, false);
+                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = base.characterBody.footPosition, scale = 1.5f }, false);
             }
             Util.PlaySound(SageSounds.diveKickLand, base.gameObject);
             base.PlayCrossfade("FullBody, Override", "BufferEmpty", 0.15f);

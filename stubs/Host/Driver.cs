@@ -186,6 +186,12 @@ namespace Host
         public void Move(Vector3 direction) => move = direction;
         public void Aim(Vector3 direction) => aim = direction;
         public void Key(KeyCode key, bool down) => Input.SetKey(key, down);
+        /// <summary>Presses (or releases) the d-pad of the local user's gamepad: up or down.</summary>
+        public void Pad(string direction, bool down)
+        {
+            var pad = ((Rewired.Joystick)user.inputPlayer.controllers.Joysticks[0]).template;
+            (direction == "up" ? pad.upButton : direction == "down" ? pad.downButton : throw new ArgumentException("no d-pad direction " + direction)).Set(down);
+        }
 
         void PushInputs()
         {

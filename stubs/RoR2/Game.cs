@@ -258,6 +258,7 @@ namespace RoR2
         public UserProfile userProfile = new UserProfile();
         public NetworkUser currentNetworkUser;
         public UI.MPEventSystem eventSystem;
+        public Rewired.Player inputPlayer = new Rewired.Player();
     }
 
     public class UserProfile

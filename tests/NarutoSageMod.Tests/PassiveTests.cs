@@ -138,9 +138,9 @@ public class PassiveTests
         driver.player.healthComponent.TakeDamage(new DamageInfo { damage = 40f, position = driver.player.corePosition });
         driver.Step(0.1f);
         Assert.Contains(driver.Log, l => l.StartsWith("[Sound] Play_NarutoSage_Hurt_"));
-        driver.Step(2.5f);
+        // Meditation starts while the hurt line still plays: its line waits for it.
         SetCharges(driver, 2);
-        driver.Step(3f);
+        driver.Step(5f);
         Assert.Contains("[Sound] Play_NarutoSage_Meditate_0", driver.Log);
         Assert.Contains("[Sound] Play_NarutoSage_EnergyFull_0", driver.Log);
         driver.player.healthComponent.Suicide();

@@ -58,6 +58,19 @@ public class SixTailsTests
     }
 
     [Fact]
+    public void Entering_TheGamepadsDPadDownAsTheKey()
+    {
+        var d = Sage.Ready();
+        void Pad() { d.Pad("down", true); d.Step(0.02f); d.Pad("down", false); d.Step(0.02f); }
+        FormGauge.Add(d.player, 24f);
+        Pad();
+        Assert.Equal("SageMain", Sage.StateOf(d.player));
+        FormGauge.Add(d.player, 16f);
+        Pad();
+        Assert.Equal("SixTailsRoar", Sage.StateOf(d.player));
+    }
+
+    [Fact]
     public void Entering_TheFormKeyWithAQuarter_Roars_TheFormBuff_ItsBlast_AndBriefInvincibility()
     {
         var entry = NarutoSageMod.Modules.Config.MyConfig.Entries.OfType<ConfigEntry<KeyboardShortcut>>()

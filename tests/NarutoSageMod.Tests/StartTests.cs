@@ -97,6 +97,8 @@ public class StartTests
         driver.Step(60f);
 
         Assert.Equal(nameof(SageMain), Sage.StateOf(driver.player));
+        // The landing dust where the drop put him, not where he spawned.
+        Assert.Contains($"[Effect] SageImpact at {driver.player.footPosition} scale 1.50", driver.Log);
         Assert.True(driver.player.healthComponent.alive);
     }
 }

@@ -19,6 +19,15 @@ namespace NarutoSageMod.Modules
         public static bool GetKeyPressed(KeyboardShortcut shortcut) => shortcut.IsDown();
 
         /// <summary>The local user's gamepad d-pad (down when true, up otherwise) went down this frame.</summary>
-        public static bool DPadPressed(LocalUser user, bool down) => false;
+        public static bool DPadPressed(LocalUser user, bool down)
+        {
+            if (user == null || user.inputPlayer == null) return false;
+            foreach (Rewired.Joystick pad in user.inputPlayer.controllers.Joysticks)
+            {
+                var gamepad = pad.GetTemplate<Rewired.IGamepadTemplate>();
+                if (gamepad != null && (down ? gamepad.dPad.down : gamepad.dPad.up).justPressed) return true;
+            }
+            return false;
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace NarutoSageMod.Modules
         /// <summary>Off swaps the mod's effect sounds for the game's; null keeps the mod's.</summary>
         public static ConfigEntry<bool> effects;
         internal static readonly List<string> banks = new List<string>();
-        /// <summary>A line takes this long before a line that does not interrupt may follow it.</summary>
+        /// <summary>A line takes this long before a line that waits for it follows.</summary>
         internal const float lineLength = 2f;
 
         public static void Init(string voiceBankFile, string sfxBankFile)
@@ -28,33 +28,56 @@ namespace NarutoSageMod.Modules
             return pool[Random.Range(0, pool.Length)];
         }
 
-        /// <summary>With this chance, one of the lines on the speaker's voice; a line still playing is cut only by an interrupting one.</summary>
+        /// <summary>With this chance, one of the lines on the speaker's voice; a line still playing is cut only by an interrupting one, and any other waits for it.</summary>
         public static void Say(GameObject speaker, string[] lines, float chance = 1f, bool interrupt = false)
         {
             if (!speaker || lines == null || lines.Length == 0) return;
             if (chance < 1f && Random.value >= chance) return;
             var box = speaker.GetComponent<VoiceBox>() ?? speaker.AddComponent<VoiceBox>();
-            if (box.Speaking && !interrupt) return;
-            if (box.Speaking) VoiceBox.Hush(speaker);
-            box.line = lines[Random.Range(0, lines.Length)];
-            box.until = Time.time + lineLength;
-            Util.PlaySound(box.line, speaker);
+            string line = lines[Random.Range(0, lines.Length)];
+            if (box.Speaking && !interrupt)
+            {
+                box.waiting.Enqueue(line);
+                return;
+            }
+            if (box.Speaking) box.Stop();
+            box.Play(line);
         }
     }
 
-    /// <summary>A speaker's voice channel: the line it is saying, until when.</summary>
+    /// <summary>A speaker's voice channel: the line it is saying, until when, and the lines waiting for it.</summary>
     public class VoiceBox : MonoBehaviour
     {
         internal string line;
         internal float until;
+        internal readonly Queue<string> waiting = new Queue<string>();
         internal bool Speaking => line != null && Time.time < until;
 
+        internal void Play(string next)
+        {
+            line = next;
+            until = Time.time + StormVoice.lineLength;
+            Util.PlaySound(line, gameObject);
+        }
+
+        internal void Stop()
+        {
+            Util.PlaySound("Stop_" + line, gameObject);
+            line = null;
+        }
+
+        void Update()
+        {
+            if (!Speaking && waiting.Count > 0) Play(waiting.Dequeue());
+        }
+
+        /// <summary>Stops the line playing, and those waiting.</summary>
         public static void Hush(GameObject speaker)
         {
             var box = speaker ? speaker.GetComponent<VoiceBox>() : null;
-            if (!box || !box.Speaking) return;
-            Util.PlaySound("Stop_" + box.line, speaker);
-            box.line = null;
+            if (!box) return;
+            box.waiting.Clear();
+            if (box.Speaking) box.Stop();
         }
     }
 
