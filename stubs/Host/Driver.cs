@@ -70,8 +70,8 @@ namespace Host
         {
             var def = ScriptableObject.CreateInstance<GameEndingDef>();
             def.cachedName = ending; def.isWin = ending == "MainEnding";
+            World.Log($"[Host] run ends ({ending})");
             Run.instance.EndGame(def);
-            World.Log($"[Host] run ended ({ending})");
         }
 
         /// <summary>The player's master spawns its body from the catalog, with the user's loadout.</summary>

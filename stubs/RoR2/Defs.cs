@@ -238,6 +238,7 @@ namespace RoR2
     {
         internal static readonly Dictionary<string, Dictionary<string, string>> strings = new Dictionary<string, Dictionary<string, string>>
         {
+            // The game's own text that the mod's tokens use.
             ["en"] = new Dictionary<string, string> { ["DEFAULT_SKIN"] = "Default" },
         };
         public static string currentLanguageName = "en";
