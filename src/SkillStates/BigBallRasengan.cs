@@ -153,9 +153,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                     base.characterDirection.forward = facing.normalized;
             }
 
-            if (!base.isAuthority) return;
-
-            if (base.characterMotor)
+            if (base.isAuthority && base.characterMotor)
             {
                 base.characterMotor.moveDirection = Vector3.zero;
                 base.characterMotor.velocity = this.direction * this.speed;
