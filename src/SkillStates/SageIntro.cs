@@ -143,9 +143,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             Vector3 at = top ? top.localPosition : new Vector3(0f, 3.5f, 1.5f);
 
             scale = gamakichiScale;
-            // The ray only reaches as far as a full-size head plus the gap, so only roofs that
-            // would actually crowd him shrink Gamakichi.
-            if (Physics.Raycast(feet + Vector3.up * 0.5f, Vector3.up, out var roof, at.y * scale + roomOverHim,
+            // The ray, cast from half a unit above the feet, only reaches as far as a full-size
+            // head plus the gap, so only roofs that would actually crowd him shrink Gamakichi.
+            if (Physics.Raycast(feet + Vector3.up * 0.5f, Vector3.up, out var roof, at.y * scale + roomOverHim - 0.5f,
                     LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 // Roof distance is measured from half a unit above the feet, so 0.5 is added back

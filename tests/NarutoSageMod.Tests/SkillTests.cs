@@ -8,7 +8,7 @@ using Xunit;
 public class SkillTests
 {
     [Fact]
-    public void Intro_SkippedByInputAfterItsFirstSecondAndAQuarter()
+    public void Intro_SkippedByInputAfterItsFirstSecondAndAQuarter_GamakichiFullSizeUnderAHighRoof()
     {
         var driver = Sage.Start();
         driver.Move(Vector3.forward);
@@ -16,6 +16,19 @@ public class SkillTests
         Assert.Equal(nameof(SageIntro), Sage.StateOf(driver.player));
         driver.Step(0.4f);
         Assert.Equal(nameof(SageMain), Sage.StateOf(driver.player));
+
+        // A roof above the reach of a full-size Gamakichi leaves him full size.
+        driver = Sage.Start(false);
+        var head = NarutoSageMod.Survivors.NarutoSage.SageAssets.gamakichiPrefab.transform.Find("HeadTop");
+        head.localPosition = new Vector3(0f, 3.5f, 1.5f);
+        try
+        {
+            driver.Wall(new Vector3(0f, 6.8f, -0.5f), 20f, 0.2f);
+            driver.SpawnPlayer("NarutoSageBody");
+            driver.Step(6f);
+        }
+        finally { head.localPosition = Vector3.zero; }
+        Assert.Contains(driver.Log, l => l.StartsWith("[Effect] SageSummonSmoke") && l.EndsWith("scale 6.50"));
     }
 
     [Fact]
