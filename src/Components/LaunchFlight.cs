@@ -60,7 +60,7 @@ public class LaunchFlight : MonoBehaviour
 
         // Ends after landing from the air, or after 6 s at most, so the flag is never left on.
         if ((airborne && motor && motor.isGrounded && age > minAirTime) || age > maxDuration)
-            Destroy(this);
+            DestroyImmediate(this);
     }
 
     /// <summary>
