@@ -57,9 +57,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             base.FixedUpdate();
             Hold();
 
-            // Only ticks inside this short window start the loop. A wider window would restart it
+            // Only the tick that passes 0.3 s starts the loop. A wider window would restart it
             // tick after tick.
-            if (fixedAge >= 0.3f && fixedAge < 0.35f) Loop("MeditateLoop", 0.1f);
+            if (fixedAge >= 0.3f && fixedAge - Time.fixedDeltaTime < 0.3f) Loop("MeditateLoop", 0.1f);
 
             // One sound for each charge gained.
             if (heard < 3 && fixedAge >= (heard + 1) * 3.5f)
