@@ -469,6 +469,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       private Transform fill;
       private Material outlineMaterial;
       private Material fillMaterial;
+      private Mesh outlineMesh, fillMeshin;
       private RoR2.CharacterBody follow;
       private Color color;
 
@@ -494,7 +495,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         Color hard = new Color(1f, 1f, 1f, 0.95f);
         Color faintEdge = new Color(1f, 1f, 1f, 0.2f);
         Color softEdge = new Color(1f, 1f, 1f, 0.45f);
-        Mesh outlineMesh, fillMeshin;
         switch (shape)
         {
           case Shape.Ring:
@@ -557,6 +557,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       {
         if (outlineMaterial) Destroy(outlineMaterial);
         if (fillMaterial) Destroy(fillMaterial);
+        if (outlineMesh) Destroy(outlineMesh);
+        if (fillMeshin) Destroy(fillMeshin);
       }
     }
 
@@ -693,6 +695,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       private float age;
       private Transform outline, fill;
       private Material outlineMaterial, fillMaterial;
+      private Mesh outlineMesh, fillMesh;
 
       private void Start()
       {
@@ -706,8 +709,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         fillMaterial = FromAbove(Chakra(red * 1.1f, 1f, false, 0.1f, 0.3f));
         // Both meshes have unit radius and are scaled to BijuuRadius every frame. The outline is
         // the outer 4% of it.
-        outline = MeshObject("Outline", transform, Annulus(0.96f, 1f, 96, new Color(1f, 1f, 1f, 0.95f), new Color(1f, 1f, 1f, 0.95f)), outlineMaterial).transform;
-        fill = MeshObject("Fill", transform, Flat(CircleOutline(1f, 72), Vector2.zero, 0.05f, new Color(1f, 1f, 1f, 0.08f), new Color(1f, 1f, 1f, 0.3f)), fillMaterial).transform;
+        outline = MeshObject("Outline", transform, outlineMesh = Annulus(0.96f, 1f, 96, new Color(1f, 1f, 1f, 0.95f), new Color(1f, 1f, 1f, 0.95f)), outlineMaterial).transform;
+        fill = MeshObject("Fill", transform, fillMesh = Flat(CircleOutline(1f, 72), Vector2.zero, 0.05f, new Color(1f, 1f, 1f, 0.08f), new Color(1f, 1f, 1f, 0.3f)), fillMaterial).transform;
       }
 
       private void Update()
@@ -734,6 +737,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       {
         if (outlineMaterial) Destroy(outlineMaterial);
         if (fillMaterial) Destroy(fillMaterial);
+        if (outlineMesh) Destroy(outlineMesh);
+        if (fillMesh) Destroy(fillMesh);
       }
     }
 
@@ -859,6 +864,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       private float age, nextSteam;
       private Transform patch;
       private Material material;
+      private Mesh patchMesh;
 
       private void Start()
       {
@@ -868,7 +874,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         transform.position = Ground(data.origin, 3f, 8f) + Vector3.up * 0.15f;
 
         material = FromAbove(Chakra(new Color(1f, 0.28f, 0.06f) * 1.3f, 1f, false, 0.45f, 0.6f));
-        patch = MeshObject("Patch", transform, Flat(CircleOutline(1f, 48), Vector2.zero, 0.12f, new Color(1f, 1f, 1f, 0.50f), new Color(1f, 1f, 1f, 0.95f)), material).transform;
+        patch = MeshObject("Patch", transform, patchMesh = Flat(CircleOutline(1f, 48), Vector2.zero, 0.12f, new Color(1f, 1f, 1f, 0.50f), new Color(1f, 1f, 1f, 0.95f)), material).transform;
         Spread();
       }
 
@@ -907,6 +913,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       private void OnDestroy()
       {
         if (material) Destroy(material);
+        if (patchMesh) Destroy(patchMesh);
       }
     }
 
