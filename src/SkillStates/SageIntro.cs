@@ -512,9 +512,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         }
 
         // Where the drop lands him: out front, with room to stand and nothing between it and the spot ahead.
+        // With a wall between him and the spot ahead, he drops where he stands.
         Vector3 Landing()
         {
             Vector3 ahead = Ground(feet + forward * toadsAhead, feet.y);
+            if (Physics.Linecast(feet + Vector3.up * 1.2f, ahead + Vector3.up * 1.2f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                return feet;
 
             // Bearings form the outer loop, so every reach straight ahead is tried before any
             // angled spot.

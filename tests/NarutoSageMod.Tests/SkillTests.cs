@@ -8,7 +8,7 @@ using Xunit;
 public class SkillTests
 {
     [Fact]
-    public void Intro_SkippedByInputAfterItsFirstSecondAndAQuarter_GamakichiFullSizeUnderAHighRoof()
+    public void Intro_SkippedByInputAfterItsFirstSecondAndAQuarter_GamakichiFullSizeUnderAHighRoof_NoDropThroughAWall()
     {
         var driver = Sage.Start();
         driver.Move(Vector3.forward);
@@ -29,6 +29,13 @@ public class SkillTests
         }
         finally { head.localPosition = Vector3.zero; }
         Assert.Contains(driver.Log, l => l.StartsWith("[Effect] SageSummonSmoke") && l.EndsWith("scale 6.50"));
+
+        // A wall just in front: he drops where he stands, not through it.
+        driver = Sage.Start(false);
+        driver.Wall(new Vector3(0f, 0f, 0.38f), 20f, 10f);
+        driver.SpawnPlayer("NarutoSageBody");
+        driver.Step(6f);
+        Assert.True(driver.player.footPosition.z < 0.38f);
     }
 
     [Fact]
