@@ -44,7 +44,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
             sortPosition = 102f,
 
-            crosshair = NarutoSageMod.Modules.Asset.LoadCrosshair("SimpleDot"),
+            crosshair = Asset.LoadCrosshair("SimpleDot"),
             podPrefab = null,
 
             maxHealth = 150f,
@@ -90,10 +90,10 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // Every hitbox is created later (AdditionalBodySetup) under this scaled model, and
             // CreateHitboxTransform divides by the model's lossyScale. So this 1.17 does not
             // enlarge hitboxes; their world sizes stay as written in AddHitboxes.
-            characterModelObject.transform.localScale = 1.17f * Vector3.one;
+            characterModelObject.transform.localScale = SageStaticValues.modelScale * Vector3.one;
             if(displayPrefab)
             {
-                displayPrefab.transform.localScale = 1.17f * Vector3.one;
+                displayPrefab.transform.localScale = SageStaticValues.modelScale * Vector3.one;
             }
 
             // Setup runs in a fixed order: content and registries first, then state machines,
@@ -101,12 +101,12 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // and content registered above.
             SageStates.Init();
             SageTokens.Init();
-            Modules.StormVoice.Init("NarutoSage_Voices.bnk", "NarutoSage_Sfx.bnk");
+            Modules.StormVoice.Init(SageVoiceLines.resource, SageSfx.resource);
             SageAssets.Init(assetBundle);
             SageBuffs.Init(assetBundle);
             SixTailsTokens.Init();
             SixTailsContent.Init(assetBundle, bodyName);
-            SageKizuna.Init(assetBundle);     // after SixTails.Init
+            SageKizuna.Init(assetBundle);     // after SixTailsContent.Init
 
             // ClearEntityStateMachines and ClearGenericSkills wipe what the base prefab brought.
             // These calls must stay before any code that adds machines or skills.
@@ -142,7 +142,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             {
                 if (!g) continue;
                 g.AddComponent<RoR2.WwiseUtils.SoundbankLoader>().soundbankStrings
-                    = NarutoSageMod.Survivors.NarutoSage.SageSounds.soundbanks;
+                    = SageSounds.soundbanks;
             }
             bodyPrefab.AddComponent<SageVoice>();
             if (displayPrefab) displayPrefab.AddComponent<SageLobbyVoice>(); // lobby barks
@@ -151,18 +151,18 @@ namespace NarutoSageMod.Survivors.NarutoSage
         {
             // World-space values, for example Kumite: centre 2.1 ahead, box 3.9 x 3.6 x 4.2. The
             // wide group is roughly a third wider and taller.
-            var base_ = 1.5f;
+            var kumiteScale = 1.5f;
             Modules.Prefabs.SetupHitBoxGroup(characterModelObject, "KumiteGroup",
-                CreateHitboxTransform("KumiteHitbox", new Vector3(0f, 1.1f, 1.4f * base_), new Vector3(2.6f, 2.4f, 2.8f) * base_));
+                CreateHitboxTransform("KumiteHitbox", new Vector3(0f, 1.1f, 1.4f * kumiteScale), new Vector3(2.6f, 2.4f, 2.8f) * kumiteScale));
             Modules.Prefabs.SetupHitBoxGroup(characterModelObject, "KumiteWideGroup",
-                CreateHitboxTransform("KumiteWideHitbox", new Vector3(0f, 1.2f, 1.5f * base_), new Vector3(3.8f, 3.2f, 3.2f) * base_));
+                CreateHitboxTransform("KumiteWideHitbox", new Vector3(0f, 1.2f, 1.5f * kumiteScale), new Vector3(3.8f, 3.2f, 3.2f) * kumiteScale));
             // 23/26 ≈ 0.885, so for example the SixClaw box is about 3.01 x 2.30 x 3.36 in world
             // units.
-            var browSix = 23f / 26f;       // Six-Tails hitboxes are scaled down
+            var sixTailsScale = 23f / 26f;       // Six-Tails hitboxes are scaled down
             Modules.Prefabs.SetupHitBoxGroup(characterModelObject, "SixClawGroup",
-                CreateHitboxTransform("SixClawHitbox", new Vector3(0f, 1.0f, 1.9f) * browSix, new Vector3(3.4f, 2.6f, 3.8f) * browSix));
+                CreateHitboxTransform("SixClawHitbox", new Vector3(0f, 1.0f, 1.9f) * sixTailsScale, new Vector3(3.4f, 2.6f, 3.8f) * sixTailsScale));
             Modules.Prefabs.SetupHitBoxGroup(characterModelObject, "SixChargeGroup",
-                CreateHitboxTransform("SixChargeHitbox", new Vector3(0f, 1.0f, 0.8f) * browSix, new Vector3(3.6f, 2.6f, 4.2f) * browSix));
+                CreateHitboxTransform("SixChargeHitbox", new Vector3(0f, 1.0f, 0.8f) * sixTailsScale, new Vector3(3.6f, 2.6f, 4.2f) * sixTailsScale));
         }
         /// <summary>
         /// Builds a hitbox child whose world position and size equal the given values, whatever the
@@ -251,7 +251,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.Skill,
 
-                baseRechargeInterval = 6f,
+                baseRechargeInterval = SageStaticValues.rasenganCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -286,7 +286,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
 
-                baseRechargeInterval = 7f,
+                baseRechargeInterval = SageStaticValues.catapultCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -312,7 +312,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 activationState = new SerializableEntityStateType(typeof(FrogCall)),
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
-                baseRechargeInterval = 9f,
+                baseRechargeInterval = SageStaticValues.frogCallCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -351,7 +351,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
 
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = SageStaticValues.rasenShurikenCooldown,
                 baseMaxStock = 1,
 
                 isCombatSkill = true,
@@ -372,7 +372,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 activationStateMachineName = "Weapon",
                 interruptPriority = InterruptPriority.PrioritySkill,
 
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = SageStaticValues.odamaCooldown,
                 baseMaxStock = 1,
 
                 isCombatSkill = true,
@@ -423,7 +423,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // Added to the move-speed reduction multiplier, so stacking with other slows is
             // additive in the reduction term.
             if (sender.HasBuff(SageBuffs.slowedBuff))
-                args.moveSpeedReductionMultAdd += 0.18f;
+                args.moveSpeedReductionMultAdd += SageStaticValues.kumiteMoveSlow;
         }
 
         /// <summary>
@@ -464,8 +464,8 @@ namespace NarutoSageMod.Survivors.NarutoSage
             SageKizuna.KumiteLanded(report);
 
             // A killing blow with the down force throws the body three times as hard.
-            if (!report.victim.alive && Mathf.Abs(info.force.magnitude - 800f) < 1f)
-                report.victim.TakeDamageForce(info.force.normalized * 2400f, true, false);
+            if (!report.victim.alive && Mathf.Abs(info.force.magnitude - SageStaticValues.kumiteFinisherForce) < 1f)
+                report.victim.TakeDamageForce(info.force.normalized * SageStaticValues.kumiteFinisherKillForce, true, false);
         }
     }
 }

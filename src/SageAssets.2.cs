@@ -78,9 +78,9 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // RasenShurikenProjectile then returns null.
             if (!fireball || !rasenShurikenOrbPrefab) return;
 
-            // Index equals charge level, 0 through 4. The array length must match the loop bound.
-            rasenShurikenProjectiles = new GameObject[5];
-            for (int poured = 0; poured <= 4; poured++)
+            // Index equals charge level, 0 through 4.
+            rasenShurikenProjectiles = new GameObject[SageStaticValues.maxCharges + 1];
+            for (int poured = 0; poured <= SageStaticValues.maxCharges; poured++)
                 rasenShurikenProjectiles[poured] = CreateRasenShurikenProjectile(fireball, poured);
         }
     }

@@ -162,17 +162,17 @@ namespace NarutoSageMod.Survivors.NarutoSage
             GameObject copy = PrefabAPI.InstantiateClone(fireball, "NarutoSageRasenShurikenProjectile" + poured, true);
 
             // Strip off vanilla's impact, damage zone and explosion so the component below handles the hits.
-            foreach (ProjectileSingleTargetImpact ignored in copy.GetComponentsInChildren<ProjectileSingleTargetImpact>(true))
+            foreach (ProjectileSingleTargetImpact impact in copy.GetComponentsInChildren<ProjectileSingleTargetImpact>(true))
             {
-                UnityEngine.Object.DestroyImmediate(ignored);
+                UnityEngine.Object.DestroyImmediate(impact);
             }
-            foreach (ProjectileDotZone ignored in copy.GetComponentsInChildren<ProjectileDotZone>(true))
+            foreach (ProjectileDotZone dotZone in copy.GetComponentsInChildren<ProjectileDotZone>(true))
             {
-                UnityEngine.Object.DestroyImmediate(ignored);
+                UnityEngine.Object.DestroyImmediate(dotZone);
             }
-            foreach (ProjectileImpactExplosion ignored in copy.GetComponentsInChildren<ProjectileImpactExplosion>(true))
+            foreach (ProjectileImpactExplosion explosion in copy.GetComponentsInChildren<ProjectileImpactExplosion>(true))
             {
-                UnityEngine.Object.DestroyImmediate(ignored);
+                UnityEngine.Object.DestroyImmediate(explosion);
             }
 
             // Build this clone's own ghost out of the Rasen Shuriken orb, replacing the fireball ghost.
@@ -184,7 +184,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             ProjectileController controller = copy.GetComponent<ProjectileController>();
             controller.ghostPrefab = ghost;
             // The clone may still reference the fireball ghost by address, so clear that reference too.
-            System.Reflection.FieldInfo ghostField = typeof(ProjectileController).GetField("ghostPrefabAddress")
+            FieldInfo ghostField = typeof(ProjectileController).GetField("ghostPrefabAddress")
                                                     ?? typeof(ProjectileController).GetField("ghostPrefabReference");
             // If neither field exists, ghostField is null and this step is skipped.
             ghostField?.SetValue(controller, new AssetReferenceT<GameObject>(string.Empty));
@@ -195,7 +195,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             {
                 // At 80 units per second for 4.5 seconds, a shot flies about 360 units before
                 // expiring.
-                simple.desiredForwardSpeed = 80f;
+                simple.desiredForwardSpeed = SageStaticValues.rasenShurikenSpeed;
                 simple.lifetime = 4.5f;
             }
 

@@ -56,17 +56,17 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // and icon, and the language strings are added only once.
             if (unlockable) return unlockable;
 
-            unlockable = NarutoSageMod.Modules.Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
+            unlockable = Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
 
             // This produces tokens like ACHIEVEMENT_QUANENIANARUTOSAGECLEARMERIDIANEVENT_NAME.
-            string asmt = "ACHIEVEMENT_" + identifier.ToUpperInvariant();
-            Modules.Language.Add(asmt + "_NAME", "Sage Naruto: School");
-            Modules.Language.Add(asmt + "_DESCRIPTION", "As Sage Naruto, defeat the False Son.");
+            string token = "ACHIEVEMENT_" + identifier.ToUpperInvariant();
+            Modules.Language.Add(token + "_NAME", "Sage Naruto: School");
+            Modules.Language.Add(token + "_DESCRIPTION", "As Sage Naruto, defeat the False Son.");
             // Both Spanish locales get the same text.
             foreach(var language in new string[]{ "es-419", "es-ES" })
             {
-                Modules.Language.Add(asmt + "_NAME", "Naruto (Modo Sabio): Escuela", language);
-                Modules.Language.Add(asmt + "_DESCRIPTION", "Con Naruto (Modo Sabio), derrota al Falso Hijo.", language);
+                Modules.Language.Add(token + "_NAME", "Naruto (Modo Sabio): Escuela", language);
+                Modules.Language.Add(token + "_DESCRIPTION", "Con Naruto (Modo Sabio), derrota al Falso Hijo.", language);
             }
             return unlockable;
         }

@@ -35,15 +35,15 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // The def is cached. Repeat calls return the first def and add no language text again.
             if (unlockable) return unlockable;
 
-            unlockable = NarutoSageMod.Modules.Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
+            unlockable = Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
 
-            string asmt = "ACHIEVEMENT_" + identifier.ToUpperInvariant();
-            Modules.Language.Add(asmt + "_NAME", "Sage Naruto: Mastery");
-            Modules.Language.Add(asmt + "_DESCRIPTION", "As Sage Naruto, beat the game or obliterate on Monsoon.");
+            string token = "ACHIEVEMENT_" + identifier.ToUpperInvariant();
+            Modules.Language.Add(token + "_NAME", "Sage Naruto: Mastery");
+            Modules.Language.Add(token + "_DESCRIPTION", "As Sage Naruto, beat the game or obliterate on Monsoon.");
             foreach(var language in new string[]{ "es-419", "es-ES" })
             {
-                Modules.Language.Add(asmt + "_NAME", "Naruto (Modo Sabio): Maestría", language);
-                Modules.Language.Add(asmt + "_DESCRIPTION", "Con Naruto (Modo Sabio), completa el juego o destrúyete en Monzón.", language);
+                Modules.Language.Add(token + "_NAME", "Naruto (Modo Sabio): Maestría", language);
+                Modules.Language.Add(token + "_DESCRIPTION", "Con Naruto (Modo Sabio), completa el juego o destrúyete en Monzón.", language);
             }
             return unlockable;
         }

@@ -28,10 +28,10 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
         public static void Init(Sprite odamaIcon, Sprite frogCallIcon)
         {
-            // These identifiers must match each achievement's unlockableIdentifier character for
-            // character, since the achievement names its reward by that string.
-            odama = Content.CreateAndAddUnlockbleDef("Skills.Quanenia.NarutoSage.Odama", "QUANENIA_NARUTOSAGE_SPECIAL_ODAMA_NAME", odamaIcon);
-            frogCall = Content.CreateAndAddUnlockbleDef("Skills.Quanenia.NarutoSage.FrogCall", "QUANENIA_NARUTOSAGE_UTILITY_FROGCALL_NAME", frogCallIcon);
+            // Each takes its achievement's unlockableIdentifier, since the achievement names its
+            // reward by that string.
+            odama = Content.CreateAndAddUnlockbleDef(SageSixPathsAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_SPECIAL_ODAMA_NAME", odamaIcon);
+            frogCall = Content.CreateAndAddUnlockbleDef(SageMyobokuAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_UTILITY_FROGCALL_NAME", frogCallIcon);
 
             // Shared by both: the token names the achievement, not the skill.
             Texts(SageSixPathsAchievement.identifier, "Sage Naruto: The Six Paths",

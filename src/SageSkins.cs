@@ -39,10 +39,10 @@ namespace NarutoSageMod.Survivors.NarutoSage
         // Three skins: the default, the poncho and the school outfit.
         public static void Init(CharacterModel model, GameObject display, Sprite defaultIcon)
         {
-            // Every name passed to Glands must resolve through this ChildLocator, because a
+            // Every name passed to ChildObjects must resolve through this ChildLocator, because a
             // missing child fails on .gameObject.
             ChildLocator children = model.GetComponent<ChildLocator>();
-            GameObject[] Glands(params string[] names) => System.Array.ConvertAll(names,
+            GameObject[] ChildObjects(params string[] names) => System.Array.ConvertAll(names,
                 (string name) => children.FindChild(name).gameObject);
 
             // Each skin's first list matches its row in worn minus Eyes, which appears in no hide
@@ -51,45 +51,45 @@ namespace NarutoSageMod.Survivors.NarutoSage
                 defaultIcon,
                 model.baseRendererInfos,
                 model.gameObject,
-                Glands(Body, Mantle),
-                Glands(PonchoBody, Poncho, PonchoLining, School),
+                ChildObjects(Body, Mantle),
+                ChildObjects(PonchoBody, Poncho, PonchoLining, School),
                 null);
 
             // the poncho, unlocked through SageMastery
-            const string poncho = "QUANENIA_NARUTOSAGE_SKIN_PONCHO_NAME";
+            const string ponchoToken = "QUANENIA_NARUTOSAGE_SKIN_PONCHO_NAME";
             Sprite ponchoIcon = Skins.CreateSkinIcon(
                 new Color(0.75f, 0.15f, 0.15f), new Color(0.98f, 0.82f, 0.2f),
                 new Color(0.25f, 0.55f, 0.95f), new Color(1f, 0.55f, 0.15f));
-            SkinDef ponchoSkin = Skins.CreateSkinDef(poncho,
+            SkinDef ponchoSkin = Skins.CreateSkinDef(ponchoToken,
                 ponchoIcon,
                 model.baseRendererInfos,
                 model.gameObject,
-                Glands(PonchoBody, Poncho, PonchoLining),
-                Glands(Body, Mantle, School),
-                SageMastery.Unlockable(poncho, ponchoIcon));
+                ChildObjects(PonchoBody, Poncho, PonchoLining),
+                ChildObjects(Body, Mantle, School),
+                SageMastery.Unlockable(ponchoToken, ponchoIcon));
 
             // the school outfit, unlocked through SageFalseSon
-            const string false_son = "QUANENIA_NARUTOSAGE_SKIN_SCHOOL_NAME";
-            Sprite false_sonIcon = Skins.CreateSkinIcon(
+            const string schoolToken = "QUANENIA_NARUTOSAGE_SKIN_SCHOOL_NAME";
+            Sprite schoolIcon = Skins.CreateSkinIcon(
                 new Color(0.98f, 0.9f, 0.3f), new Color(0.25f, 0.29f, 0.35f),
                 new Color(0.95f, 0.95f, 0.98f), new Color(0.8f, 0.6f, 0.15f));
-            SkinDef false_sonSkin = Skins.CreateSkinDef(false_son,
-                false_sonIcon,
+            SkinDef schoolSkin = Skins.CreateSkinDef(schoolToken,
+                schoolIcon,
                 model.baseRendererInfos,
                 model.gameObject,
-                Glands(School),
-                Glands(Body, Mantle, PonchoBody, Poncho, PonchoLining),
-                SageFalseSon.Unlockable(false_son, false_sonIcon));
+                ChildObjects(School),
+                ChildObjects(Body, Mantle, PonchoBody, Poncho, PonchoLining),
+                SageFalseSon.Unlockable(schoolToken, schoolIcon));
 
             // This order is the skin index: 0 default, 1 poncho, 2 school, the same order as the
             // rows of worn.
-            skins = new[] { defaultSkin, ponchoSkin, false_sonSkin };
+            skins = new[] { defaultSkin, ponchoSkin, schoolSkin };
             model.gameObject.AddComponent<ModelSkinController>().skins = skins;
             // the select-screen display gets the same skins, with a controller of its own
-            ModelSkinController sim = display.GetComponent<ModelSkinController>();
-            if (!sim)
-                sim = display.AddComponent<ModelSkinController>();
-            sim.skins = skins;
+            ModelSkinController displaySkinController = display.GetComponent<ModelSkinController>();
+            if (!displaySkinController)
+                displaySkinController = display.AddComponent<ModelSkinController>();
+            displaySkinController.skins = skins;
         }
 
         /// <summary>

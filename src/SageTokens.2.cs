@@ -51,48 +51,46 @@ namespace NarutoSageMod.Survivors.NarutoSage
             Language.Add(prefix + "SKIN_SCHOOL_NAME", "School");
 
             Language.Add(prefix + "PASSIVE_NAME", "Sage Mode");
-            // The figures here repeat numbers from the skill code by hand. The per-point bonus of
-            // P(0.7f) also appears in each Sage Art description and in the Spanish text, so a
-            // change to it must be made in every copy.
+            // The counts and times here are written out, so they follow the skill code by hand.
             Language.Add(prefix + "PASSIVE_DESCRIPTION",
                 "Up to <style=cIsUtility>4 charges of natural energy</style>, full every stage: "
                 + "<style=cIsUtility>meditating</style> (still, on the ground) gives 1 a second, your hidden clones 1 every 8s. "
                 + "Every Frog Kumite blow that lands gives <style=cIsDamage>1 point of natural energy</style> (15s, no limit) and reaches 50% farther. "
-                + "<style=cIsUtility>Sage Arts</style>: your Secondary and Special spend every point as they land, <style=cIsDamage>" + P(0.7f) + "% damage a point</style>; hold them to pour charges in and make them bigger.");
+                + "<style=cIsUtility>Sage Arts</style>: your Secondary and Special spend every point as they land, <style=cIsDamage>" + P(SageStaticValues.senjutsuDamagePerPoint) + "% damage a point</style>; hold them to pour charges in and make them bigger.");
 
             Language.Add(prefix + "PRIMARY_KUMITE_NAME", "Frog Kumite");
-            // The coefficients P(1.5f), P(0.8f), P(3.2f) and P(3f) render as 150, 80, 320 and 300.
+            // The coefficients render as 150, 80, 320 and 300.
             // The 5m radius is plain text and is not derived from any value.
             Language.Add(prefix + "PRIMARY_KUMITE_DESCRIPTION",
-                "<style=cIsUtility>Agile.</style> Four blows for <style=cIsDamage>" + P(1.5f) + "%</style> (a clone joins the 2nd and 3rd for <style=cIsDamage>" + P(0.8f) + "%</style>) and a finisher for <style=cIsDamage>" + P(3.2f) + "%</style> that knocks back. "
-                + "In the air, blows for <style=cIsDamage>" + P(1.5f) + "%</style>; looking down, a diving Rasengan Barrage: <style=cIsDamage>" + P(3f) + "%</style> in 5m.");
+                "<style=cIsUtility>Agile.</style> Four blows for <style=cIsDamage>" + P(SageStaticValues.kumiteDamageCoefficient) + "%</style> (a clone joins the 2nd and 3rd for <style=cIsDamage>" + P(SageStaticValues.kumiteCloneDamageCoefficient) + "%</style>) and a finisher for <style=cIsDamage>" + P(SageStaticValues.kumiteFinisherDamageCoefficient) + "%</style> that knocks back. "
+                + "In the air, blows for <style=cIsDamage>" + P(SageStaticValues.airKumiteDamageCoefficient) + "%</style>; looking down, a diving Rasengan Barrage: <style=cIsDamage>" + P(SageStaticValues.diveKickDamageCoefficient) + "%</style> in 5m.");
 
             Language.Add(prefix + "SECONDARY_RASENGAN_NAME", "Sage Art: Big Ball Rasengan");
-            // 2.25f.ToString("0.##") gives "2.25", but it uses the current culture. Under a
+            // ToString("0.##") gives "2.25", but it uses the current culture. Under a
             // culture with a decimal comma it prints "2,25" in the English text too. The 12m and
             // 6m figures are fixed literals.
             Language.Add(prefix + "SECONDARY_RASENGAN_DESCRIPTION",
-                "Charge up to 12m with a Big Ball Rasengan: <style=cIsDamage>" + P(9f) + "%</style> in 6m, <style=cIsDamage>stunning</style>. "
-                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(4.5f) + "%</style> and +" + 2.25f.ToString("0.##") + "m.");
+                "Charge up to 12m with a Big Ball Rasengan: <style=cIsDamage>" + P(SageStaticValues.rasenganDamageCoefficient) + "%</style> in 6m, <style=cIsDamage>stunning</style>. "
+                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(SageStaticValues.rasenganDamagePerCharge) + "%</style> and +" + SageStaticValues.rasenganRadiusPerCharge.ToString("0.##") + "m.");
 
             Language.Add(prefix + "UTILITY_CATAPULT_NAME", "Clone Catapult");
-            // 0.5f.ToString() also follows the current culture, so it may print "0,5". The 6m stun
+            // The invulnerability's ToString() also follows the current culture, so it may print "0,5". The 6m stun
             // radius is literal text.
-            Language.Add(prefix + "UTILITY_CATAPULT_DESCRIPTION", "Two clones <style=cIsUtility>throw you</style> toward the crosshair. <style=cIsUtility>Invulnerable</style> for " + 0.5f.ToString() + "s; <style=cIsDamage>stuns</style> enemies within 6m.");
+            Language.Add(prefix + "UTILITY_CATAPULT_DESCRIPTION", "Two clones <style=cIsUtility>throw you</style> toward the crosshair. <style=cIsUtility>Invulnerable</style> for " + SageStaticValues.catapultInvulnerability.ToString() + "s; <style=cIsDamage>stuns</style> enemies within 6m.");
 
             Language.Add(prefix + "UTILITY_FROGCALL_NAME", "Sage Art: Frog Call");
             // The 1.5s stun uses the same culture-dependent ToString. The 25m range is literal.
-            Language.Add(prefix + "UTILITY_FROGCALL_DESCRIPTION", "Fukasaku and Shima croak a sound wave toward the crosshair: <style=cIsDamage>" + P(2f) + "%</style> in 25m, <style=cIsDamage>stunning</style> for " + 1.5f.ToString() + "s. Bosses are <style=cIsUtility>slowed</style> instead.");
+            Language.Add(prefix + "UTILITY_FROGCALL_DESCRIPTION", "Fukasaku and Shima croak a sound wave toward the crosshair: <style=cIsDamage>" + P(SageStaticValues.frogCallDamageCoefficient) + "%</style> in 25m, <style=cIsDamage>stunning</style> for " + SageStaticValues.frogCallStunDuration.ToString() + "s. Bosses are <style=cIsUtility>slowed</style> instead.");
 
             Language.Add(prefix + "SPECIAL_RASENSHURIKEN_NAME", "Sage Art: Rasen-Shuriken");
             Language.Add(prefix + "SPECIAL_RASENSHURIKEN_DESCRIPTION",
-                "A 8m sphere of wind blades that <style=cIsUtility>pulls enemies in</style>: <style=cIsDamage>10x" + P(1f) + "%</style>, then <style=cIsDamage>" + P(5f) + "%</style> as it bursts. "
-                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(0.35f) + "%</style> and +" + 1.875f.ToString("0.##") + "m.");
+                "A 8m sphere of wind blades that <style=cIsUtility>pulls enemies in</style>: <style=cIsDamage>10x" + P(SageStaticValues.rasenShurikenTickDamageCoefficient) + "%</style>, then <style=cIsDamage>" + P(SageStaticValues.rasenShurikenFinalDamageCoefficient) + "%</style> as it bursts. "
+                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(SageStaticValues.rasenShurikenDamagePerCharge) + "%</style> and +" + SageStaticValues.rasenShurikenRadiusPerCharge.ToString("0.##") + "m.");
 
             Language.Add(prefix + "SPECIAL_ODAMA_NAME", "Sage Art: Twin Big Ball Rasengan");
             Language.Add(prefix + "SPECIAL_ODAMA_DESCRIPTION",
-                "Two clones plunge onto the crosshair with a giant Rasengan each: <style=cIsDamage>2x" + P(8f) + "%</style> in 7m, one blow each. "
-                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(2.5f) + "%</style> per ball and +" + 1.5f.ToString("0.##") + "m.");
+                "Two clones plunge onto the crosshair with a giant Rasengan each: <style=cIsDamage>2x" + P(SageStaticValues.odamaDamageCoefficient) + "%</style> in 7m, one blow each. "
+                + "<style=cIsUtility>Sage Art</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> a point; each charge poured, <style=cIsDamage>+" + P(SageStaticValues.odamaDamagePerCharge) + "%</style> per ball and +" + SageStaticValues.odamaRadiusPerCharge.ToString("0.##") + "m.");
         }
 
         private static void AddSpanish()
@@ -123,38 +121,38 @@ namespace NarutoSageMod.Survivors.NarutoSage
 
             AddSpanish(prefix + "PASSIVE_NAME", "Modo Sabio");
             // The numbers must match the English passive: 4 charges, 1 per second, 1 every 8s,
-            // 15s, 50% and P(0.7f).
+            // 15s, 50% and the per-point bonus.
             AddSpanish(prefix + "PASSIVE_DESCRIPTION",
                 "Hasta <style=cIsUtility>4 cargas de energía natural</style>, llenas en cada fase: "
                 + "<style=cIsUtility>meditando</style> (quieto en el suelo) ganas 1 por segundo y tus clones ocultos traen 1 cada 8 s. "
                 + "Cada golpe del Kumite de la Rana que acierta te da <style=cIsDamage>1 punto de energía natural</style> (15 s, sin límite) y llega un 50% más lejos. "
-                + "<style=cIsUtility>Artes Sabias</style>: tu secundaria y tu especial gastan todos los puntos al acertar, <style=cIsDamage>" + P(0.7f) + "% de daño por punto</style>; mantenlas para verterles cargas y hacerlas más grandes.");
+                + "<style=cIsUtility>Artes Sabias</style>: tu secundaria y tu especial gastan todos los puntos al acertar, <style=cIsDamage>" + P(SageStaticValues.senjutsuDamagePerPoint) + "% de daño por punto</style>; mantenlas para verterles cargas y hacerlas más grandes.");
 
             AddSpanish(prefix + "PRIMARY_KUMITE_NAME", "Kumite de la Rana");
             AddSpanish(prefix + "PRIMARY_KUMITE_DESCRIPTION",
-                "<style=cIsUtility>Ágil.</style> Cuatro golpes de <style=cIsDamage>" + P(1.5f) + "%</style> (un clon se suma al 2.º y al 3.º con <style=cIsDamage>" + P(0.8f) + "%</style>) y un remate de <style=cIsDamage>" + P(3.2f) + "%</style> que empuja. "
-                + "En el aire, golpes de <style=cIsDamage>" + P(1.5f) + "%</style>; mirando abajo, un Rasengan doble en picado: <style=cIsDamage>" + P(3f) + "%</style> en 5 m.");
+                "<style=cIsUtility>Ágil.</style> Cuatro golpes de <style=cIsDamage>" + P(SageStaticValues.kumiteDamageCoefficient) + "%</style> (un clon se suma al 2.º y al 3.º con <style=cIsDamage>" + P(SageStaticValues.kumiteCloneDamageCoefficient) + "%</style>) y un remate de <style=cIsDamage>" + P(SageStaticValues.kumiteFinisherDamageCoefficient) + "%</style> que empuja. "
+                + "En el aire, golpes de <style=cIsDamage>" + P(SageStaticValues.airKumiteDamageCoefficient) + "%</style>; mirando abajo, un Rasengan doble en picado: <style=cIsDamage>" + P(SageStaticValues.diveKickDamageCoefficient) + "%</style> en 5 m.");
 
             AddSpanish(prefix + "SECONDARY_RASENGAN_NAME", "Arte Sabio: Rasengan Gigante");
             AddSpanish(prefix + "SECONDARY_RASENGAN_DESCRIPTION",
-                "Embistes hasta 12 m con un Rasengan Gigante: <style=cIsDamage>" + P(9f) + "%</style> en 6 m, <style=cIsDamage>aturde</style>. "
-                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(4.5f) + "%</style> y +" + 2.25f.ToString("0.##") + " m.");
+                "Embistes hasta 12 m con un Rasengan Gigante: <style=cIsDamage>" + P(SageStaticValues.rasenganDamageCoefficient) + "%</style> en 6 m, <style=cIsDamage>aturde</style>. "
+                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(SageStaticValues.rasenganDamagePerCharge) + "%</style> y +" + SageStaticValues.rasenganRadiusPerCharge.ToString("0.##") + " m.");
 
             AddSpanish(prefix + "UTILITY_CATAPULT_NAME", "Catapulta de Clones");
-            AddSpanish(prefix + "UTILITY_CATAPULT_DESCRIPTION", "Dos clones te <style=cIsUtility>lanzan</style> hacia la mira. <style=cIsUtility>Invulnerable</style> " + 0.5f.ToString() + " s; <style=cIsDamage>aturde</style> a los enemigos a 6 m.");
+            AddSpanish(prefix + "UTILITY_CATAPULT_DESCRIPTION", "Dos clones te <style=cIsUtility>lanzan</style> hacia la mira. <style=cIsUtility>Invulnerable</style> " + SageStaticValues.catapultInvulnerability.ToString() + " s; <style=cIsDamage>aturde</style> a los enemigos a 6 m.");
 
             AddSpanish(prefix + "UTILITY_FROGCALL_NAME", "Arte Sabio: Canto de la Rana");
-            AddSpanish(prefix + "UTILITY_FROGCALL_DESCRIPTION", "Fukasaku y Shima croan una onda sónica hacia la mira: <style=cIsDamage>" + P(2f) + "%</style> en 25 m, <style=cIsDamage>aturde</style> " + 1.5f.ToString() + " s. A los jefes los <style=cIsUtility>ralentiza</style>.");
+            AddSpanish(prefix + "UTILITY_FROGCALL_DESCRIPTION", "Fukasaku y Shima croan una onda sónica hacia la mira: <style=cIsDamage>" + P(SageStaticValues.frogCallDamageCoefficient) + "%</style> en 25 m, <style=cIsDamage>aturde</style> " + SageStaticValues.frogCallStunDuration.ToString() + " s. A los jefes los <style=cIsUtility>ralentiza</style>.");
 
             AddSpanish(prefix + "SPECIAL_RASENSHURIKEN_NAME", "Arte Sabio: Rasen-Shuriken");
             AddSpanish(prefix + "SPECIAL_RASENSHURIKEN_DESCRIPTION",
-                "Una esfera de cuchillas de viento de 8 m que <style=cIsUtility>atrae a los enemigos</style>: <style=cIsDamage>10x" + P(1f) + "%</style> y <style=cIsDamage>" + P(5f) + "%</style> al estallar. "
-                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(0.35f) + "%</style> y +" + 1.875f.ToString("0.##") + " m.");
+                "Una esfera de cuchillas de viento de 8 m que <style=cIsUtility>atrae a los enemigos</style>: <style=cIsDamage>10x" + P(SageStaticValues.rasenShurikenTickDamageCoefficient) + "%</style> y <style=cIsDamage>" + P(SageStaticValues.rasenShurikenFinalDamageCoefficient) + "%</style> al estallar. "
+                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(SageStaticValues.rasenShurikenDamagePerCharge) + "%</style> y +" + SageStaticValues.rasenShurikenRadiusPerCharge.ToString("0.##") + " m.");
 
             AddSpanish(prefix + "SPECIAL_ODAMA_NAME", "Arte Sabio: Gran Bola Espiral");
             AddSpanish(prefix + "SPECIAL_ODAMA_DESCRIPTION",
-                "Dos clones caen sobre la mira con un Rasengan gigante cada uno: <style=cIsDamage>2x" + P(8f) + "%</style> en 7 m, un solo golpe cada uno. "
-                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(0.7f) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(2.5f) + "%</style> por bola y +" + 1.5f.ToString("0.##") + " m.");
+                "Dos clones caen sobre la mira con un Rasengan gigante cada uno: <style=cIsDamage>2x" + P(SageStaticValues.odamaDamageCoefficient) + "%</style> en 7 m, un solo golpe cada uno. "
+                + "<style=cIsUtility>Arte Sabio</style>: <style=cIsDamage>+" + P(SageStaticValues.senjutsuDamagePerPoint) + "%</style> por punto; cada carga vertida, <style=cIsDamage>+" + P(SageStaticValues.odamaDamagePerCharge) + "%</style> por bola y +" + SageStaticValues.odamaRadiusPerCharge.ToString("0.##") + " m.");
         }
     }
 }
