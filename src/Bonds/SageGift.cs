@@ -1,7 +1,6 @@
 using KizunaMod;
 using NarutoSageMod.Modules;
 using NarutoSageMod.Survivors.NarutoSage.SkillStates;
-using NarutoSageMod.Survivors.NarutoSage.Weapons;
 using R2API;
 using RoR2;
 using RoR2.Orbs;

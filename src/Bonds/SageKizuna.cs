@@ -1,7 +1,6 @@
 using EntityStates;
 using KizunaMod;
 using NarutoSageMod.Survivors.NarutoSage.Components;
-using NarutoSageMod.Survivors.NarutoSage.Weapons;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

@@ -1,2 +1,0 @@
-// A namespace that files of the survivor import; it holds no types of its own.
-namespace NarutoSageMod.Survivors.NarutoSage.Weapons { }
