@@ -34,9 +34,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             {
                 EffectManager.SpawnEffect(sphere, new EffectData { origin = at, scale = radius }, false);
                 // A second sphere follows 0.6 s after the first, at the same point and radius.
-                KizunaMod.Kizuna.Later(secondAt, () => EffectManager.SpawnEffect(sphere, new EffectData { origin = at, scale = radius }, false));
+                Kizuna.Later(secondAt, () => EffectManager.SpawnEffect(sphere, new EffectData { origin = at, scale = radius }, false));
                 if (BlackTime > 2.2f)
-                    KizunaMod.Kizuna.Later(1.2f, () => EffectManager.SpawnEffect(sphere, new EffectData { origin = at, scale = radius }, false));
+                    Kizuna.Later(1.2f, () => EffectManager.SpawnEffect(sphere, new EffectData { origin = at, scale = radius }, false));
             }
             if (reaction.b)
                 Util.PlaySound(SageSounds.amaterasu, reaction.b.gameObject);

@@ -171,12 +171,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
                 KizunaMarks.Mark(blast, KizunaMarks.wind);
                 blast.Fire();
             }
-            GameObject burst = SageAssets.entonBlastEffect ? SageAssets.entonBlastEffect : SageAssets.rasenganBlastEffect;
-            if (burst)
-                EffectManager.SpawnEffect(burst, new EffectData
+            GameObject blastEffect = SageAssets.entonBlastEffect ? SageAssets.entonBlastEffect : SageAssets.rasenganBlastEffect;
+            if (blastEffect)
+                EffectManager.SpawnEffect(blastEffect, new EffectData
                 {
                     origin = target + Vector3.up * flightHeight,
-                    scale = sphereRadius * tickDamage
+                    scale = sphereRadius * 0.8f
                 }, false);
             if (SageAssets.rasenganBlastSoundEvent)
                 EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, target, false);

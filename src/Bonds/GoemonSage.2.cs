@@ -55,7 +55,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             // least gustInterval apart.
             if (fixedAge >= combo["wave"] && fixedAge < combo["flood"] && fixedAge >= nextGust) Gust();
             float tick = (combo["burst"] - combo["flood"]) / ticks;
-            while (ticksDone < ticks && fixedAge >= combo["flood"] + tick * (ticksDone + spitTime)) Tick(++ticksDone);
+            while (ticksDone < ticks && fixedAge >= combo["flood"] + tick * (ticksDone + 0.3f)) Tick(++ticksDone);
             if (Passed("burst")) Burst();
         }
 
@@ -80,9 +80,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
                     // Moved down along the mount's up axis by the scaled SitBottom height so the
                     // bottom rests on the mount; without that child the toad's origin sits there.
                     toads[i].transform.position = mount.position - mount.up * (bottom ? bottom.localPosition.y * toadScale : 0f);
-                    Animator clip = toads[i].GetComponentInChildren<Animator>();
+                    Animator animator = toads[i].GetComponentInChildren<Animator>();
                     // A random start point in the Sit clip keeps the two toads out of step.
-                    if (clip) clip.CrossFadeInFixedTime("Sit", 0f, 0, Random.value);
+                    if (animator) animator.CrossFadeInFixedTime("Sit", 0f, 0, Random.value);
                     Smoke(toads[i].transform.position + Vector3.up * 0.2f, 0.1f);
                 }
             }
@@ -105,11 +105,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             }
             if (SageAssets.impactEffect)
                 EffectManager.SpawnEffect(SageAssets.impactEffect,
-                    new EffectData { origin = target, scale = combo.radius * thrustTime }, false);
+                    new EffectData { origin = target, scale = combo.radius * 0.6f }, false);
             if (SageAssets.rasenganBlastSoundEvent)
                 EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, target, false);
             ShakeEmitter.CreateSimpleShakeEmitter(target, new Wave { amplitude = 5f, frequency = 25f, cycleOffset = 0f },
-                thrustTime, combo.radius * 4f, true);
+                0.6f, combo.radius * 4f, true);
         }
     }
 }

@@ -57,9 +57,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 
         private Vector3 Mouth(int i)
         {
-            if (toads[i]) return toads[i].transform.position + Vector3.up * (mouthUp * toadScale) + forward * swellTime;
+            if (toads[i]) return toads[i].transform.position + Vector3.up * (mouthUp * toadScale) + forward * 0.25f;
             // with no toad out, the drops still come off either side of Sage
-            return characterBody.corePosition + Vector3.up * 1.2f + right * (i == 0 ? -0.4f : thrustRelease);
+            return characterBody.corePosition + Vector3.up * 1.2f + right * (i == 0 ? -0.4f : 0.4f);
         }
 
         // fires drop #index: its own toad's mouth, somewhere out along that toad's side
@@ -100,7 +100,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             nextGust = fixedAge + gustInterval;
 
             float range = KizunaCombos.GoemonFront(combo, fixedAge - combo["wave"]);
-            float lateral = (Mathf.Repeat(fixedAge * 7.3f, 1f) - 0.5f) * combo["waveWidth"] * thrustTime;
+            float lateral = (Mathf.Repeat(fixedAge * 7.3f, 1f) - 0.5f) * combo["waveWidth"] * 0.6f;
 
             if (SageAssets.kumiteWaveEffect)
             {
@@ -151,7 +151,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             {
                 // Empty slots are skipped, so exiting before the toads came up is fine.
                 if (!toads[i]) continue;
-                Smoke(toads[i].transform.position + Vector3.up * spitTime, mouthUp);
+                Smoke(toads[i].transform.position + Vector3.up * 0.3f, 0.45f);
                 Destroy(toads[i]);
                 toads[i] = null;
             }

@@ -19,16 +19,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             stops = Mathf.Max(1, Mathf.RoundToInt(combo["stopCount"]));
             ticks = Mathf.Max(1, Mathf.RoundToInt(combo["ticks"]));
 
-            Vector3 umbrella = characterBody.corePosition;
-            Smoke(umbrella, 1.4f);
+            Smoke(characterBody.corePosition, 1.4f);
             Vector3 planted = Appear(Frame(combo["sageSide"], -combo["standDistance"], 0f));
-            Smoke(planted + Vector3.up * caughtShare, 1.6f);
+            Smoke(planted + Vector3.up * 0.6f, 1.6f);
             Util.PlaySound(SageSounds.summonPuff, gameObject);
 
             PlayCrossfade("FullBody, Override", "RasenShurikenForm", "Roll.playbackRate", formTime, 0.05f);
             Util.PlaySound(SageSounds.rasenShurikenForm, gameObject);
-            float scale_ = NarutoSageMod.Survivors.NarutoSage.SkillStates.RasenShurikenCharge.HeldScale(poured);
-            FormOrb(SageAssets.rasenShurikenOrbPrefab, "ShurikenPoint", scale_ * startScale, scale_, formTime);
+            float held = RasenShurikenCharge.HeldScale(poured);
+            FormOrb(SageAssets.rasenShurikenOrbPrefab, "ShurikenPoint", held * startScale, held, formTime);
             if (orb) Kizuna.Publish(gameObject, "RasenShuriken", orb.transform);
             SummonHelpers("RasenShurikenForm", "RasenShurikenHold", formTime);
         }

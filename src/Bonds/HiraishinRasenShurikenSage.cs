@@ -166,11 +166,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
                 orb.SetActive(true);
                 orb.transform.position = to;
             }
-            Flash(to, finalSwell);
+            Flash(to, 1.6f);
 
             if (SageAssets.rasenShurikenBurstEffect)
             {
-                EffectManager.SpawnEffect(SageAssets.rasenShurikenBurstEffect, new EffectData { origin = to, scale = combo["smallRadius"] * caughtShare }, false);
+                EffectManager.SpawnEffect(SageAssets.rasenShurikenBurstEffect, new EffectData { origin = to, scale = combo["smallRadius"] * 0.6f }, false);
             }
 
             if (SageAssets.rasenShurikenTickSoundEvent)
@@ -250,12 +250,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             }
 
             if (SageAssets.rasenganBlastEffect)
-                EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = target + Vector3.up * flightHeight, scale = sphereRadius * tickDamage }, false);
+                EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = target + Vector3.up * flightHeight, scale = sphereRadius * 0.8f }, false);
 
             if (SageAssets.rasenganBlastSoundEvent)
                 EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, target, false);
 
-            ShakeEmitter.CreateSimpleShakeEmitter(target, new Wave { amplitude = 5f, frequency = 25f, cycleOffset = 0f }, caughtShare, combo.radius * 4f, true);
+            ShakeEmitter.CreateSimpleShakeEmitter(target, new Wave { amplitude = 5f, frequency = 25f, cycleOffset = 0f }, 0.6f, combo.radius * 4f, true);
         }
     }
 }

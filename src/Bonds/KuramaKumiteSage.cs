@@ -34,7 +34,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             if (combo == null) return;
             Smoke(characterBody.corePosition, 1.4f);
             stand = Appear(Frame(combo["sageSide"], -combo["sageStand"], 0));
-            Smoke(stand + Vector3.up * blowTime, 1f);
+            Smoke(stand + Vector3.up * 0.6f, 1f);
             Util.PlaySound(SageSounds.summonPuff, gameObject);
             for (int i = 0; i < spots.Length; i++) spots[i] = KizunaCombos.KumiteHandSpot(combo, target, forward, i);
         }
@@ -75,12 +75,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
         void Gather()
         {
             PlayCrossfade("FullBody, Override", "Land", "Roll.playbackRate", 1.2f, 0.08f);
-            Transform hand = FindModelChild("Chest");
+            Transform chest = FindModelChild("Chest");
             if (SageAssets.energyGatherPrefab != null)
             {
                 // Parented to the chest, or to the body when no chest child exists. The zero local
                 // position pins it there, and the rotation is set in world space.
-                gather = UnityEngine.Object.Instantiate(SageAssets.energyGatherPrefab, hand != null ? hand : transform);
+                gather = UnityEngine.Object.Instantiate(SageAssets.energyGatherPrefab, chest != null ? chest : transform);
                 gather.transform.localPosition = Vector3.zero;
                 gather.transform.rotation = Quaternion.identity;
             }
@@ -168,7 +168,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             }
             if (SageAssets.impactEffect != null)
             {
-                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = target, scale = combo.radius * blowTime }, false);
+                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = target, scale = combo.radius * 0.6f }, false);
             }
             if (SageAssets.kumiteFinisherHitSoundEvent != null)
             {

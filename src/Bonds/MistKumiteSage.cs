@@ -31,7 +31,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             base.OnEnter();
             if (combo == null) return;
             Smoke(characterBody.corePosition, 1.2f);
-            Smoke(Appear(Frame(combo["sageSide"], -combo["standDistance"], 0)) + Vector3.up * finisherTime, 1f);
+            Smoke(Appear(Frame(combo["sageSide"], -combo["standDistance"], 0)) + Vector3.up * 0.6f, 1f);
             Util.PlaySound(SageSounds.summonPuff, gameObject);
         }
 
@@ -50,7 +50,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             while (shown < n && fixedAge >= KizunaCombos.MistStrikeTime(combo, shown) - showBefore) { if (shown % 2 == 0) Show(shown); shown++; }
             while (struck < n && fixedAge >= KizunaCombos.MistStrikeTime(combo, struck)) { if (struck % 2 == 0) Strike(struck); struck++; }
             while (gone < n && fixedAge >= KizunaCombos.MistStrikeTime(combo, gone) + hideAfter) { if (gone % 2 == 0) Vanish(); gone++; }
-            if (Passed("drop")) { Before(); }
+            if (Passed("drop")) { Drop(); }
             // The finisher clip starts 0.12 s before "last" so the swing lands with the launch.
             // The flag keeps it to one play.
             if (!finishing && fixedAge >= combo["last"] - 0.12f)
@@ -66,10 +66,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
         void Sense()
         {
             PlayCrossfade("FullBody, Override", "Land", "Roll.playbackRate", 1.2f, 0.08f);
-            Transform hand = FindModelChild("Chest");
+            Transform chest = FindModelChild("Chest");
             if (SageAssets.energyGatherPrefab != null)
             {
-                gather = UnityEngine.Object.Instantiate(SageAssets.energyGatherPrefab, hand != null ? hand : transform);
+                gather = UnityEngine.Object.Instantiate(SageAssets.energyGatherPrefab, chest != null ? chest : transform);
                 gather.transform.localPosition = Vector3.zero;
                 gather.transform.rotation = Quaternion.identity;
             }
@@ -111,7 +111,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             Vector3 where = Appear(KizunaCombos.MistStrikeSpot(combo, target, forward, k));
             Face(target - where);
             SetHidden(false);
-            Smoke(where + Vector3.up * finisherTime, 0.8f);
+            Smoke(where + Vector3.up * 0.6f, 0.8f);
             PlayCrossfade("FullBody, Override", clips[c], "Roll.playbackRate",
                 Mathf.Clamp(showBefore / landShare[c], 0.35f, 0.9f), 0.03f);
             Util.PlaySound(SageSounds.kumiteSwing, gameObject);
@@ -139,17 +139,17 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             bc.radius = combo["strikeReach"];
             bc.baseDamage = damageStat * combo["strikeDamage"];
             bc.baseForce = 300;
-            bc.procCoefficient = finisherTime;
+            bc.procCoefficient = 0.6f;
             bc.Fire();
         }
 
-        void Before()
+        void Drop()
         {
             // Reappears straight behind at sageLast distance, unhidden, ahead of the launch.
             Vector3 where = Appear(Frame(0, -combo["sageLast"], 0));
             Face(target - where);
             SetHidden(false);
-            Smoke(where + Vector3.up * finisherTime, 1f);
+            Smoke(where + Vector3.up * 0.6f, 1f);
             PlayCrossfade("FullBody, Override", "Land", "Roll.playbackRate", finisherTime, 0.05f);
         }
 
@@ -169,12 +169,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             {
                 for (int i = 0; i < 5; i++)
                 {
-                    EffectManager.SpawnEffect(SageAssets.kumiteWaveEffect, new EffectData { origin = target + Vector3.up * (finisherTime + 0.5f * i) }, false);
+                    EffectManager.SpawnEffect(SageAssets.kumiteWaveEffect, new EffectData { origin = target + Vector3.up * (0.6f + 0.5f * i) }, false);
                 }
             }
             if (SageAssets.impactEffect != null)
             {
-                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = target, scale = combo.radius * finisherTime }, false);
+                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = target, scale = combo.radius * 0.6f }, false);
             }
             if (SageAssets.kumiteFinisherHitSoundEvent != null)
             {

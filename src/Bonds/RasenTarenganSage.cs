@@ -3,7 +3,6 @@ using NarutoSageMod.Survivors.NarutoSage.Components;
 using NarutoSageMod.Survivors.NarutoSage.SkillStates;
 using RoR2;
 using UnityEngine;
-using static NarutoSageMod.Survivors.NarutoSage.Bonds.SageKizuna;
 
 namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 {
@@ -93,9 +92,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			Util.PlaySound(SageSounds.chargePoured, gameObject);
 			if (SageKizuna.energyStreakEffect)
             {
-				// formTime (0.4) is used here as a height: the streaks start 0.4 units above his
-				// core.
-				Vector3 mouth = characterBody.corePosition + Vector3.up * formTime;
+				// The streaks start 0.4 units above his core.
+				Vector3 mouth = characterBody.corePosition + Vector3.up * 0.4f;
 				// One streak goes to each of the eight clone stations.
 				for (int station = 0; station < 8; station++)
 					EffectManager.SpawnEffect(SageKizuna.energyStreakEffect, new EffectData
@@ -112,7 +110,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			Util.PlaySound(SageSounds.rasenganForm, gameObject);
 			// The ball comes off his outstretched hand as a small whirling
 			// orb and grows.
-			float full = NarutoSageMod.Survivors.NarutoSage.SkillStates.BigBallRasengan.OrbScale(poured);
+			float full = BigBallRasengan.OrbScale(poured);
 			// The orb starts at 30% of full size and eases up to full over formTime+0.3 = 0.7s.
 			FormOrb(SageAssets.rasenganOrbPrefab, "RasenganPoint", full * 0.3f, full, formTime + 0.3f);
 			SummonHelpers("RasenganForm", "RasenganCharge", formTime);
@@ -153,7 +151,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			PlayCrossfade("FullBody, Override", "RasenganAirStart", "Roll.playbackRate", combo["dive"] - combo["apex"], 0.05f);
 			SummonHelpers("RasenganAirStart", null, combo["dive"] - combo["apex"]);
 			if (orb)
-				GrowOrb(NarutoSageMod.Survivors.NarutoSage.SkillStates.BigBallRasengan.OrbScale(poured) * apexGrowth,
+				GrowOrb(BigBallRasengan.OrbScale(poured) * apexGrowth,
 					combo["dive"] - combo["apex"]);
 			Util.PlaySound(SageSounds.rasenShurikenForm, gameObject);
 		}

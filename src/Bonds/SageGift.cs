@@ -57,7 +57,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 				CharacterBody victim = Aimed(ally, aimed);
 				// Ready is asked only after a victim is found, so an ally with no enemy in view is
 				// never checked.
-				if (!victim || !KizunaKit.Ready(ally, "SageToad", "gift", 8f))
+				if (!victim || !KizunaKit.Ready(ally, "SageToad", "gift", gap))
 					continue;
 				aimed.Add(victim);
 				// The toad and the blast both use this ground point, not the victim's later

@@ -31,13 +31,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 		public static void Init(AssetBundle assetBundle)
         {
 			// The bonded charge effect, 1.2 seconds long.
-			GameObject goemonCharge = Asset.LoadEffect(assetBundle, "KizunaChargeSage", true);
-			if (goemonCharge)
+			GameObject chargeEffect = Asset.LoadEffect(assetBundle, "KizunaChargeSage", true);
+			if (chargeEffect)
             {
 				// The effect stays where it was spawned instead of following the referenced
 				// transform.
-				goemonCharge.GetComponent<DestroyOnTimer>().duration = 1.2f;
-				goemonCharge.GetComponent<EffectComponent>().positionAtReferencedTransform = false;
+				chargeEffect.GetComponent<DestroyOnTimer>().duration = 1.2f;
+				chargeEffect.GetComponent<EffectComponent>().positionAtReferencedTransform = false;
 			}
 			// His travelling charge: energy that's seen to leave somewhere
 			// and arrive where it goes.
@@ -49,7 +49,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 				energyStreakEffect.AddComponent<EnergyStreak>();
 			}
 
-			Kizuna.RegisterCharacter("NarutoSageBody", FormController.Shown, goemonCharge);
+			Kizuna.RegisterCharacter("NarutoSageBody", FormController.Shown, chargeEffect);
 			KizunaRivals.RegisterMastery("NarutoSageBody", true, FormMastery.AddLevels);
 			Kizuna.RegisterPart<EntonRasenShurikenSage>("EntonRasenShuriken", "NarutoSageBody");
 			Kizuna.RegisterPart<RasenTarenganSage>("RasenTarengan", "NarutoSageBody");
@@ -98,16 +98,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 				return;
 			foreach (CharacterBody sage in Kizuna.Partners(signal.source, "NarutoSageBody"))
             {
-				// 1600 is 40 squared, so only sages within 40 units of the transforming partner
-				// gain anything.
-				if ((sage.corePosition - signal.source.corePosition).sqrMagnitude > 1600f)
+				// Only sages within 40 units of the transforming partner gain anything.
+				if ((sage.corePosition - signal.source.corePosition).sqrMagnitude > sealRange * sealRange)
 					continue;
 				int added = 0;
 				// This keeps adding charges until AddCharge refuses. added counts how many went
 				// in.
 				while (NaturalEnergy.AddCharge(sage))
 					added++;
-				Senjutsu.Add(sage, 4f);
+				Senjutsu.Add(sage, sealPoints);
 				// At least two puffs appear, even when no charge was added. They sit 5 units out
 				// at 30, 150 and 270 degrees. A fourth puff would repeat 30 degrees.
 				for (int i = 0; i < Mathf.Max(2, added); i++)
@@ -144,8 +143,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			foreach (CharacterBody minato in Kizuna.Partners(sage, "MinatoBody"))
 				foreach (Vector3 kunai in Kizuna.Places("Minato.Kunai", minato))
 				{
-					// 36 is 6 squared: the shuriken must pass within 6 units of a kunai.
-					if ((kunai - shuriken).sqrMagnitude > 36f)
+					// The shuriken must pass within 6 units of a kunai.
+					if ((kunai - shuriken).sqrMagnitude > kunaiReach * kunaiReach)
 						continue;
 					CharacterBody target = SealedNearest(kunai, sage);
 					if (!target)
@@ -179,7 +178,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			CharacterBody best = null;
 			// Only marked enemies within 40 units of the kunai count. The mark check runs only on
 			// bodies closer than the best so far.
-			float bestSq = 40f * 40f;
+			float bestSq = flashReach * flashReach;
 			foreach (CharacterBody body in CharacterBody.readOnlyInstancesList)
 			{
 				if (!body || !body.healthComponent || !body.healthComponent.alive ||
@@ -208,7 +207,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             {
 				// The sage must be within 60 units of where the clone went, not of the clone's
 				// owner.
-				if ((sage.corePosition - signal.point).sqrMagnitude > 60f * 60f)
+				if ((sage.corePosition - signal.point).sqrMagnitude > cloneEnergyRange * cloneEnergyRange)
 					continue;
 				NaturalEnergy.AddProgress(sage, cloneEnergySeconds);
 				Senjutsu.Add(sage, clonePoints);
@@ -235,7 +234,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			// ARTs make it land — the kit's blasts carry the wind mark.
 			if (KizunaMarks.Has(info, KizunaMarks.wind) &&
 				report.attackerTeamIndex != report.victimTeamIndex)
-				ArtLanded(attacker, ((byte)info.damageType.damageSource & (byte)DamageSource.Special) != 0);
+				ArtLanded(attacker, (info.damageType.damageSource & DamageSource.Special) != 0);
 		}
 
 		// When each sage's ART was last told, by special or not — one call

@@ -38,20 +38,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			float speed = SageAnimator.ClipLength(state) / Mathf.Max(0.05f, duration);
 			foreach (string clone in new[] { "Clone1", "Clone2" })
             {
-				SageClone sprite = SageClone.Spawn(model, state + clone, 0f, speed, true, 0f);
-				if (!sprite)
+				SageClone helper = SageClone.Spawn(model, state + clone, 0f, speed, true, 0f);
+				if (!helper)
 					continue;
 				if (holdState != null)
-					sprite.PlayAfter(holdState + clone, duration);
-				helpers.Add(sprite);
+					helper.PlayAfter(holdState + clone, duration);
+				helpers.Add(helper);
 			}
 		}
 
 		protected void DismissHelpers()
         {
-			foreach (SageClone sprite in helpers)
-				if (sprite)
-					sprite.Vanish();
+			foreach (SageClone helper in helpers)
+				if (helper)
+					helper.Vanish();
 			helpers.Clear();
 		}
 

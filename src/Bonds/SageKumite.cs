@@ -15,8 +15,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
     public class KuramaKumiteSage : SageKizunaPart
     {
         /// <summary>
-        /// Length in seconds of each swing clip; swings start early by a share of it, and it also
-        /// scales the slam's smoke height and impact size.
+        /// Length in seconds of each swing clip; swings start early by a share of it.
         /// </summary>
         private const float blowTime = 0.6f;
 
@@ -55,7 +54,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 
             SageKizunaPart.Smoke(characterBody.corePosition, 1.4f);
             stand = Appear(Frame(combo["sageSide"], -combo["sageStand"], 0f));
-            SageKizunaPart.Smoke(stand + Vector3.up * blowTime, 1f);
+            SageKizunaPart.Smoke(stand + Vector3.up * 0.6f, 1f);
             Util.PlaySound(SageSounds.summonPuff, gameObject);
 
             // Spots are fixed at entry, so swings and blows aim where the target stood when the
@@ -142,12 +141,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             if (gather) Object.Destroy(gather);
             gather = null;
             // The point passed in lies six units above his stand spot.
-            Vector3 kisame = PartnerCore(stand + Vector3.up * 6f);
+            Vector3 top = PartnerCore(stand + Vector3.up * 6f);
             if (SageAssets.kumiteWaveEffect)
                 for (int i = 1; i <= 3; i++)
                     EffectManager.SpawnEffect(SageAssets.kumiteWaveEffect, new EffectData
                     {
-                        origin = Vector3.Lerp(characterBody.corePosition, kisame, i / 3f)
+                        origin = Vector3.Lerp(characterBody.corePosition, top, i / 3f)
                     }, false);
             Util.PlaySound(SageSounds.rasenganForm, gameObject);
         }
@@ -214,7 +213,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
                 EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData
                 {
                     origin = target,
-                    scale = combo.radius * blowTime
+                    scale = combo.radius * 0.6f
                 }, false);
             if (SageAssets.kumiteFinisherHitSoundEvent)
                 EffectManager.SimpleSoundEffect(SageAssets.kumiteFinisherHitSoundEvent.index, target, false);
@@ -311,8 +310,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
             Util.PlaySound(SageSounds.chargePoured, gameObject);
 
             if (!SageKizuna.energyStreakEffect) return;
-            // Streaks start a little above his core, raised by formTime (0.4).
-            Vector3 origin = characterBody.corePosition + Vector3.up * formTime;
+            // Streaks start a little above his core.
+            Vector3 origin = characterBody.corePosition + Vector3.up * 0.4f;
             for (int i = 0; i < 8; i++)
             {
                 Vector3 landing = KizunaCombos.TarenganCloneSpot(combo, target, forward, i) + Vector3.up;

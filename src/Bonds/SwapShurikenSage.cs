@@ -34,7 +34,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			ticks = Mathf.Max(1, Mathf.RoundToInt(combo["ticks"]));
 			Smoke(characterBody.corePosition, 1.4f);
 			Smoke(Appear(Frame(0f, -combo["standDistance"], 0f)) + Vector3.up * 0.6f, 1f);
-			Util.PlaySound(SageSounds.summonPuff, base.gameObject);
+			Util.PlaySound(SageSounds.summonPuff, gameObject);
 		}
 
 		public override void Update()
@@ -46,20 +46,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			}
 			if (!released)
 			{
-				Transform transform = orb.transform.parent;
+				Transform holder = orb.transform.parent;
 				// The lift grows with scale past 1.4 and is divided by the parent's world scale so
 				// the offset stays the same in world units; the 0.001 floor avoids dividing by
 				// zero.
-				float num = 0.25f * Mathf.Max(0f, orb.transform.localScale.x - 1.4f) / Mathf.Max(0.001f, transform ? transform.lossyScale.y : 1f);
-				orb.transform.localPosition = Vector3.up * num;
+				float rise = 0.25f * Mathf.Max(0f, orb.transform.localScale.x - 1.4f) / Mathf.Max(0.001f, holder ? holder.lossyScale.y : 1f);
+				orb.transform.localPosition = Vector3.up * rise;
 				return;
 			}
 			// The 0.05 floor keeps the divisor positive if swap is set at or before release.
-			float num2 = Mathf.Clamp01((base.age - combo["release"]) / Mathf.Max(0.05f, combo["swap"] - combo["release"]));
+			float t = Mathf.Clamp01((age - combo["release"]) / Mathf.Max(0.05f, combo["swap"] - combo["release"]));
 			// Ease-out curve: with progress p the orb covers 1-(1-p)^2 of the path, so it leaves
 			// fast and slows into the sky point; half the time covers three quarters of the
 			// distance.
-			orb.transform.position = Vector3.Lerp(releasePoint, Sky, 1f - (1f - num2) * (1f - num2));
+			orb.transform.position = Vector3.Lerp(releasePoint, Sky, 1f - (1f - t) * (1f - t));
 		}
 
 		public override void FixedUpdate()
@@ -75,7 +75,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			{
 				Form();
 			}
-			if (!holding && fixedAge >= combo["form"] + 0.9f)
+			if (!holding && fixedAge >= combo["form"] + formTime)
 			{
 				holding = true;
 				PlayCrossfade("FullBody, Override", "RasenShurikenHold", 0.1f);
@@ -95,13 +95,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			// Tick spacing splits the swap-to-explode window into ticks+1 equal gaps, so the last
 			// tick lands one gap before the explosion; e.g. swap 2, explode 4, ticks 3 gives a gap
 			// of 0.5 and ticks at 2.5, 3.0 and 3.5.
-			float num = (combo["explode"] - combo["swap"]) / (float)(ticks + 1);
+			float tickInterval = (combo["explode"] - combo["swap"]) / (ticks + 1);
 			// A while loop rather than an if lets a slow frame catch up on every tick it skipped,
 			// and ticksDone caps the count so no tick fires twice.
-			while (opened && ticksDone < ticks && fixedAge >= combo["swap"] + (float)(ticksDone + 1) * num)
+			while (opened && ticksDone < ticks && fixedAge >= combo["swap"] + (ticksDone + 1) * tickInterval)
 			{
-				int num2 = ++ticksDone;
-				Tick(num2);
+				Tick(++ticksDone);
 			}
 			if (Passed("explode"))
 			{
@@ -111,32 +110,32 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 
 		private void Form()
 		{
-			PlayCrossfade("FullBody, Override", "RasenShurikenForm", "Roll.playbackRate", 0.9f, 0.05f);
-			Util.PlaySound(SageSounds.rasenShurikenForm, base.gameObject);
-			float slopeScale = RasenShurikenCharge.HeldScale(3);
-			FormOrb(SageAssets.rasenShurikenOrbPrefab, "ShurikenPoint", slopeScale * 0.2f, slopeScale, 0.9f);
-			SummonHelpers("RasenShurikenForm", "RasenShurikenHold", 0.9f);
+			PlayCrossfade("FullBody, Override", "RasenShurikenForm", "Roll.playbackRate", formTime, 0.05f);
+			Util.PlaySound(SageSounds.rasenShurikenForm, gameObject);
+			float held = RasenShurikenCharge.HeldScale(poured);
+			FormOrb(SageAssets.rasenShurikenOrbPrefab, "ShurikenPoint", held * startScale, held, formTime);
+			SummonHelpers("RasenShurikenForm", "RasenShurikenHold", formTime);
 		}
 
 		private void Release()
 		{
 			released = true;
 			DismissHelpers();
-			if ((bool)orb)
+			if (orb)
 			{
 				// Detaching with world position kept lets the orb fly on its own path once
 				// released.
 				orb.transform.SetParent(null, true);
 				releasePoint = orb.transform.position;
 			}
-			Util.PlaySound(SageSounds.rasenShurikenThrow, base.gameObject);
+			Util.PlaySound(SageSounds.rasenShurikenThrow, gameObject);
 		}
 
 		private void Open()
 		{
 			opened = true;
 			ClearOrb();
-			if ((bool)SageAssets.rasenShurikenBurstEffect)
+			if (SageAssets.rasenShurikenBurstEffect)
 			{
 				EffectManager.SpawnEffect(effectPrefab: SageAssets.rasenShurikenBurstEffect, effectData: new EffectData
 				{
@@ -155,7 +154,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 		private void Tick(int index)
 		{
 			// Tick sound plays only on even ticks, halving the sound count.
-			if (index % 2 == 0 && (bool)SageAssets.rasenShurikenTickSoundEvent)
+			if (index % 2 == 0 && SageAssets.rasenShurikenTickSoundEvent)
 			{
 				EffectManager.SimpleSoundEffect(SageAssets.rasenShurikenTickSoundEvent.index, Heart, false);
 			}
@@ -172,7 +171,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 			blastAttack.procCoefficient = 0.5f;
 			// Negative force pulls enemies inward, scaled by radius so a radius of 8 gives the
 			// full -500.
-			blastAttack.baseForce = -500f * sphereRadius / 8f;
+			blastAttack.baseForce = tickPull * sphereRadius / 8f;
 			KizunaMarks.Mark(blastAttack, KizunaMarks.wind);
 			blastAttack.Fire();
 		}
@@ -187,7 +186,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 				KizunaMarks.Mark(blastAttack, KizunaMarks.wind);
 				blastAttack.Fire();
 			}
-			if ((bool)SageAssets.rasenganBlastEffect)
+			if (SageAssets.rasenganBlastEffect)
 			{
 				EffectManager.SpawnEffect(effectPrefab: SageAssets.rasenganBlastEffect, effectData: new EffectData
 				{
@@ -195,7 +194,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Bonds
 					scale = sphereRadius * 0.8f
 				}, transmit: false);
 			}
-			if ((bool)SageAssets.rasenganBlastSoundEvent)
+			if (SageAssets.rasenganBlastSoundEvent)
 			{
 				EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, target, false);
 			}
