@@ -14,7 +14,7 @@ public class BossDoubleDive : BossState
     /// <summary>
     /// 0.6 s is the fall time used when there is no target.
     /// </summary>
-    private float fall = 0.6f;
+    private float fall = SageBossValues.diveFall;
     private Vector3 from;
     private Vector3 top;
     private Vector3 landing;
@@ -28,13 +28,13 @@ public class BossDoubleDive : BossState
     /// <summary>
     /// 0.9 s up and 0.6 s hovering, then the fall.
     /// </summary>
-    private float Total => 1.5f + fall;
+    private float Total => SageBossValues.diveRise + SageBossValues.diveHang + fall;
 
     public override void OnEnter()
     {
         base.OnEnter();
         from = characterBody.footPosition;
-        top = from + Vector3.up * 34f;
+        top = from + Vector3.up * SageBossValues.diveHeight;
 
         var target = TargetBody;
         if (target)
@@ -42,7 +42,7 @@ public class BossDoubleDive : BossState
             Face(target.footPosition);
             // The fall time is horizontal distance over 110, kept within 0.6–2 s, e.g. 165 units
             // gives 1.5 s.
-            fall = Mathf.Clamp(BossStrike.Flat(target.footPosition - from).magnitude / 110f, 0.6f, 2f);
+            fall = Mathf.Clamp(BossStrike.Flat(target.footPosition - from).magnitude / SageBossValues.diveSpeed, SageBossValues.diveFall, SageBossValues.diveFallLongest);
         }
 
         Play("DiveKickStart", 0.3f, 0.05f, "BufferEmpty");
@@ -53,7 +53,7 @@ public class BossDoubleDive : BossState
         if (isAuthority && characterMotor) characterMotor.Motor.ForceUnground(0.2f);
 
         if (NetworkServer.active && target)
-            BossVfx.Warn(BossVfx.Shape.Circle, target.footPosition, Forward, 9f, Total, BossVfx.red, 0f, target.gameObject, 0.8f);
+            BossVfx.Warn(BossVfx.Shape.Circle, target.footPosition, Forward, SageBossValues.diveRadius, Total, BossVfx.red, 0f, target.gameObject, SageBossValues.diveLock);
     }
 
     public override void FixedUpdate()
@@ -67,9 +67,9 @@ public class BossDoubleDive : BossState
         }
 
         // Up: 34 units over 0.9 seconds, easing out.
-        if (fixedAge < 0.9f)
+        if (fixedAge < SageBossValues.diveRise)
         {
-            var p = fixedAge / 0.9f;
+            var p = fixedAge / SageBossValues.diveRise;
             // Ease-out: halfway through the time he is already at 75% of the height.
             PlaceFeet(Vector3.Lerp(from, top, 1f - (1f - p) * (1f - p)));
             return;
@@ -83,7 +83,7 @@ public class BossDoubleDive : BossState
         }
 
         // The landing is locked shortly before the fall ends and does not change after that.
-        if (!locked && fixedAge >= Total - 0.8f)
+        if (!locked && fixedAge >= Total - SageBossValues.diveLock)
         {
             locked = true;
             var target = TargetBody;
@@ -91,7 +91,7 @@ public class BossDoubleDive : BossState
             landing = target ? Short(from, BossVfx.Ground(target.footPosition, 3f, 60f)) : from;
         }
 
-        if (fixedAge < 1.5f)
+        if (fixedAge < SageBossValues.diveRise + SageBossValues.diveHang)
         {
             PlaceFeet(top);
             var target = TargetBody;
@@ -112,7 +112,7 @@ public class BossDoubleDive : BossState
         }
 
         // Back down, starting slow and speeding up like a falling body.
-        var t = Mathf.Clamp01((fixedAge - 0.9f - 0.6f) / fall);
+        var t = Mathf.Clamp01((fixedAge - SageBossValues.diveRise - SageBossValues.diveHang) / fall);
         PlaceFeet(Vector3.Lerp(top, landing, t * t));
         if (t >= 1f) Land();
     }
@@ -156,19 +156,19 @@ public class BossDoubleDive : BossState
                 BossStrike.After(s * 0.12f, () =>
                 {
                     if (!self) return;
-                    BossStrike.Blast(self, at, 9f, 3.5f, 2600f, 900f, DamageTypeCombo.GenericSecondary);
+                    BossStrike.Blast(self, at, SageBossValues.diveRadius, SageBossValues.diveDamage, SageBossValues.diveForce, 900f, DamageTypeCombo.GenericSecondary);
                     if (SageAssets.rasenganBlastEffect)
-                        EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = at, scale = 9f }, true);
+                        EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = at, scale = SageBossValues.diveRadius }, true);
                 });
             if (SageAssets.impactEffect)
-                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = at, scale = 9f }, true);
+                EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = at, scale = SageBossValues.diveRadius }, true);
             if (SageAssets.rasenganBlastSoundEvent) EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, at, true);
             BossStrike.Shake(at, 4f, 0.6f, 100f);
         }
 
         // Only the authority moves the machine on to the rest state.
         if (isAuthority)
-            outer.SetNextState(new BossRest { duration = 1.6f, pose = "DiveKickLand" });
+            outer.SetNextState(new BossRest { duration = SageBossValues.diveRest, pose = "DiveKickLand" });
     }
 
     public override void OnExit()

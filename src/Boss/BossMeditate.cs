@@ -10,7 +10,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
     // Taking enough damage meanwhile breaks his concentration and empties his charges.
     public class BossMeditate : BossState
     {
-        public float duration = 8f;
+        public float duration = SageBossValues.meditateForced;
 
         private GameObject aura;
         private readonly GameObject[] toads = new GameObject[2];
@@ -62,7 +62,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (fixedAge >= 0.3f && fixedAge - Time.fixedDeltaTime < 0.3f) Loop("MeditateLoop", 0.1f);
 
             // One sound for each charge gained.
-            if (heard < 3 && fixedAge >= (heard + 1) * 3.5f)
+            if (heard < SageBossValues.maxCharges && fixedAge >= (heard + 1) * SageBossValues.meditateCharge)
                 Util.PlaySound(SageSounds.chargeGained[Mathf.Min(heard++, SageSounds.chargeGained.Length - 1)], gameObject);
 
             if (NetworkServer.active)
@@ -72,14 +72,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // Charges fall at 3.5, 7 and 10.5 s. With the default 8 s duration only two are
                 // gained, and the third needs a longer duration. The loop catches up if one tick
                 // passes more than one mark.
-                while (gained < 3 && fixedAge >= (gained + 1) * 3.5f)
+                while (gained < SageBossValues.maxCharges && fixedAge >= (gained + 1) * SageBossValues.meditateCharge)
                 {
                     gained++;
                     if (brain) brain.Gain(1);
                 }
 
                 // Losing six percent of his health meanwhile costs all charges.
-                if (brain && brain.hurtTotal - hurtAtStart >= characterBody.healthComponent.fullHealth * 0.06f)
+                if (brain && brain.hurtTotal - hurtAtStart >= characterBody.healthComponent.fullHealth * SageBossValues.meditateBreak)
                 {
                     SageBoss.SetCharges(characterBody, 0);
                     Log.Info("the Sage rival's meditation is broken");
@@ -147,7 +147,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             }
 
             // He is down for 0.8 s, then crouches until 2.5 s.
-            if (isAuthority && fixedAge >= 2.5f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= SageBossValues.meditateDown) outer.SetNextStateToMain();
         }
 
         public override void OnExit()

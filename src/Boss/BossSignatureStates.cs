@@ -27,14 +27,14 @@ public class BossGiantRasengan : SageArtState
     /// <summary>
     /// Radius grows 3 units per charge, e.g. 6 with no charges and 15 at three charges.
     /// </summary>
-    private float Radius => 6f + 3f * charges;
+    private float Radius => SageBossValues.giantRadius + SageBossValues.giantRadiusPerCharge * charges;
 
     public override void OnEnter()
     {
         base.OnEnter();
         // Full sphere size grows with charges, e.g. 1.6 + 0.9 × 2 = 3.4 at two charges; the held
         // sphere starts at 30% of this.
-        ball = 1.6f + 0.9f * charges;
+        ball = SageBossValues.giantBall + SageBossValues.giantBallPerCharge * charges;
         var target = TargetBody;
         if (target) Face(target.footPosition);
         start = characterBody.footPosition;
@@ -54,7 +54,7 @@ public class BossGiantRasengan : SageArtState
         Say(charges >= 3 ? SageVoiceLines.JutsuBig : SageVoiceLines.Jutsu);
 
         // Only the server fills run; it caps how far along the dash line the feet may travel.
-        if (NetworkServer.active) run = BossStrike.Reach(start, way, 55f);
+        if (NetworkServer.active) run = BossStrike.Reach(start, way, SageBossValues.giantMaxRun);
     }
 
     public override void FixedUpdate()
@@ -70,7 +70,7 @@ public class BossGiantRasengan : SageArtState
             if (orb)
             {
                 // The sphere swells through the whole charge.
-                var grow = Mathf.Lerp(ball * 0.3f, ball, Mathf.Clamp01(fixedAge / 1.6f));
+                var grow = Mathf.Lerp(ball * 0.3f, ball, Mathf.Clamp01(fixedAge / SageBossValues.giantForm));
                 var point = orb.transform.parent;
                 // Dividing by the parent's world scale keeps the sphere's world size independent
                 // of the model's scale; the 0.01 floor prevents dividing by zero.
@@ -78,14 +78,14 @@ public class BossGiantRasengan : SageArtState
             }
             // The 1.6 s charge matches the growth time above, so the sphere is full size when the
             // dash begins.
-            if (fixedAge >= 1.6f) Dash();
+            if (fixedAge >= SageBossValues.giantForm) Dash();
             return;
         }
 
         // After the blast the next state is already set, so later frames must not blast again.
         if (burst) return;
         // The dash covers 32 units per second, e.g. 16 units after 0.5 s, and never goes past run.
-        var reach = (fixedAge - dashStart) * 32f;
+        var reach = (fixedAge - dashStart) * SageBossValues.giantSpeed;
         if (isAuthority) PlaceFeet(BossVfx.Ground(start + way * Mathf.Min(reach, run), 3f, 8f));
 
         // Only the server tests for contact and ends the dash.
@@ -115,7 +115,7 @@ public class BossGiantRasengan : SageArtState
     {
         burst = true;
         var at = characterBody.corePosition + way * ball;
-        BossStrike.Blast(characterBody, at, Radius, 5f + 1f * charges, 3000f, 1400f, DamageTypeCombo.GenericSecondary);
+        BossStrike.Blast(characterBody, at, Radius, SageBossValues.giantDamage + SageBossValues.giantDamagePerCharge * charges, SageBossValues.giantForce, SageBossValues.giantLift, DamageTypeCombo.GenericSecondary);
         if (SageAssets.rasenganBlastEffect)
             EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = at, scale = Radius }, true);
         if (SageAssets.rasenganBlastSoundEvent) EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, at, true);
@@ -123,7 +123,7 @@ public class BossGiantRasengan : SageArtState
 
         // Burst runs only on the server, so the rest state is chosen there; its pose depends on
         // whether the dash hit.
-        outer.SetNextState(new BossRest { duration = 1.8f, pose = met ? "RasenganHit" : "RasenganMiss" });
+        outer.SetNextState(new BossRest { duration = SageBossValues.giantRest, pose = met ? "RasenganHit" : "RasenganMiss" });
     }
 
     public override void OnExit()
@@ -151,7 +151,7 @@ public class BossRasenShuriken : SageArtState
     /// <summary>
     /// E.g. at three charges the radius is 8 + 7 = 15.
     /// </summary>
-    private float Radius => 8f + 7f / 3f * charges;
+    private float Radius => SageBossValues.rasenShurikenRadius + SageBossValues.rasenShurikenRadiusPerCharge * charges;
 
     public override void OnEnter()
     {
@@ -183,9 +183,9 @@ public class BossRasenShuriken : SageArtState
 
         if (NetworkServer.active && target)
         {
-            flight = FlightTo(target.footPosition, 0.9f);
+            flight = FlightTo(target.footPosition, SageBossValues.rasenShurikenFlight);
             // The warning lasts through the 1.5 s windup plus the flight time.
-            BossVfx.Warn(BossVfx.Shape.Circle, target.footPosition, Forward, Radius, 1.5f + flight, BossVfx.blue, 0f, target.gameObject, flight);
+            BossVfx.Warn(BossVfx.Shape.Circle, target.footPosition, Forward, Radius, SageBossValues.rasenShurikenForm + flight, BossVfx.blue, 0f, target.gameObject, flight);
         }
     }
 
@@ -198,7 +198,7 @@ public class BossRasenShuriken : SageArtState
         var target = TargetBody;
         if (!thrown && target) Turn(target.footPosition, 90f * Time.fixedDeltaTime);
         // The throw at 1.5 s matches the windup the warning was timed for.
-        if (!thrown && fixedAge >= 1.5f) Throw();
+        if (!thrown && fixedAge >= SageBossValues.rasenShurikenForm) Throw();
         // The state ends at 2.7 s regardless of flight time; the landing pull is scheduled
         // separately and outlives the state.
         if (thrown && isAuthority && fixedAge >= 2.7f) outer.SetNextStateToMain();
@@ -221,14 +221,14 @@ public class BossRasenShuriken : SageArtState
         var landing = target ? BossVfx.Ground(target.footPosition, 2f, 40f) : characterBody.footPosition + Forward * 20f;
         var size = 4f * (1f + 0.25f * charges);
         // Flight was not set at entry if there was no target then.
-        if (flight <= 0f) flight = FlightTo(landing, 0.9f);
+        if (flight <= 0f) flight = FlightTo(landing, SageBossValues.rasenShurikenFlight);
         BossVfx.Fly(BossVfx.Look.RasenShuriken, from, landing + Vector3.up * 1.5f, flight, size, Mathf.Max(4f, flight * 8f));
 
         var self = characterBody;
         var radius = Radius;
         // Values are copied into locals so the delayed callback does not read this state after it
         // has exited; e.g. pull is 12 at three charges.
-        var pull = 4f * (1f + 0.6666667f * charges);
+        var pull = SageBossValues.rasenShurikenPull * (1f + SageBossValues.rasenShurikenPullPerCharge * charges);
         BossStrike.After(flight, () =>
         {
             // The boss may be gone by the time the sphere lands.
@@ -259,12 +259,12 @@ public class BossOdama : SageArtState
     /// <summary>
     /// E.g. at three charges the radius is 7 + 5 = 12.
     /// </summary>
-    private float Radius => 7f + 5f / 3f * charges;
+    private float Radius => SageBossValues.odamaRadius + SageBossValues.odamaRadiusPerCharge * charges;
 
     public override void OnEnter()
     {
         base.OnEnter();
-        orb = 1.4f + 0.5f * charges;
+        orb = SageBossValues.odamaOrb + SageBossValues.odamaOrbPerCharge * charges;
         var target = TargetBody;
         if (target) Face(target.footPosition);
         Play("Meditate", 0.3f, 0.1f, "BufferEmpty");
@@ -273,14 +273,14 @@ public class BossOdama : SageArtState
         var model = GetModelTransform();
         if (model)
         {
-            var length = SageAnimator.ClipLength("OdamaFormClone") / 1.6f;
+            var length = SageAnimator.ClipLength("OdamaFormClone") / SageBossValues.odamaForm;
             for (var side = -1; side <= 1; side += 2)
             {
                 var copy = SageClone.Spawn(model, "OdamaFormClone", 0f, length);
                 if (!copy) continue;
-                copy.PlayAfter("OdamaHoldClone", 1.6f);
+                copy.PlayAfter("OdamaHoldClone", SageBossValues.odamaForm);
                 // The clones stand 6 units to each side and 2.5 units ahead.
-                copy.transform.position = BossVfx.Ground(model.position + model.right * side * 2.4f * 2.5f + model.forward * 2.5f, 4f, 10f);
+                copy.transform.position = BossVfx.Ground(model.position + model.right * side * 2.4f * SageBossValues.scale + model.forward * 2.5f, 4f, 10f);
                 var point = copy.GetComponent<ChildLocator>()?.FindChild("ShurikenPoint");
                 if (SageAssets.rasenganOrbPrefab && point)
                 {
@@ -304,10 +304,10 @@ public class BossOdama : SageArtState
         base.FixedUpdate();
         Hold();
         if (fixedAge >= 0.3f && fixedAge < 0.35f) Loop("MeditateLoop", 0.1f);
-        if (!launched && fixedAge >= 1.6f) Launch();
+        if (!launched && fixedAge >= SageBossValues.odamaForm) Launch();
         // Total time is the launch delay, the flight, the second dive's stagger and 0.8 s of
         // recovery, e.g. 3.52 s for a 1 s flight.
-        if (launched && isAuthority && fixedAge >= 1.6f + flight + 0.12f + 0.8f) outer.SetNextStateToMain();
+        if (launched && isAuthority && fixedAge >= SageBossValues.odamaForm + flight + SageBossValues.odamaStagger + 0.8f) outer.SetNextStateToMain();
     }
 
     private void Launch()
@@ -324,7 +324,7 @@ public class BossOdama : SageArtState
         var target = TargetBody;
         var aim = target ? BossVfx.Ground(target.footPosition, 2f, 40f) : characterBody.footPosition + Forward * 20f;
         var origin = characterBody.footPosition;
-        flight = FlightTo(aim, 1.4f);
+        flight = FlightTo(aim, SageBossValues.odamaFlight);
         var across = Vector3.Cross(Vector3.up, aim - origin);
         // With the aim straight above or below him the cross product is near zero, so a fixed side
         // is used instead.
@@ -334,20 +334,20 @@ public class BossOdama : SageArtState
 
         var self = characterBody;
         var radius = Radius;
-        var damage = 3f + 1f / 3f * charges;
+        var damage = SageBossValues.odamaDamage + SageBossValues.odamaDamagePerCharge * charges;
         for (var i = 0; i < 2; i++)
         {
             var side = i == 0 ? -1f : 1f;
-            var landing = BossVfx.Ground(aim + across * side * 5f, 4f, 20f);
+            var landing = BossVfx.Ground(aim + across * side * SageBossValues.odamaSpread, 4f, 20f);
             // A clone that failed to spawn gets a start point 6 units to his side.
             var from = i < landings.Count ? landings[i] : origin + across * side * 6f;
-            var stagger = i * 0.12f;   // the second lands a beat after the first.
+            var stagger = i * SageBossValues.odamaStagger;   // the second lands a beat after the first.
             BossVfx.Warn(BossVfx.Shape.Circle, landing, across, radius, flight + stagger, BossVfx.red);
             BossVfx.Dive(from, landing, flight, orb, size, stagger);
             BossStrike.After(flight + stagger, () =>
             {
                 if (!self) return;
-                BossStrike.Blast(self, landing, radius, damage, 2400f, 900f, DamageTypeCombo.GenericSpecial);
+                BossStrike.Blast(self, landing, radius, damage, SageBossValues.odamaForce, 900f, DamageTypeCombo.GenericSpecial);
                 if (SageAssets.rasenganBlastEffect)
                     EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = landing, scale = radius }, true);
                 if (SageAssets.rasenganBlastSoundEvent) EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, landing, true);
@@ -394,7 +394,7 @@ public class BossFrogCall : BossState
             var spot = BossVfx.Ground(paw + way * 6f + side * (i == 0 ? -2.5f : 2.5f), 3f, 8f);
             // Summing each spot divided by the toad count gives the midpoint between the toads.
             origin += spot / toads.Length;
-            toads[i] = BossState.Toad(prefabs[i], spot, way, 2.6f, "Land", 0.5558333f);
+            toads[i] = BossState.Toad(prefabs[i], spot, way, SageBossValues.frogToadScale, "Land", 0.5558333f);
             BossState.Puff(spot + Vector3.up * 4f, 1.2f);
         }
         origin += Vector3.up * 1.5f;
@@ -407,7 +407,7 @@ public class BossFrogCall : BossState
         Hold();
 
         // Croak at 1.2 s, toads leave at 2.2 s, state ends at 2.5 s.
-        if (!croaked && fixedAge >= 1.2f) Croak();
+        if (!croaked && fixedAge >= SageBossValues.frogWarning) Croak();
         if (croaked && !gone && fixedAge >= 2.2f)
         {
             gone = true;
@@ -430,7 +430,7 @@ public class BossFrogCall : BossState
         if (SageAssets.frogCallEffect)
         {
             var shout = Object.Instantiate(SageAssets.frogCallEffect, origin, Util.QuaternionSafeLookRotation(way));
-            shout.transform.localScale = Vector3.one * 1f;
+            shout.transform.localScale = Vector3.one;
             var data = shout.GetComponent<EffectComponent>();
             // The effect is instantiated directly rather than spawned through EffectManager, so
             // its data is set here by hand.
@@ -444,12 +444,12 @@ public class BossFrogCall : BossState
         // it.
         var apex = origin - way * 2f;
         var forward = way;
-        BossStrike.Hit(characterBody, body => BossStrike.InSector(apex, forward, 27f, 30f, body, 10f), 2.5f,
-            body => forward * 1200f + Vector3.up * 300f, DamageTypeCombo.GenericUtility);
+        BossStrike.Hit(characterBody, body => BossStrike.InSector(apex, forward, 27f, SageBossValues.frogHalfAngle, body, 10f), SageBossValues.frogDamage,
+            body => forward * SageBossValues.frogForce + Vector3.up * 300f, DamageTypeCombo.GenericUtility);
         var team = characterBody.teamComponent ? characterBody.teamComponent.teamIndex : TeamIndex.Monster;
         // The stun uses the same sector test as the hit.
         foreach (var foe in SageBossBrain.Foes(team))
-            if (BossStrike.InSector(apex, forward, 27f, 30f, foe, 10f)) BossStrike.Stun(foe, 1f);
+            if (BossStrike.InSector(apex, forward, 27f, SageBossValues.frogHalfAngle, foe, 10f)) BossStrike.Stun(foe, SageBossValues.frogStun);
     }
 
     public override void OnExit()

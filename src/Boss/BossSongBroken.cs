@@ -29,14 +29,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             base.FixedUpdate();
             Hold();
-            if (!crouched && base.fixedAge >= 0.8f)
+            if (!crouched && fixedAge >= 0.8f)
             {
                 crouched = true;
                 Loop("BossGather", 0.15f);
             }
             // The authority leaves at 2.5 s. OnExit clears the down flag on the server however the
             // state ends.
-            if (base.isAuthority && base.fixedAge >= 2.5f)
+            if (isAuthority && fixedAge >= SageBossValues.songDown)
             {
                 outer.SetNextStateToMain();
             }

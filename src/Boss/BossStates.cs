@@ -20,7 +20,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // The destination is first snapped to ground and then passed through Short, so the
             // leap may end before the requested point.
             to = Short(characterBody.footPosition, BossVfx.Ground(destination, 6f, 30f));
-            leap = KizunaLeap.Plan(characterBody.footPosition, to, 30f, 0.9f, 2.6f, -1f);
+            leap = KizunaLeap.Plan(characterBody.footPosition, to, SageBossValues.leapSpeed, SageBossValues.leapMinTime, SageBossValues.leapMaxTime, -1f);
             duration = leap.Duration;
             Face(to);
             // The takeoff clip is capped at 0.7 s, so a 2 s leap doesn't slow the jump animation
@@ -41,7 +41,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // state.
             if (landed) {
                 Hold();
-                if (isAuthority && fixedAge - landedAt >= 1f) {
+                if (isAuthority && fixedAge - landedAt >= SageBossValues.leapRecover) {
                     outer.SetNextStateToMain();
                 }
                 return;
@@ -69,7 +69,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             if (!NetworkServer.active) {
                 return;
             }
-            BossStrike.Blast(characterBody, to, 7f, 3f, 1800f, 400f, DamageTypeCombo.Generic);
+            BossStrike.Blast(characterBody, to, SageBossValues.leapRadius, SageBossValues.leapDamage, SageBossValues.leapForce, 400f, DamageTypeCombo.Generic);
             if (SageAssets.impactEffect) {
                 EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = to, scale = 7f }, true);
             }
@@ -189,7 +189,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 lip = goingDown.lip;
                 // Layout behind the lip: toads and players at 42, the duel at 50, his landing at
                 // 80.
-                landing = BossVfx.Ground(lip + Vector3.back * 80f, 6f, 6f);
+                landing = BossVfx.Ground(lip + Vector3.back * SageBossValues.streamBeastBack, 6f, 6f);
             }
             if (NetworkServer.active) {
                 SageBoss.SetCharges(characterBody, 0);
@@ -209,15 +209,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             if (!rising && fixedAge >= 0.4f && fixedAge < 0.45f) {
                 Loop("BossGather", 0.1f);
             }
-            if (moving && !summoned && fixedAge >= 1f) {
+            if (moving && !summoned && fixedAge >= SageBossValues.awakenSummon) {
                 ReverseSummon();
             }
             // Timeline: gather loop at 0.4 s, summon at 1 s, rise at 2.6 s, leap 1.6 s after
             // rising (4.2 s), finish 1.2 s after landing. The 4.5 s cinematic is stopped by Bound.
-            if (!rising && fixedAge >= 2.6f) {
+            if (!rising && fixedAge >= SageBossValues.awakenKneel) {
                 Rise();
             }
-            if (done || !rising || fixedAge - riseAt < 1.6f) {
+            if (done || !rising || fixedAge - riseAt < SageBossValues.awakenRise) {
                 return;
             }
             // With no arena on entry there is nowhere to go, so he finishes in place once the rise
@@ -237,7 +237,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 }
                 return;
             }
-            if (fixedAge - downAt >= 1.2f) {
+            if (fixedAge - downAt >= SageBossValues.awakenLanded) {
                 Finish();
             }
         }
@@ -259,14 +259,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         // Summons both toads, then moves the players and their minions to the stream.
         void ReverseSummon() {
             summoned = true;
-            Vector3 mouth = BossVfx.Ground(lip + Vector3.back * 42f, 6f, 6f);
+            Vector3 mouth = BossVfx.Ground(lip + Vector3.back * SageBossValues.streamPlayersBack, 6f, 6f);
             Vector3 windward = Vector3.back;
-            GameObject[] host = { SageAssets.fukasakuPrefab, SageAssets.shimaPrefab };
+            GameObject[] prefabs = { SageAssets.fukasakuPrefab, SageAssets.shimaPrefab };
             for (int t = 0; t < toads.Length; t++) {
                 Vector3 at = BossVfx.Ground(mouth + Vector3.right * (t == 0 ? -4f : 4f) + Vector3.forward * 4f, 6f, 6f);
                 // The toads and puffs are made before the server check, so every peer creates its
                 // own.
-                toads[t] = Toad(host[t], at, windward, 2.2f, "Sit", 1f);
+                toads[t] = Toad(prefabs[t], at, windward, SageBossValues.streamToadScale, "Sit", 1f);
                 Puff(at + Vector3.up * 1.5f, 1.2f);
             }
             Util.PlaySound(SageSounds.summonPuff, gameObject);
@@ -276,10 +276,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // This relies on KizunaArena.current still being set, as it was when moving was
             // decided in OnEnter.
             KizunaArena arena = KizunaArena.current;
-            TeamIndex foes = GetTeam();
+            TeamIndex team = GetTeam();
             var flown = new List<CharacterBody>();
             foreach (CharacterBody body in CharacterBody.readOnlyInstancesList) {
-                if (!BossStrike.Foe(body, foes)) continue;
+                if (!BossStrike.Foe(body, team)) continue;
                 CharacterMaster master = body.master;
                 CharacterMaster owner = master && master.minionOwnership ? master.minionOwnership.ownerMaster : null;
                 // Only players and the minions of player-owned masters are moved. A minion without
@@ -290,7 +290,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             }
             for (int i = 0; i < flown.Count; i++) {
                 // Players are centred on the mouth 7 apart: three bodies get offsets -7, 0 and 7.
-                float offset = (i - (flown.Count - 1) * 0.5f) * 7f;
+                float offset = (i - (flown.Count - 1) * 0.5f) * SageBossValues.streamSpread;
                 Vector3 home = BossVfx.Ground(mouth + Vector3.right * offset, 6f, 6f);
                 if (SageAssets.summonSmokeEffect) {
                     EffectManager.SpawnEffect(SageAssets.summonSmokeEffect, new EffectData { origin = flown[i].corePosition, scale = 2f }, true);
@@ -303,7 +303,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                     TeleportHelper.TeleportBody(flown[i], home);
                 }
             }
-            arena.MoveDuel(BossVfx.Ground(lip + Vector3.back * 50f, 6f, 6f));
+            arena.MoveDuel(BossVfx.Ground(lip + Vector3.back * SageBossValues.streamBack, 6f, 6f));
             Log.Info($"the Sage rival: Fukasaku's reverse summoning, {flown.Count} flown to the stream");
         }
 
@@ -311,7 +311,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             KizunaBossCinematic.Stop(characterBody);
             bounding = true;
             boundAt = fixedAge;
-            bound = KizunaLeap.Plan(characterBody.footPosition, landing, 70f, 1.2f, 3.2f, 24f);
+            bound = KizunaLeap.Plan(characterBody.footPosition, landing, SageBossValues.awakenBoundSpeed, SageBossValues.awakenBoundShortest, SageBossValues.awakenBoundLongest, SageBossValues.awakenBoundHeight);
             Face(landing);
             Play("SixJump", Mathf.Min(bound.Duration, 0.7f), 0.05f, "BufferEmpty");
             Util.PlaySound(SixTails.SixTailsSounds.clawSlamSwing, gameObject);
@@ -379,8 +379,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             Vector3 origin = characterBody.footPosition;
             // Bodies in a 15-unit circle around his feet take the hit and are knocked away from
             // it.
-            BossStrike.Hit(characterBody, body => BossStrike.InCircle(origin, 15f, body, 10f, 6f),
-                3f, BossStrike.Away(origin, 3200f, 700f), DamageTypeCombo.Generic);
+            BossStrike.Hit(characterBody, body => BossStrike.InCircle(origin, SageBossValues.awakenRadius, body, 10f, 6f),
+                SageBossValues.awakenDamage, BossStrike.Away(origin, SageBossValues.awakenForce, 700f), DamageTypeCombo.Generic);
             if (SixTails.SixTailsContent.roarEffect) {
                 EffectManager.SpawnEffect(SixTails.SixTailsContent.roarEffect, new EffectData { origin = characterBody.corePosition, scale = 15f }, true);
             }
@@ -413,7 +413,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
 
         public override void OnEnter() {
             base.OnEnter();
-            Play(Six ? "SixBossDown" : "BossDown", 0.9f, 0.05f, "Land");
+            Play(Six ? "SixBossDown" : "BossDown", SageBossValues.deathDown, 0.05f, "Land");
             Say(Six ? SageVoiceLines.SixDeath : SageVoiceLines.Death);
             if (characterMotor) {
                 // Only the authority simulates the motor, so other peers don't fight the synced
@@ -432,12 +432,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             }
             // Timeline: leave the Six Tails form at 0.9 s, crouch and summon at 1.7 s, vanish at
             // 3.5 s.
-            if (!ended && fixedAge >= 0.9f) {
+            if (!ended && fixedAge >= SageBossValues.deathDown) {
                 ended = true;
                 // The local look is checked as well, because ShowNow can show it before the
                 // replicated flag arrives.
                 if (SageBoss.IsSixTails(characterBody) || SageBossLook.Shown(gameObject)) {
-                    Play("SixExit", 0.8f, 0.05f, "BufferEmpty");
+                    Play("SixExit", SageBossValues.deathEnd, 0.05f, "BufferEmpty");
                     Util.PlaySound(SixTails.SixTailsSounds.transformEnd, gameObject);
                     if (SixTails.SixTailsContent.steamEffect) {
                         EffectManager.SpawnEffect(SixTails.SixTailsContent.steamEffect, new EffectData { origin = characterBody.corePosition }, false);
@@ -476,7 +476,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                     modelLocator.modelTransform.gameObject.SetActive(false);
                 }
                 if (NetworkServer.active) {
-                    Object.Destroy(gameObject, 0.6f);
+                    Object.Destroy(gameObject, SageBossValues.deathLeave);
                 }
             }
         }

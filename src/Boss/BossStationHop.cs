@@ -44,9 +44,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
             // Leaves at 0.8 s, appears at 1.3 s and hands back to main at 1.7 s. The arrived flag
             // stops a second vanish once hidden is cleared again.
-            if (!hidden && !arrived && fixedAge >= 0.8f) Leave();
+            if (!hidden && !arrived && fixedAge >= SageBossValues.hopWindup) Leave();
             if (hidden && fixedAge >= 1.3f) Arrive();
-            if (arrived && isAuthority && fixedAge >= 1.3f + 0.4f) outer.SetNextStateToMain();
+            if (arrived && isAuthority && fixedAge >= 1.3f + SageBossValues.hopArrive) outer.SetNextStateToMain();
         }
 
         private void Leave()

@@ -191,7 +191,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
     /// <summary>The bijuu ring's, shrunk once per stack.</summary>
     public static float BijuuRadius(float age, int steps) =>
-       Mathf.Max(4f, Mathf.Lerp(8f, 22f, Mathf.Clamp01(age / 5f)) - steps * 3f);
+       Mathf.Max(SageBossValues.bijuuSmallest, Mathf.Lerp(SageBossValues.bijuuStart, SageBossValues.bijuuEnd, Mathf.Clamp01(age / SageBossValues.bijuuCharge)) - steps * SageBossValues.bijuuShrink);
 
     // ------------------------------------------------------------------ shared machinery
 

@@ -26,28 +26,27 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             // Flat distance / 70, clamped between least and max(least, 3). With least 0.5: 140
             // units gives 2 s, 350 units caps at 3 s.
-            return Mathf.Clamp(BossStrike.Flat(to - base.characterBody.footPosition).magnitude / 70f, least, Mathf.Max(least, 3f));
+            return Mathf.Clamp(BossStrike.Flat(to - base.characterBody.footPosition).magnitude / SageBossValues.artSpeed, least, Mathf.Max(least, SageBossValues.artLongest));
         }
 
         protected GameObject Orb(string point, float radius, GameObject prefab = null)
         {
-            prefab = (prefab ? prefab : SageAssets.rasenganOrbPrefab);
-            Transform transform = Child(point);
-            if (!prefab || !transform)
+            prefab = prefab ? prefab : SageAssets.rasenganOrbPrefab;
+            Transform parent = Child(point);
+            if (!prefab || !parent)
             {
                 return null;
             }
-            GameObject gameObject = UnityEngine.Object.Instantiate(prefab, transform);
-            gameObject.transform.localPosition = Vector3.zero;
+            GameObject orb = UnityEngine.Object.Instantiate(prefab, parent);
+            orb.transform.localPosition = Vector3.zero;
             // The prefab spans radius 0.16 at unit scale. Dividing by the parent's scale keeps the
             // world size at radius: radius 0.8 under a parent of scale 2 gives local scale 2.5.
-            gameObject.transform.localScale = Vector3.one * (radius / 0.16f) / Mathf.Max(0.01f, transform.lossyScale.x);
-            ParticleSystemRenderer[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystemRenderer>(includeInactive: true);
-            foreach (ParticleSystemRenderer particleSystemRenderer in componentsInChildren)
+            orb.transform.localScale = Vector3.one * (radius / 0.16f) / Mathf.Max(0.01f, parent.lossyScale.x);
+            foreach (ParticleSystemRenderer particleSystemRenderer in orb.GetComponentsInChildren<ParticleSystemRenderer>(includeInactive: true))
             {
                 particleSystemRenderer.maxParticleSize = 3f;
             }
-            return gameObject;
+            return orb;
         }
 
         public override void OnSerialize(NetworkWriter writer)

@@ -70,7 +70,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (!NetworkServer.active || !body || !energyBuff) return;
             // Charges stay within 0 to 3, so the console command or a decrement below 0 cannot
             // push the count out of range.
-            charges = Mathf.Clamp(charges, 0, 3);
+            charges = Mathf.Clamp(charges, 0, SageBossValues.maxCharges);
             if (body.GetBuffCount(energyBuff) != charges) body.SetBuffCount(energyBuff.buffIndex, charges);
         }
         public static void SetSixTails(CharacterBody body, bool on)
@@ -104,15 +104,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             var body = bodyPrefab.GetComponent<CharacterBody>();
             body.baseNameToken = TOKEN + "NAME";
             body.subtitleNameToken = TOKEN + "SUBTITLE";
-            body.baseMaxHealth = 3300f;
-            body.levelMaxHealth = 990f;
+            body.baseMaxHealth = SageBossValues.maxHealth;
+            body.levelMaxHealth = SageBossValues.levelHealth;
             body.baseRegen = 0f;
             body.levelRegen = 0f;
-            body.baseArmor = 25f;
+            body.baseArmor = SageBossValues.armor;
             body.levelArmor = 0f;
-            body.baseDamage = 18f;
-            body.levelDamage = 3.6f;
-            body.baseMoveSpeed = 12f;
+            body.baseDamage = SageBossValues.damage;
+            body.levelDamage = SageBossValues.levelDamage;
+            body.baseMoveSpeed = SageBossValues.moveSpeed;
             body.levelMoveSpeed = 0f;
             body.baseJumpCount = 1;
             body.isChampion = true;
@@ -123,15 +123,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
             //  two and a half times his size
             var modelLocator = bodyPrefab.GetComponent<ModelLocator>();
-            if (modelLocator && modelLocator.modelTransform) modelLocator.modelTransform.localScale *= 2.5f;
+            if (modelLocator && modelLocator.modelTransform) modelLocator.modelTransform.localScale *= SageBossValues.scale;
             // Child transforms are pushed out by the same factor, so they keep their places on the
             // enlarged model.
-            foreach (Transform child in bodyPrefab.transform) child.localPosition *= 2.5f;
+            foreach (Transform child in bodyPrefab.transform) child.localPosition *= SageBossValues.scale;
             var motor = bodyPrefab.GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
             // The collision capsule grows with the model, so his hull matches his new size.
-            if (motor && motor.Capsule) motor.SetCapsuleDimensions(motor.CurrentCapsuleRadius * 2.5f, motor.CurrentCapsuleHeight * 2.5f, motor.CurrentCapsuleYOffset * 2.5f);
+            if (motor && motor.Capsule) motor.SetCapsuleDimensions(motor.CurrentCapsuleRadius * SageBossValues.scale, motor.CurrentCapsuleHeight * SageBossValues.scale, motor.CurrentCapsuleYOffset * SageBossValues.scale);
             var characterMotor = bodyPrefab.GetComponent<CharacterMotor>();
-            if (characterMotor) characterMotor.mass = 3000f;
+            if (characterMotor) characterMotor.mass = SageBossValues.mass;
 
             var onHurt = bodyPrefab.GetComponent<SetStateOnHurt>();
             if (onHurt)
@@ -206,16 +206,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // The cloak bonuses apply only to the boss body, and only while it holds the six-tails
             // buff.
             if (!IsBoss(sender) || !IsSixTails(sender)) return;
-            args.armorAdd += 15f;
-            args.damageMultAdd += 0.2f;
-            args.moveSpeedMultAdd += 0.25f;
+            args.armorAdd += SageBossValues.sixArmor;
+            args.damageMultAdd += SageBossValues.sixDamage;
+            args.moveSpeedMultAdd += SageBossValues.sixMoveSpeed;
         }
         static void OnServerDamageDealt(DamageReport report)
         {
             if (report != null && IsBoss(report.victimBody))
             {
                 var brain = report.victimBody.GetComponent<SageBossBrain>();
-                if (brain) brain.Hurted(report.attackerBody, report.damageDealt);
+                if (brain) brain.OnHurt(report.attackerBody, report.damageDealt);
             }
         }
         static void TakeDamageProcess(On.RoR2.HealthComponent.orig_TakeDamageProcess orig, HealthComponent self, DamageInfo damageInfo)
@@ -225,13 +225,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // A heavy blow is anything above 4% of full health; at base 3300 health that is
                 // 132 damage. The check runs only on the server, only outside the six-tails phase,
                 // and only while he still holds a charge.
-                if (NetworkServer.active && self && self.alive && damageInfo != null && IsBoss(self.body) && !IsSixTails(self.body) && damageInfo.damage > self.fullHealth * 0.04f && Charges(self.body) > 0)
+                if (NetworkServer.active && self && self.alive && damageInfo != null && IsBoss(self.body) && !IsSixTails(self.body) && damageInfo.damage > self.fullHealth * SageBossValues.sageBodyShare && Charges(self.body) > 0)
                 {
                     var state = EntityStateMachine.FindByCustomName(self.gameObject, "Body")?.state;
                     //  outside meditation a heavy blow is halved and costs him a charge
                     if (state is BossMeditate == false)
                     {
-                        damageInfo.damage *= 0.5f;
+                        damageInfo.damage *= SageBossValues.sageBodyCut;
                         SetCharges(self.body, Charges(self.body) - 1);
                         if (SageAssets.kumiteWaveEffect)
                             EffectManager.SpawnEffect(SageAssets.kumiteWaveEffect, new EffectData { origin = self.body.corePosition }, true);
@@ -298,7 +298,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         static void CCCharges(ConCommandArgs args)
         {
             // With no argument he gets 3 charges; SetCharges clamps any other number to 0 to 3.
-            int charges = args.Count > 0 ? args.GetArgInt(0) : 3;
+            int charges = args.Count > 0 ? args.GetArgInt(0) : SageBossValues.maxCharges;
             foreach (var body in CharacterBody.readOnlyInstancesList)
                 if (IsBoss(body)) SetCharges(body, charges);
             UnityEngine.Debug.Log($"[NarutoSage] the rival's charges: {charges}");
@@ -316,7 +316,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 if (!NetworkServer.active || !rewards || !Run.instance) return;
                 // The reward scales with run difficulty and is at least 1; at a coefficient of 2.5
                 // he gives 400 gold and 400 experience.
-                uint amount = (uint)Mathf.Max(1, 160f * Run.instance.compensatedDifficultyCoefficient);
+                uint amount = (uint)Mathf.Max(1, cost * share * Run.instance.compensatedDifficultyCoefficient);
                 rewards.goldReward = amount;
                 rewards.expReward = amount;
                 rewards.bossDropTable = SageItems.dropTable;

@@ -65,11 +65,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         private void Start() {
             machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
             // The first pattern comes 12.8 to 15.8 s after he starts.
-            nextPattern = Time.fixedTime + 3.8f + Random.Range(9f, 12f);
+            nextPattern = Time.fixedTime + SageBossValues.entranceEnd + Random.Range(SageBossValues.gapMin1, SageBossValues.gapMax1);
         }
 
         // any strike the boss takes, credited to the owner of a minion where there is one
-        internal void Hurted(CharacterBody attacker, float amount) {
+        internal void OnHurt(CharacterBody attacker, float amount) {
             // Zero and negative amounts are ignored. Strikes with no attacker still add to
             // hurtTotal but are credited to no one.
             if (amount <= 0f) {
@@ -101,7 +101,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             int before = SageBoss.Charges(body);
             SageBoss.SetCharges(body, before + charges);
             // the voice at the moment the third charge lands
-            if (before < 3 && SageBoss.Charges(body) >= 3) {
+            if (before < SageBossValues.maxCharges && SageBoss.Charges(body) >= SageBossValues.maxCharges) {
                 StormVoice.Say(gameObject, SageVoiceLines.EnergyFull, 0.6f, false);
             }
         }
@@ -120,7 +120,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             float now = Time.fixedTime;
             // Pruning happens before the busy checks, so the 10 s damage window stays current even
             // while he's mid-pattern. Foes that are gone are also dropped.
-            hurts.RemoveAll((Hurt hurt) => now - hurt.at > 10f || !hurt.who);
+            hurts.RemoveAll((Hurt hurt) => now - hurt.at > SageBossValues.damageMemory || !hurt.who);
             int phase = rival ? rival.phase : 1;
             // He decides only when his Body machine is idle in its main state with nothing queued,
             // he isn't changing phase, he isn't immune, and some AI on his master is enabled.
@@ -131,20 +131,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             if (phase == 2 && !secondBegun) {
                 secondBegun = true;
                 patternRunning = basicRunning = false;
-                nextPattern = nextBasic = nextLeap = now + 2.5f;
+                nextPattern = nextBasic = nextLeap = now + SageBossValues.phaseTwoBreath;
             }
             // patternRunning means he is back from a pattern started earlier. The wait to the next
             // one starts now: 2 s after a hop, 9–12 s in phase one, 7–10 s in phase two. The basic
             // strike waits at least 1.5 s.
             if (patternRunning) {
                 patternRunning = false;
-                nextPattern = now + (hopping ? 2f : phase == 1 ? Random.Range(9f, 12f) : Random.Range(7f, 10f));
+                nextPattern = now + (hopping ? 2f : phase == 1 ? Random.Range(SageBossValues.gapMin1, SageBossValues.gapMax1) : Random.Range(SageBossValues.gapMin2, SageBossValues.gapMax2));
                 hopping = false;
-                nextBasic = Mathf.Max(nextBasic, now + 1.5f);
+                nextBasic = Mathf.Max(nextBasic, now + SageBossValues.patternRest);
             }
             if (basicRunning) {
                 basicRunning = false;
-                nextBasic = Mathf.Max(nextBasic, now + (phase == 1 ? 1.6f : 1.3f));
+                nextBasic = Mathf.Max(nextBasic, now + (phase == 1 ? SageBossValues.basicRest1 : SageBossValues.basicRest2));
             }
             target = Pick(now);
             Aim(target);
@@ -152,8 +152,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 return;
             }
             // the Bijuu at the bar marks: once at each
-            if (phase == 2 && (!firstBijuu && Life() <= 0.5f || !secondBijuu && Life() <= 0.2f)) {
-                secondBijuu = secondBijuu || Life() <= 0.2f;
+            if (phase == 2 && (!firstBijuu && Life() <= SageBossValues.bijuuFirst || !secondBijuu && Life() <= SageBossValues.bijuuSecond)) {
+                secondBijuu = secondBijuu || Life() <= SageBossValues.bijuuSecond;
                 firstBijuu = true;
                 Begin(Pattern.Bijuu, now);
                 return;
@@ -163,7 +163,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             bool floor = Footing(target, now, out on);
             // The distance is horizontal only. Level means within 6 m up or down.
             float distance = BossStrike.Flat(on - body.footPosition).magnitude;
-            bool level = Mathf.Abs(on.y - body.footPosition.y) <= 6f;
+            bool level = Mathf.Abs(on.y - body.footPosition.y) <= SageBossValues.levelHeight;
             // phase one hunts from his stations; phase two fights wave by wave
             if (phase == 1) {
                 Hunt(now, distance, level);
@@ -171,14 +171,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             }
             // A target with no footing never triggers a leap. A leap needs the target off his
             // level, beyond 30 m, or stuck on long enough, with at least 4 s since the last leap.
-            if (!floor || level && !(distance > 30f) && !Stuck(now, distance)) {
+            if (!floor || level && !(distance > SageBossValues.leapDistance) && !Stuck(now, distance)) {
                 apartSince = -1f;
             } else if (apartSince < 0f) {
                 apartSince = now;
-            } else if (now - apartSince >= (phase == 1 ? 1.2f : 0.8f) && now >= nextLeap) {
+            } else if (now - apartSince >= (phase == 1 ? SageBossValues.chaseDelay1 : SageBossValues.chaseDelay2) && now >= nextLeap) {
                 // too far, on another level or stuck for a while: leap after the target
                 apartSince = -1f;
-                nextLeap = now + 4f;
+                nextLeap = now + SageBossValues.leapCooldown;
                 Log.Info($"the Sage rival leaps after {target.GetDisplayName()} ({(level ? "far" : "another level")}, {distance:0} m)");
                 Do(new BossLeap { destination = on });
                 return;
@@ -195,7 +195,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 }
             }
             // close and in reach: the basic strike
-            if (level && distance < 12f + target.radius && now >= nextBasic) {
+            if (level && distance < SageBossValues.basicReach + target.radius && now >= nextBasic) {
                 basicRunning = true;
                 Do(new BossClaws { target = target.gameObject });
             }
@@ -204,14 +204,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         private void Hunt(float now, float distance, bool level) {
             // forced patterns come first
             if (forced != Pattern.None) {
-                Pattern test = forced;
+                Pattern pattern = forced;
                 forced = Pattern.None;
-                Begin(test, now);
+                Begin(pattern, now);
                 return;
             }
             // the first station, then a hop at each mark of his bar
             float bar = Life();
-            bool near = level && distance <= 28f + target.radius;
+            bool near = level && distance <= SageBossValues.huntClose + target.radius;
             // hopBelow[hops] is the bar mark for the next station. The bounds check stops hopping
             // once every mark is used. Until the first seat, he always hops.
             if (!seated || hops < SageBossValues.hopBelow.Length && bar <= SageBossValues.hopBelow[hops]) {
@@ -220,7 +220,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 if (seated && near && parted <= hops) {
                     // the art he parts with before he goes: the frog up close, Odama otherwise
                     parted = hops + 1;
-                    bool finishing = distance <= 25f;
+                    bool finishing = distance <= SageBossValues.frogRange;
                     Log.Info("the Sage rival's parting art before he goes (" + (finishing ? "Frog" : "Odama") + ")");
                     Begin(finishing ? Pattern.Frog : Pattern.Odama, now);
                     return;
@@ -238,10 +238,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             if (near) {
                 // A near foe only pulls the clock forward, never back. With 8 s left, it becomes
                 // 3.5–5 s; with 4 s left, it stays.
-                if (nextPattern - now > 5f) {
-                    nextPattern = now + Random.Range(3.5f, 5f);
+                if (nextPattern - now > SageBossValues.nearGapMax) {
+                    nextPattern = now + Random.Range(SageBossValues.nearGapMin, SageBossValues.nearGapMax);
                 }
-            } else if (BossStrike.Flat(body.footPosition - station).magnitude > 35f) {
+            } else if (BossStrike.Flat(body.footPosition - station).magnitude > SageBossValues.huntLeash) {
                 // drifted off his station
                 Log.Info("the Sage rival goes back to his station");
                 HopTo(station);
@@ -258,7 +258,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 }
             }
             if (near) {
-                if (distance < 12f + target.radius && now >= nextBasic) {
+                if (distance < SageBossValues.basicReach + target.radius && now >= nextBasic) {
                     basicRunning = true;
                     Do(new BossCombo { target = target.gameObject });
                 }
@@ -280,18 +280,18 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             } else {
                 for (int i = 0; i < 6; i++) {
                     float angle = i * 60f * Mathf.Deg2Rad;
-                    spots.Add(body.footPosition + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * 45f);
+                    spots.Add(body.footPosition + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * SageBossValues.hopRing);
                 }
             }
             // Off the arena, every ring spot is 45 m from him, so all of them pass the 36 m test.
             // Each filter is dropped when it would leave no spot.
-            float apart = KizunaArena.current != null ? 100f : 36f;
+            float apart = KizunaArena.current != null ? SageBossValues.hopMinDistance : 36f;
             List<Vector3> open = spots.FindAll((Vector3 spot) => BossStrike.Flat(spot - body.footPosition).magnitude >= apart);
             if (open.Count > 0) {
                 spots = open;
             }
             if (target) {
-                List<Vector3> set = spots.FindAll((Vector3 spot) => BossStrike.Flat(spot - target.footPosition).magnitude >= 60f);
+                List<Vector3> set = spots.FindAll((Vector3 spot) => BossStrike.Flat(spot - target.footPosition).magnitude >= SageBossValues.hopFarFromTarget);
                 if (set.Count > 0) {
                     spots = set;
                 }
@@ -331,7 +331,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 airborne = of;
                 airSince = now;
             }
-            if (now - airSince > 3f
+            if (now - airSince > SageBossValues.airSettle
                 || !Physics.Raycast(of.footPosition + Vector3.up * 0.5f, Vector3.down, out RaycastHit hit, 200f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) {
                 return false;
             }
@@ -349,7 +349,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 nearestAt = now;
                 return false;
             }
-            return distance > 15f && now - nearestAt > 3f;
+            return distance > 15f && now - nearestAt > SageBossValues.stuckTime;
         }
 
         // whether any AI on his master is enabled
@@ -385,8 +385,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 }
                 // Damage is summed per foe over the 10 s window, skipping bodies that are no
                 // longer foes.
-                byFoe.TryGetValue(hurt.who, out float so);
-                byFoe[hurt.who] = so + hurt.amount;
+                byFoe.TryGetValue(hurt.who, out float sum);
+                byFoe[hurt.who] = sum + hurt.amount;
             }
             CharacterBody picked = null;
             float most = 0f;
@@ -404,7 +404,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // so a target that is still a foe is always kept.
             if (target && picked != target && BossStrike.Foe(target, team)) {
                 byFoe.TryGetValue(target, out float kept);
-                if (now - pickedAt < 4f || kept >= most * 0.6f) {
+                if (now - pickedAt < SageBossValues.targetHold || kept >= most * SageBossValues.targetSwitchShare) {
                     return target;
                 }
             }
@@ -476,13 +476,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                 options.Add(Pattern.Odama);
             }
             if (near) {
-                if (level && Ready(Pattern.Giant, now) && distance >= 8f && distance <= 40f) {
+                if (level && Ready(Pattern.Giant, now) && distance >= SageBossValues.giantMinDistance && distance <= SageBossValues.giantMaxDistance) {
                     options.Add(Pattern.Giant);
                 }
-                if (level && Ready(Pattern.Frog, now) && distance <= 25f) {
+                if (level && Ready(Pattern.Frog, now) && distance <= SageBossValues.frogRange) {
                     options.Add(Pattern.Frog);
                 }
-            } else if (Life() <= 0.66f && Ready(Pattern.Dive, now)) {
+            } else if (Life() <= SageBossValues.diveBelow && Ready(Pattern.Dive, now)) {
                 options.Add(Pattern.Dive);
             }
             return Pick(options);
@@ -491,13 +491,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         // the six-tails half: the arms in reach, the rampage on his level, the cannon from afar
         private Pattern ChooseSix(float now, float distance, bool level) {
             List<Pattern> options = new List<Pattern>();
-            if (level && Ready(Pattern.Arms, now) && distance <= 32f) {
+            if (level && Ready(Pattern.Arms, now) && distance <= SageBossValues.armsRadius) {
                 options.Add(Pattern.Arms);
             }
             if (level && Ready(Pattern.Rampage, now)) {
                 options.Add(Pattern.Rampage);
             }
-            if (Ready(Pattern.Cannon, now) && distance >= 12f) {
+            if (Ready(Pattern.Cannon, now) && distance >= SageBossValues.cannonMinDistance) {
                 options.Add(Pattern.Cannon);
             }
             return Pick(options);
@@ -514,15 +514,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
 
         private static float Cooldown(Pattern pattern) {
             switch (pattern) {
-                case Pattern.Giant: return 16f;
-                case Pattern.RasenShuriken: return 16f;
-                case Pattern.Odama: return 22f;
-                case Pattern.Frog: return 20f;
-                case Pattern.Dive: return 24f;
-                case Pattern.Arms: return 15f;
-                case Pattern.Rampage: return 14f;
-                case Pattern.Cannon: return 12f;
-                case Pattern.Song: return 22f;
+                case Pattern.Giant: return SageBossValues.giantCooldown;
+                case Pattern.RasenShuriken: return SageBossValues.rasenShurikenCooldown;
+                case Pattern.Odama: return SageBossValues.odamaCooldown;
+                case Pattern.Frog: return SageBossValues.frogCooldown;
+                case Pattern.Dive: return SageBossValues.diveCooldown;
+                case Pattern.Arms: return SageBossValues.armsCooldown;
+                case Pattern.Rampage: return SageBossValues.rampageCooldown;
+                case Pattern.Cannon: return SageBossValues.cannonCooldown;
+                case Pattern.Song: return SageBossValues.songCooldown;
                 // Meditate and Bijuu fall to the 5 s default. Hop never gets here, since Begin
                 // returns for it first.
                 default: return 5f;
@@ -561,7 +561,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
                     state = new BossDoubleDive { target = focus };
                     break;
                 case Pattern.Meditate:
-                    state = new BossMeditate { duration = 8f };
+                    state = new BossMeditate { duration = SageBossValues.meditateForced };
                     break;
                 case Pattern.Arms:
                     state = new BossArms { target = focus };

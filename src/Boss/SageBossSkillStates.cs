@@ -211,7 +211,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             for (int i = 0; i < toads.Length; i++)
             {
                 Vector3 at = BossVfx.Ground(feet + forward * 9f + right * (i == 0 ? -3f : 3f), 4f, 10f);
-                toads[i] = Toad(prefabs[i], at, forward, 2.6f, "Land", 1.4822222f);
+                toads[i] = Toad(prefabs[i], at, forward, SageBossValues.entranceToadScale, "Land", 1.4822222f);
                 Puff(at + Vector3.up * 5f, 1.4f);
             }
             Util.PlaySound(SageSounds.summonPuff, gameObject);
@@ -248,7 +248,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // s. The lift fades as 1 − t², and a 3 m arc peaks at mid-leap. At t = 0.5 the
                 // model sits at 0.75 × lift + 3 m. At t = 1 both terms are zero, so it sits at
                 // rest.
-                float t = Mathf.Clamp01((age - leapStart) / 0.55f);
+                float t = Mathf.Clamp01((age - leapStart) / SageBossValues.entranceLeapTime);
                 float falling = 1f - t * t;
                 modelBase.position = here + lift * falling + Vector3.up * 3f * (4f * t * (1f - t));
                 return;
@@ -263,19 +263,19 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             base.FixedUpdate();
             Hold();
-            if (!landed && fixedAge >= 0.45f)
+            if (!landed && fixedAge >= SageBossValues.entranceToadsLand)
             {
                 landed = true;
-                if (SageAssets.summonSealEffect) EffectManager.SpawnEffect(SageAssets.summonSealEffect, new EffectData { origin = feet + Vector3.up * 0.05f, scale = 14f }, false);
+                if (SageAssets.summonSealEffect) EffectManager.SpawnEffect(SageAssets.summonSealEffect, new EffectData { origin = feet + Vector3.up * 0.05f, scale = SageBossValues.entranceSealRadius }, false);
                 Util.PlaySound(SageSounds.chargePoured, gameObject);
                 BossStrike.Shake(feet, 1.5f, 0.4f, 60f);
             }
-            if (!summoned && fixedAge >= 0.95f)
+            if (!summoned && fixedAge >= SageBossValues.entranceSummon)
             {
                 summoned = true;
                 Summoned();
             }
-            if (!sage && fixedAge >= 2.3f)
+            if (!sage && fixedAge >= SageBossValues.entranceSage)
             {
                 sage = true;
                 Say(SageVoiceLines.Intro, important: true);
@@ -283,7 +283,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 if (SageAssets.kumiteWaveEffect) EffectManager.SpawnEffect(SageAssets.kumiteWaveEffect, new EffectData { origin = head ? head.position : characterBody.corePosition }, false);
                 Util.PlaySound(SageSounds.rasenganForm, gameObject);
             }
-            if (!leapt && fixedAge >= 2.9f)
+            if (!leapt && fixedAge >= SageBossValues.entranceLeap)
             {
                 leapt = true;
                 leapStart = age;
@@ -296,13 +296,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             }
             if (leapt && !down && fixedAge >= 3.45f) Land();
             // Only the authority ends the state. At 3.8 s this comes 0.35 s after the landing.
-            if (isAuthority && fixedAge >= 3.8f)
+            if (isAuthority && fixedAge >= SageBossValues.entranceEnd)
                 outer.SetNextStateToMain();
         }
 
         void Summoned()
         {
-            const float scale = 3f;
+            const float scale = SageBossValues.entranceGamakichiScale;
             var gamakichiPrefab = SageAssets.gamakichiPrefab ? SageAssets.gamakichiPrefab.transform : null;
             var headTop = gamakichiPrefab ? gamakichiPrefab.Find("HeadTop") : null;
             Vector3 offset = headTop ? headTop.localPosition : new Vector3(0f, 3.5f, 1.5f);
@@ -343,8 +343,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (modelBase) modelBase.position = transform.TransformPoint(modelBaseRest);
             Util.PlaySound(SageSounds.diveKickLand, gameObject);
             if (!NetworkServer.active) return;
-            BossStrike.Blast(characterBody, feet, 8f, 1.5f, 2500f, 600f, DamageTypeCombo.Generic, 1f);
-            if (SageAssets.impactEffect) EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = feet, scale = 8f }, true);
+            BossStrike.Blast(characterBody, feet, SageBossValues.entranceRadius, SageBossValues.entranceDamage, SageBossValues.entranceForce, 600f, DamageTypeCombo.Generic, 1f);
+            if (SageAssets.impactEffect) EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = feet, scale = SageBossValues.entranceRadius }, true);
             BossStrike.Shake(feet, 3f, 0.5f, 80f);
         }
 
@@ -405,23 +405,23 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             var target = TargetBody;
             // The first blow may swing fully round to face the target. Later blows track it by at
             // most 30 degrees each.
-            if (target) Turn(target.footPosition, blow == 0 ? 180f : 30f);
+            if (target) Turn(target.footPosition, blow == 0 ? 180f : SageBossValues.comboTurn);
 
             float clip = SageAnimator.ClipLength(states[blow]);
             // The first blow winds up over a fixed 0.9 seconds before it strikes.
             if (blow == 0)
             {
-                hitAt = 0.9f;
+                hitAt = SageBossValues.comboWindup;
                 // The blow lasts the wind-up plus the normal time left after the hit. With a
                 // duration of 1.0 and a hit fraction of 0.5, that is 0.9 + 0.5 = 1.4 s.
-                duration = 0.9f + SageBossValues.comboDurations[0] * (1f - SageBossValues.comboHits[0]);
+                duration = SageBossValues.comboWindup + SageBossValues.comboDurations[0] * (1f - SageBossValues.comboHits[0]);
                 // Only the part of the clip up to the hit is stretched over the 0.9 second
                 // wind-up. With a 1.2 s clip and a hit fraction of 0.5, 0.6 s of clip plays over
                 // 0.9 s, a rate of about 0.67.
-                clipRate = clip * SageBossValues.comboHits[0] / 0.9f;
+                clipRate = clip * SageBossValues.comboHits[0] / SageBossValues.comboWindup;
                 // Stretching the whole clip over 0.9 / hit fraction puts the hit frame at 0.9 s.
                 // With a hit fraction of 0.5, the clip spans 1.8 s and the hit falls at 0.9 s.
-                Play(states[0], 0.9f / SageBossValues.comboHits[0], 0.12f, "BufferEmpty");
+                Play(states[0], SageBossValues.comboWindup / SageBossValues.comboHits[0], 0.12f, "BufferEmpty");
             }
             else
             {
@@ -446,7 +446,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (recovering)
             {
                 Hold();
-                if (isAuthority && t >= 0.9f) outer.SetNextStateToMain();
+                if (isAuthority && t >= SageBossValues.comboRecover) outer.SetNextStateToMain();
                 return;
             }
 
@@ -470,7 +470,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // Root time advances in clip seconds at the current playback rate, so the root
                 // motion taken from the take stays in step with the animation as it is shown.
                 float next = rootTime + Time.fixedDeltaTime * clipRate;
-                characterMotor.rootMotion += StormRootMotion.Delta(takes[blow], rootTime, next, Forward) * 2.5f;
+                characterMotor.rootMotion += StormRootMotion.Delta(takes[blow], rootTime, next, Forward) * SageBossValues.scale;
                 rootTime = next;
             }
 
@@ -501,9 +501,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // still fall inside it.
             var apex = characterBody.corePosition - Forward * 1.5f;
             var forward = Forward;
-            if (BossStrike.Hit(characterBody, body => BossStrike.InSector(apex, forward, 10.5f, 65f, body, 6f),
+            if (BossStrike.Hit(characterBody, body => BossStrike.InSector(apex, forward, 10.5f, SageBossValues.comboHalfAngle, body, 6f),
                 SageBossValues.comboDamages[blow],
-                body => last ? forward * 3600f + Vector3.up * 700f : forward * 600f,
+                body => last ? forward * SageBossValues.comboLastForce + Vector3.up * SageBossValues.comboLastLift : forward * SageBossValues.comboForce,
                 DamageTypeCombo.GenericPrimary, 1f, null, SageAssets.kumiteWaveEffect) > 0)
             {
                 EffectManager.SimpleSoundEffect((last ? SageAssets.kumiteFinisherHitSoundEvent : SageAssets.kumiteHitSoundEvent).index,
@@ -513,11 +513,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // An echo blast lands ahead of him 0.3 seconds after the hit.
             var self = characterBody;
             var echo = BossVfx.Ground(characterBody.footPosition + forward * 11.5f, 4f, 8f);
-            BossStrike.After(0.3f, () =>
+            BossStrike.After(SageBossValues.echoDelay, () =>
             {
                 if (!self) return;
-                BossStrike.Blast(self, echo, 5f, 0.6f, 500f, 300f, DamageTypeCombo.GenericPrimary, 0.5f);
-                if (SageAssets.impactEffect) EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = echo, scale = 5f }, true);
+                BossStrike.Blast(self, echo, SageBossValues.echoRadius, SageBossValues.echoDamage, 500f, 300f, DamageTypeCombo.GenericPrimary, 0.5f);
+                if (SageAssets.impactEffect) EffectManager.SpawnEffect(SageAssets.impactEffect, new EffectData { origin = echo, scale = SageBossValues.echoRadius }, true);
             });
         }
 
@@ -555,10 +555,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // Away from the centre, he hops back toward it before channelling.
             var arena = KizunaArena.current;
             // He only hops if he stands on the arena floor more than 6 m from its centre.
-            bool at_arena = arena != null && arena.OnFloor(from, 2f) && BossStrike.Flat(from - arena.center).magnitude > 6f;
-            spot = at_arena ? BossVfx.Ground(arena.center, 3f, 8f) : from;
-            chargeStart = at_arena ? hop : 0f;
-            if (at_arena) Play("SixJump", hop, 0.05f, "BufferEmpty");
+            bool atArena = arena != null && arena.OnFloor(from, 2f) && BossStrike.Flat(from - arena.center).magnitude > 6f;
+            spot = atArena ? BossVfx.Ground(arena.center, 3f, 8f) : from;
+            chargeStart = atArena ? hop : 0f;
+            if (atArena) Play("SixJump", hop, 0.05f, "BufferEmpty");
             Say(SageVoiceLines.SixCharge);
             // The shrink count starts from zero for each cast.
             if (NetworkServer.active && SageBoss.bijuuShrinkBuff)
@@ -587,8 +587,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             {
                 // The base size grows from 0.6 to 3.2 over five seconds. It is then scaled by the
                 // shrunken radius against its full radius, with 0.3 as the lowest factor.
-                float grow = Mathf.Lerp(0.6f, 3.2f, Mathf.Clamp01(charge / 5f))
-                    * (Mathf.Max(0.3f, BossVfx.BijuuRadius(charge, shrink) / Mathf.Lerp(8f, 22f, Mathf.Clamp01(charge / 5f))));
+                float grow = Mathf.Lerp(0.6f, 3.2f, Mathf.Clamp01(charge / SageBossValues.bijuuCharge))
+                    * (Mathf.Max(0.3f, BossVfx.BijuuRadius(charge, shrink) / Mathf.Lerp(SageBossValues.bijuuStart, SageBossValues.bijuuEnd, Mathf.Clamp01(charge / SageBossValues.bijuuCharge))));
                 var parent = ball.transform.parent;
                 // Dividing by the parent's scale keeps the ball's world size independent of the
                 // mouth bone's scale.
@@ -607,17 +607,17 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // The break share and hit count both measure damage taken since the charge began.
                 // With 10000 full health, one hit is 200 and the break needs 800. Taking 500 gives
                 // a share of 0.625 and 2 hits.
-                BreakShare = Mathf.Clamp01(taken / Mathf.Max(1f, characterBody.healthComponent.fullHealth * 0.02f * 4f));
-                int hits = Mathf.FloorToInt(taken / Mathf.Max(1f, characterBody.healthComponent.fullHealth * 0.02f));
+                BreakShare = Mathf.Clamp01(taken / Mathf.Max(1f, characterBody.healthComponent.fullHealth * SageBossValues.bijuuStep * SageBossValues.bijuuInterrupt));
+                int hits = Mathf.FloorToInt(taken / Mathf.Max(1f, characterBody.healthComponent.fullHealth * SageBossValues.bijuuStep));
                 // The buff is written only when the hit count changes. Its count drives how much
                 // the ball shrinks.
                 if (hits != shrink && SageBoss.bijuuShrinkBuff)
                     characterBody.SetBuffCount(SageBoss.bijuuShrinkBuff.buffIndex, hits);
                 // A break is checked before the burst, so a ball broken on its last tick never
                 // bursts.
-                if (hits >= 4) { Broken(); return; }
+                if (hits >= SageBossValues.bijuuInterrupt) { Broken(); return; }
 
-                if (charge >= 5f) Burst(BossVfx.BijuuRadius(5f, hits));
+                if (charge >= SageBossValues.bijuuCharge) Burst(BossVfx.BijuuRadius(SageBossValues.bijuuCharge, hits));
             }
         }
 
@@ -633,7 +633,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             BossStrike.Shake(at, 3f, 0.5f, 60f);
             Log.Info("the Sage rival's Tailed Beast Ball is broken");
             // A broken ball leaves him resting longer than a burst does.
-            outer.SetNextState(new BossRest { duration = 3.5f, pose = "SixBossCrash" });
+            outer.SetNextState(new BossRest { duration = SageBossValues.bijuuBroken, pose = "SixBossCrash" });
         }
 
         void Charge()
@@ -650,20 +650,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 foreach (var particleRenderer in ball.GetComponentsInChildren<ParticleSystemRenderer>(true))
                     particleRenderer.maxParticleSize = 4f;
             }
-            KizunaArena.current?.Tremble(5f);
+            KizunaArena.current?.Tremble(SageBossValues.bijuuCharge);
             if (!NetworkServer.active) return;
             var brain = GetComponent<SageBossBrain>();
             // The damage baseline is taken on the server only, since only the server reads it.
             hurtAtStart = brain ? brain.hurtTotal : 0f;
-            BossVfx.BijuuReach(characterBody.footPosition, gameObject, 5f);
+            BossVfx.BijuuReach(characterBody.footPosition, gameObject, SageBossValues.bijuuCharge);
         }
 
         void Burst(float radius)
         {
             burst = true;
             var at = characterBody.footPosition;
-            BossStrike.Hit(characterBody, b => BossStrike.InCircle(at, radius, b, 14f, 8f), 8f,
-                BossStrike.Away(at, 4000f, 1400f), DamageTypeCombo.GenericSpecial, 1f, null, null);
+            BossStrike.Hit(characterBody, b => BossStrike.InCircle(at, radius, b, 14f, 8f), SageBossValues.bijuuDamage,
+                BossStrike.Away(at, SageBossValues.bijuuForce, 1400f), DamageTypeCombo.GenericSpecial, 1f, null, null);
             if (SixTailsContent.bijuudamaBlastEffect)
                 EffectManager.SpawnEffect(SixTailsContent.bijuudamaBlastEffect, new EffectData { origin = characterBody.corePosition, scale = radius }, true);
             Util.PlaySound(SixTailsSounds.bijuudamaBlast, gameObject);
@@ -671,7 +671,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (SageBoss.bijuuShrinkBuff) characterBody.SetBuffCount(SageBoss.bijuuShrinkBuff.buffIndex, 0);
             BossStrike.BoilRun.Begin(characterBody, at);
             Log.Info($"the Sage rival's Tailed Beast Ball bursts, {radius:0.0} m");
-            outer.SetNextState(new BossRest { duration = 2f, pose = "SixBijuuFire" });
+            outer.SetNextState(new BossRest { duration = SageBossValues.bijuuRest, pose = "SixBijuuFire" });
         }
 
         public override void OnExit()
