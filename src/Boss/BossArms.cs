@@ -52,8 +52,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
             Transform right = Child(clockwise ? "RasenganPointL" : "RasenganPoint");
             Transform left = Child(clockwise ? "RasenganPoint" : "RasenganPointL");
-            first = BossVfx.ChakraArm.Create(right, 2.4f);
-            second = BossVfx.ChakraArm.Create(left, 2.4f);
+            first = BossVfx.ChakraArm.Create(right, SageBossValues.armThickness);
+            second = BossVfx.ChakraArm.Create(left, SageBossValues.armThickness);
         }
 
         // A point at the given angle from his facing, the given distance out and height up.
@@ -138,14 +138,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                     float angle = Vector3.SignedAngle(way, toThem, Vector3.up);
                     return turn ? angle >= from && angle <= now : angle <= from && angle >= now;
                 },
-                3f, body =>
+                SageBossValues.armsDamage, body =>
                 {
-                    Vector3 out_ = BossStrike.Flat(body.corePosition - center);
-                    out_ = out_.sqrMagnitude > 0.01f ? out_.normalized : way;
+                    Vector3 outward = BossStrike.Flat(body.corePosition - center);
+                    outward = outward.sqrMagnitude > 0.01f ? outward.normalized : way;
                     // The sign follows the direction of the sweep.
-                    Vector3 side = Vector3.Cross(Vector3.up, out_) * (turn ? 1f : -1f);
+                    Vector3 side = Vector3.Cross(Vector3.up, outward) * (turn ? 1f : -1f);
                     // Thrown with, never against, the way it is swinging.
-                    return (side * 0.8f + out_ * 0.6f).normalized * 2600f + Vector3.up * 700f;
+                    return (side * 0.8f + outward * 0.6f).normalized * SageBossValues.armsForce + Vector3.up * 700f;
                 }, DamageTypeCombo.GenericSecondary, 1f,
                 swept, SixTailsContent.clawHitEffect);
 

@@ -26,7 +26,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // Spots exist only on the server. Clients still play the shot sounds below.
             if (!NetworkServer.active) return;
             Vector3 first = victim ? BossVfx.Ground(victim.footPosition, 2f, 40f) : characterBody.footPosition + Forward * 20f;
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SageBossValues.cannonShots; i++)
                 spots.Add(i == 0 ? first : BossVfx.Ground(first + Random.insideUnitSphere.normalized * Random.Range(2f, 5f), 4f, 10f));
         }
 
@@ -36,7 +36,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             Hold();
 
             // One shot every 0.35 seconds, starting after a second.
-            while (fired < 3 && fixedAge >= 1f + fired * 0.35f)
+            while (fired < SageBossValues.cannonShots && fixedAge >= SageBossValues.cannonWarning + fired * SageBossValues.cannonGap)
             {
                 Util.PlaySound(SixTailsSounds.cannonShot, gameObject);
                 
@@ -53,7 +53,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             Transform mouth = Child("SixMouth");
             Vector3 from = mouth ? mouth.position : characterBody.corePosition + Forward * 3f;
             Vector3 spot = spots[index];
-            BossVfx.Fly(BossVfx.Look.Cannon, from, spot, 0.55f, 1.6f, 3f);
+            BossVfx.Fly(BossVfx.Look.Cannon, from, spot, SageBossValues.cannonFlight, 1.6f, 3f);
 
             if (SixTailsContent.muzzleEffect)
                 EffectManager.SpawnEffect(SixTailsContent.muzzleEffect, new EffectData { origin = from, scale = 2f }, true);
@@ -61,12 +61,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             CharacterBody self = characterBody;
             // The 0.55 s delay matches the flight time given to Fly. If the boss is gone by then,
             // the blast is skipped.
-            BossStrike.After(0.55f, () =>
+            BossStrike.After(SageBossValues.cannonFlight, () =>
             {
                 if (!self) return;
-                BossStrike.Blast(self, spot, 5f, 3f, 1400f, 600f, DamageTypeCombo.GenericSecondary, 1f);
+                BossStrike.Blast(self, spot, SageBossValues.cannonRadius, SageBossValues.cannonDamage, SageBossValues.cannonForce, 600f, DamageTypeCombo.GenericSecondary, 1f);
                 if (SixTailsContent.cannonBlastEffect)
-                    EffectManager.SpawnEffect(SixTailsContent.cannonBlastEffect, new EffectData { origin = spot, scale = 5f }, true);
+                    EffectManager.SpawnEffect(SixTailsContent.cannonBlastEffect, new EffectData { origin = spot, scale = SageBossValues.cannonRadius }, true);
                 BossStrike.Shake(spot, 1.5f, 0.3f, 40f);
             });
         }

@@ -34,8 +34,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
             // Only the first swing gets 0.8 s of wind-up, added to both its length and its hit
             // time. A 0.6 s swing with a hit share of 0.5 would hit at 0.8 + 0.3 = 1.1 s.
-            duration = (blow == 0 ? 0.8f : 0f) + SageBossValues.clawDurations[blow];
-            hitAt = (blow == 0 ? 0.8f : 0f) + SageBossValues.clawDurations[blow] * SageBossValues.clawHits[blow];
+            duration = (blow == 0 ? SageBossValues.clawWindup : 0f) + SageBossValues.clawDurations[blow];
+            hitAt = (blow == 0 ? SageBossValues.clawWindup : 0f) + SageBossValues.clawDurations[blow] * SageBossValues.clawHits[blow];
             Play(states[blow], duration, 0.06f);
             Util.PlaySound(blow == 2 ? SixTailsSounds.clawSlamSwing : SixTailsSounds.clawSwing, gameObject);
             // He grunts with every swing.
@@ -49,7 +49,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // Stops 2 units short of touching. For example, 12 units apart with radii of 1.5
                 // each leaves a gap of 7, capped to a 6 unit hop.
                 float gap = Mathf.Max(0f, flat.magnitude - (characterBody.radius + victim.radius + 2f));
-                hopTo = BossVfx.Ground(hopFrom + Forward * Mathf.Min(6f, gap), 3f, 6f);
+                hopTo = BossVfx.Ground(hopFrom + Forward * Mathf.Min(SageBossValues.clawHop, gap), 3f, 6f);
             }
         }
 
@@ -61,7 +61,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (recovering)
             {
                 Hold();
-                if (isAuthority && f >= 0.7f) outer.SetNextStateToMain();
+                if (isAuthority && f >= SageBossValues.clawRecover) outer.SetNextStateToMain();
                 return;
             }
 
@@ -100,21 +100,21 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // The second swing throws upward, and the others push straight ahead.
             bool lift = blow == 1;
 
-            int struck = BossStrike.Hit(characterBody,
-                body => BossStrike.InSector(apex, way, 10.5f, 70f, body, 6f),
-                2.5f,
-                body => lift ? Vector3.up * 1600f + way * 400f : way * 1000f,
+            int caught = BossStrike.Hit(characterBody,
+                body => BossStrike.InSector(apex, way, 10.5f, SageBossValues.clawHalfAngle, body, 6f),
+                SageBossValues.clawDamage,
+                body => lift ? Vector3.up * SageBossValues.clawLift + way * 400f : way * SageBossValues.clawForce,
                 DamageTypeCombo.GenericPrimary, 1f, null, SixTailsContent.clawHitEffect);
 
-            if (struck > 0 && SixTailsContent.clawHitSound)
+            if (caught > 0 && SixTailsContent.clawHitSound)
                 EffectManager.SimpleSoundEffect(SixTailsContent.clawHitSound.index, characterBody.corePosition, true);
 
             if (blow == 2)
             {
                 Vector3 spot = BossVfx.Ground(characterBody.footPosition + way * 4f, 3f, 6f);
-                BossStrike.Blast(characterBody, spot, 6f, 4f, 1600f, 900f, DamageTypeCombo.GenericPrimary, 1f);
+                BossStrike.Blast(characterBody, spot, SageBossValues.slamRadius, SageBossValues.slamDamage, 1600f, 900f, DamageTypeCombo.GenericPrimary, 1f);
                 if (SixTailsContent.slamEffect)
-                    EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = spot, scale = 6f }, true);
+                    EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = spot, scale = SageBossValues.slamRadius }, true);
 
                 if (SixTailsContent.slamSound)
                     EffectManager.SimpleSoundEffect(SixTailsContent.slamSound.index, spot, true);

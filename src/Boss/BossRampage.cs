@@ -22,7 +22,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             CharacterBody victim = TargetBody;
             if (victim) Face(victim.footPosition);
 
-            Play("SixRoar", 1.2f, 0.08f);
+            Play("SixRoar", SageBossValues.rampageWarning, 0.08f);
             Say(SageVoiceLines.SixCharge);
             Util.PlaySound(SixTailsSounds.roar, gameObject);
 
@@ -31,7 +31,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             Vector3 ahead = BossStrike.Flat(target - from);
             ahead = ahead.sqrMagnitude > 1f ? ahead.normalized : Forward;
             // The charge runs 18 units past the target, or 38 ahead when there is no target.
-            Vector3 end = target + ahead * 18f;
+            Vector3 end = target + ahead * SageBossValues.rampagePast;
 
             // The path follows the ground and stops where it is missing or drops or rises too far.
             path.Add(from);
@@ -55,7 +55,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             if (!running)
             {
                 Hold();
-                if (fixedAge >= 1.2f)
+                if (fixedAge >= SageBossValues.rampageWarning)
                 {
                     running = true;
                     runStart = fixedAge;
@@ -75,12 +75,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 }
                 // At 28 units a second, a 56 unit path runs 2 s, so this ends 3.2 s after the run
                 // began.
-                if (isAuthority && fixedAge >= runStart + length / 28f + 1.2f)
-                    outer.SetNextState(new BossRest { duration = 1.5f });
+                if (isAuthority && fixedAge >= runStart + length / SageBossValues.rampageSpeed + 1.2f)
+                    outer.SetNextState(new BossRest { duration = SageBossValues.crashDaze });
                 return;
             }
 
-            float distance = (fixedAge - runStart) * 28f;
+            float distance = (fixedAge - runStart) * SageBossValues.rampageSpeed;
 
             if (NetworkServer.active && path.Count > 1)
             {
@@ -93,11 +93,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 // Reaches 4 units beyond a body's radius. The throw goes sideways, away from his
                 // line, on whichever side the body stands.
                 BossStrike.Hit(characterBody, body => (body.corePosition - core).sqrMagnitude < (3f + body.radius + 1f) * (3f + body.radius + 1f),
-                    3f, body => Vector3.Cross(Vector3.up, heading) * (Vector3.Dot(body.corePosition - core, Vector3.Cross(Vector3.up, heading)) >= 0f ? 1f : -1f) * 1800f + Vector3.up * 600f,
+                    SageBossValues.rampageDamage, body => Vector3.Cross(Vector3.up, heading) * (Vector3.Dot(body.corePosition - core, Vector3.Cross(Vector3.up, heading)) >= 0f ? 1f : -1f) * SageBossValues.rampageForce + Vector3.up * 600f,
                     DamageTypeCombo.GenericUtility, 1f, struck, null);
 
                 // A shake every six units he covers.
-                if (Mathf.FloorToInt(distance / 6f) != Mathf.FloorToInt((distance - 28f * Time.fixedDeltaTime) / 6f))
+                if (Mathf.FloorToInt(distance / 6f) != Mathf.FloorToInt((distance - SageBossValues.rampageSpeed * Time.fixedDeltaTime) / 6f))
                     BossStrike.Shake(place, 1.5f, 0.25f, 30f);
             }
 
@@ -132,10 +132,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         private void Crash()
         {
             Vector3 spot = BossVfx.Ground(characterBody.footPosition + Forward * 4f, 3f, 6f);
-            BossStrike.Blast(characterBody, spot, 7f, 4f, 2600f, 900f, DamageTypeCombo.GenericUtility, 1f);
+            BossStrike.Blast(characterBody, spot, SageBossValues.crashRadius, SageBossValues.crashDamage, SageBossValues.crashForce, 900f, DamageTypeCombo.GenericUtility, 1f);
 
             if (SixTailsContent.slamEffect)
-                EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = spot, scale = 7f }, true);
+                EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = spot, scale = SageBossValues.crashRadius }, true);
             if (SixTailsContent.slamSound)
                 EffectManager.SimpleSoundEffect(SixTailsContent.slamSound.index, spot, true);
 

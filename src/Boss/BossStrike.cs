@@ -89,7 +89,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 			{
 				return false;
 			}
-			TeamIndex other = (bool)body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.None;
+			TeamIndex other = body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.None;
 			if (other == team)
 			{
 				return false;
@@ -110,7 +110,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 		{
 			Vector3 diff = body.footPosition - center;
 			float up = diff.y;
-			if (up >= above || up <= 0f - below)
+			if (up >= above || up <= -below)
 			{
 				return false;
 			}
@@ -156,7 +156,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 			// direction.
 			float across = Mathf.Abs(Vector3.Dot(Flat(diff), Vector3.Cross(Vector3.up, forward)));
 			// the body may start up to its own radius behind the start or past the end.
-			return ahead > 0f - body.radius && ahead < length + body.radius && across < halfWidth + body.radius;
+			return ahead > -body.radius && ahead < length + body.radius && across < halfWidth + body.radius;
 		}
 
 		// how far the ground holds out along a way -- sampled a step at a time, stopping where it
@@ -180,7 +180,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 		// a body's own mass, for the ones that are shoved or kept still
 		internal static float Mass(CharacterBody body)
 		{
-			if ((bool)body.characterMotor)
+			if (body.characterMotor)
 			{
 				return body.characterMotor.mass;
 			}
@@ -200,7 +200,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 			{
 				return 0;
 			}
-			TeamIndex foesOf = (bool)attacker.teamComponent ? attacker.teamComponent.teamIndex : TeamIndex.Monster;
+			TeamIndex foesOf = attacker.teamComponent ? attacker.teamComponent.teamIndex : TeamIndex.Monster;
 			int struck = 0;
 			// one crit roll for the whole call, so every foe in this frame is critted or none is.
 			bool rolledCrit = attacker.RollCrit();
@@ -234,7 +234,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 				health.TakeDamage(dmg);
 				GlobalEventManager.instance.OnHitEnemy(dmg, t.gameObject);
 				GlobalEventManager.instance.OnHitAll(dmg, t.gameObject);
-				if ((bool)effect)
+				if (effect)
 				{
 					EffectManager.SpawnEffect(effect, new EffectData
 					{
@@ -275,7 +275,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 		// held for a beat where the thing is, with no skills to use.
 		internal static void Stun(CharacterBody victim, float seconds)
 		{
-			if (NetworkServer.active && (bool)victim)
+			if (NetworkServer.active && victim)
 			{
 				victim.AddTimedBuff(RoR2Content.Buffs.Entangle, seconds);
 				victim.AddTimedBuff(DLC2Content.Buffs.DisableAllSkills, seconds);
@@ -305,7 +305,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 				// destroyed pools compare false, which frees their place. No more than 6 live at
 				// once.
 				all.RemoveAll(each => !each);
-				if (all.Count >= 6)
+				if (all.Count >= SageBossValues.boilMost)
 				{
 					return;
 				}
@@ -319,7 +319,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 			private void FixedUpdate()
 			{
 				// a pool lasts 14 seconds and ends early when its owner dies.
-				if (!NetworkServer.active || !owner || !owner.healthComponent || !owner.healthComponent.alive || age >= 14f)
+				if (!NetworkServer.active || !owner || !owner.healthComponent || !owner.healthComponent.alive || age >= SageBossValues.boilLife)
 				{
 					Destroy(gameObject);
 					return;
@@ -331,10 +331,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 				}
 				// nextTick starts at 0, so the first burn comes on the first frame, then every
 				// half second, about 28 in all. Proc 0: these burns trigger no item effects.
-				nextTick = age + 0.5f;
+				nextTick = age + SageBossValues.boilTick;
 				float radius = BossVfx.BoilRadius(age);
 				Vector3 middle = center;
-				BossStrike.Hit(owner, (CharacterBody body) => BossStrike.InCircle(middle, radius, body, 3f, 3f), 0.35f, null, DamageTypeCombo.Generic, 0f);
+				BossStrike.Hit(owner, (CharacterBody body) => BossStrike.InCircle(middle, radius, body, 3f, 3f), SageBossValues.boilDamage, null, DamageTypeCombo.Generic, 0f);
 			}
 		}
 
@@ -365,7 +365,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 				sphere.center = at;
 				sphere.radius = radius;
 				sphere.pull = pull;
-				if ((bool)SageAssets.rasenShurikenBurstEffect)
+				if (SageAssets.rasenShurikenBurstEffect)
 				{
 					EffectManager.SpawnEffect(SageAssets.rasenShurikenBurstEffect, new EffectData
 					{
@@ -393,13 +393,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 				age += Time.fixedDeltaTime;
 				// cuts fall at 0, 0.175 … 1.225 s, eight in all. The loop catches up if one frame
 				// spans more than one.
-				while (cuts < 8 && age >= 0.175f * (float)cuts)
+				while (cuts < SageBossValues.rasenShurikenCuts && age >= 0.175f * cuts)
 				{
 					cuts++;
 					Vector3 middle = center;
 					// force is scaled by mass, so heavy and light bodies are drawn in alike.
 					// Within 1 m flat there is no pull, only the lift.
-					int hurt = BossStrike.Hit(owner, Inside, 0.4f, (CharacterBody body) => (((BossStrike.Flat(middle - body.corePosition).sqrMagnitude > 1f) ? (BossStrike.Flat(middle - body.corePosition).normalized * pull) : Vector3.zero) + Vector3.up * 1.5f) * BossStrike.Mass(body), DamageTypeCombo.GenericSpecial, 0.3f);
+					int hurt = BossStrike.Hit(owner, Inside, SageBossValues.rasenShurikenCutDamage, (CharacterBody body) => (((BossStrike.Flat(middle - body.corePosition).sqrMagnitude > 1f) ? (BossStrike.Flat(middle - body.corePosition).normalized * pull) : Vector3.zero) + Vector3.up * 1.5f) * BossStrike.Mass(body), DamageTypeCombo.GenericSpecial, 0.3f);
 					// the sound plays on every other cut, and only when one struck something.
 					if (hurt > 0 && cuts % 2 == 1 && SageAssets.rasenShurikenTickSoundEvent != null)
 					{
@@ -407,12 +407,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 					}
 				}
 				// the burst comes at 1.4 s, after the last cut.
-				if (age < 1.4f)
+				if (age < SageBossValues.rasenShurikenDuration)
 				{
 					return;
 				}
-				BossStrike.Hit(owner, Inside, 4f, BossStrike.Away(center, 2600f, 900f), DamageTypeCombo.GenericSpecial);
-				if ((bool)SageAssets.rasenganBlastEffect)
+				BossStrike.Hit(owner, Inside, SageBossValues.rasenShurikenBlastDamage, BossStrike.Away(center, SageBossValues.rasenShurikenBlastForce, 900f), DamageTypeCombo.GenericSpecial);
+				if (SageAssets.rasenganBlastEffect)
 				{
 					EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData
 					{

@@ -4,7 +4,6 @@ using RoR2;
 using RoR2.Networking;
 using UnityEngine;
 using UnityEngine.Networking;
-using VfxAttributes = RoR2.VFXAttributes;
 
 namespace NarutoSageMod.Survivors.NarutoSage.Boss
 {
@@ -77,10 +76,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       // plus time exceeds 6 s.
       vfx.AddComponent<DestroyOnTimer>().duration = lifetime;
       vfx.AddComponent<NetworkIdentity>();
-      VfxAttributes attributes = vfx.AddComponent<VfxAttributes>();
+      VFXAttributes attributes = vfx.AddComponent<VFXAttributes>();
       // Always priority and no pooling mean each spawn is a fresh instance whose Start reads its
       // own EffectData.
-      attributes.vfxPriority = VfxAttributes.VFXPriority.Always;
+      attributes.vfxPriority = VFXAttributes.VFXPriority.Always;
       attributes.DoNotPool = true;
       EffectComponent component = vfx.AddComponent<EffectComponent>();
       // The behaviours place and scale themselves from the EffectData, so EffectComponent must not
@@ -187,7 +186,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
     }
 
     /// <summary>The boil pool's radius at a given age.</summary>
-    public static float BoilRadius(float age) => Mathf.Lerp(2f, 7f, Mathf.Clamp01(age / 5f));
+    public static float BoilRadius(float age) => Mathf.Lerp(SageBossValues.boilStart, SageBossValues.boilEnd, Mathf.Clamp01(age / SageBossValues.boilGrow));
 
     /// <summary>The bijuu ring's, shrunk once per stack.</summary>
     public static float BijuuRadius(float age, int steps) =>
@@ -469,7 +468,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
       private Transform fill;
       private Material outlineMaterial;
       private Material fillMaterial;
-      private Mesh outlineMesh, fillMeshin;
+      private Mesh outlineMesh, fillMesh;
       private RoR2.CharacterBody follow;
       private Color color;
 
@@ -489,7 +488,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         transform.rotation = data.rotation;
 
         Color hot = color * 1.1f;
-        outlineMaterial = FromAbove(Chakra(hot, 1f, false, flash, 0.3f));
+        outlineMaterial = FromAbove(Chakra(hot, 1f, false, 0.25f, 0.3f));
         fillMaterial = FromAbove(Chakra(hot, 1f, false, 0.1f, 0.3f));
         Color faint = new Color(1f, 1f, 1f, 0.10f);
         Color hard = new Color(1f, 1f, 1f, 0.95f);
@@ -499,24 +498,24 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
           case Shape.Ring:
             outlineMesh = Annulus(Mathf.Max(0f, size - width), size, 96, hard, hard);
-            fillMeshin = Annulus(0f, size - width, 96, new Color(1f, 1f, 1f, 0.05f), faintEdge);
+            fillMesh = Annulus(0f, size - width, 96, new Color(1f, 1f, 1f, 0.05f), faintEdge);
             break;
           case Shape.Strip:
             outlineMesh = Flat(StripOutline(size, width), new Vector2(0f, size * 0.5f), 0.45f, faint, hard);
-            fillMeshin = Flat(StripOutline(size, width), new Vector2(0f, size * 0.5f), 0.30f, faintEdge, softEdge);
+            fillMesh = Flat(StripOutline(size, width), new Vector2(0f, size * 0.5f), 0.30f, faintEdge, softEdge);
             break;
           case Shape.Sector:
             outlineMesh = Flat(SectorOutline(size, width, 48), new Vector2(0f, size * 0.4f), 0.6f, faint, hard);
-            fillMeshin = Flat(SectorOutline(size, width, 48), new Vector2(0f, size * 0.4f), 0.4f, faintEdge, softEdge);
+            fillMesh = Flat(SectorOutline(size, width, 48), new Vector2(0f, size * 0.4f), 0.4f, faintEdge, softEdge);
             break;
           default:
-            // The circle's rim is size * lift wide, capped at 0.6: a radius-3 circle gets 0.36.
-            outlineMesh = Flat(CircleOutline(size, 72), Vector2.zero, Mathf.Min(0.6f, size * lift), faint, hard);
-            fillMeshin = Flat(CircleOutline(size, 72), Vector2.zero, Mathf.Min(0.4f, size * 0.08f), faintEdge, softEdge);
+            // The circle's rim is size * 0.12 wide, capped at 0.6: a radius-3 circle gets 0.36.
+            outlineMesh = Flat(CircleOutline(size, 72), Vector2.zero, Mathf.Min(0.6f, size * 0.12f), faint, hard);
+            fillMesh = Flat(CircleOutline(size, 72), Vector2.zero, Mathf.Min(0.4f, size * 0.08f), faintEdge, softEdge);
             break;
         }
         outline = MeshObject("Outline", transform, outlineMesh, outlineMaterial).transform;
-        fill = MeshObject("Fill", transform, fillMeshin, fillMaterial).transform;
+        fill = MeshObject("Fill", transform, fillMesh, fillMaterial).transform;
         fill.localPosition = Vector3.up * 0.02f;
         Grow(0f);
       }
@@ -541,7 +540,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         // warning holds its last spot.
         if (follow && age < time - lockBefore) transform.position = Ground(follow.footPosition, 2f, 40f) + Vector3.up * lift;
         Grow(age / time);
-        float pulse = 1f + flash * Mathf.Sin(age * Mathf.Lerp(8f, 30f, age / time));
+        float pulse = 1f + 0.25f * Mathf.Sin(age * Mathf.Lerp(8f, 30f, age / time));
         // After time, glow starts at 2 and falls to 0 over flash seconds. The Clamp01 calls below
         // keep the outline at full for about the first 40% of that, and the fill for the first
         // half.
@@ -558,7 +557,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         if (outlineMaterial) Destroy(outlineMaterial);
         if (fillMaterial) Destroy(fillMaterial);
         if (outlineMesh) Destroy(outlineMesh);
-        if (fillMeshin) Destroy(fillMeshin);
+        if (fillMesh) Destroy(fillMesh);
       }
     }
 
@@ -890,7 +889,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         age += Time.deltaTime;
         Spread();
         // Fades in over the first 0.3 s and out over the last second before 14 s.
-        float ending = Mathf.Clamp01((14f - age) / 1f);
+        float ending = Mathf.Clamp01((SageBossValues.boilLife - age) / 1f);
         float arrive = Mathf.Clamp01(age / 0.3f);
         material.SetFloat("_Intensity", ending * arrive * (0.85f + 0.15f * Mathf.Sin(age * 7f)));
         // Steam needs the patch at least 30% visible. nextSteam starts at 0, so the first puff
@@ -906,7 +905,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
           }, false);
         }
         // Without a boss, the patch ends only at 14 s.
-        if (age >= 14f || (boss && (!boss.healthComponent || !boss.healthComponent.alive)))
+        if (age >= SageBossValues.boilLife || (boss && (!boss.healthComponent || !boss.healthComponent.alive)))
           Destroy(gameObject);
       }
 

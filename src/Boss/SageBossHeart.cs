@@ -45,13 +45,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             body = GetComponent<CharacterBody>();
             rival = GetComponent<KizunaRivalBoss>();
-            machine = EntityStateMachine.FindByCustomName(base.gameObject, "Body");
-            model = ((bool)body && (bool)body.modelLocator) ? body.modelLocator.modelTransform : null;
+            machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            model = (body && body.modelLocator) ? body.modelLocator.modelTransform : null;
             ChildLocator childLocator = model ? model.GetComponent<ChildLocator>() : null;
             chest = (childLocator ? childLocator.FindChild("Chest") : null);
-            Transform transform = model ? model.Find("SageBossHeartHurtBox") : null;
-            box = (transform ? transform.GetComponent<HurtBox>() : null);
-            sphere = (transform ? transform.GetComponent<SphereCollider>() : null);
+            Transform marker = model ? model.Find(SageBossMechanics.heartName) : null;
+            box = (marker ? marker.GetComponent<HurtBox>() : null);
+            sphere = (marker ? marker.GetComponent<SphereCollider>() : null);
             // Built once and kept inactive until a charge. It is null if either material fails, so
             // every later use checks it.
             cage = Cage(out heart);
@@ -78,26 +78,26 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             get
             {
-                Vector3 vector = model ? model.forward : base.transform.forward;
-                vector.y = 0f;
-                if (!(vector.sqrMagnitude > 0.001f))
+                Vector3 ahead = model ? model.forward : transform.forward;
+                ahead.y = 0f;
+                if (!(ahead.sqrMagnitude > 0.001f))
                 {
                     return Vector3.forward;
                 }
-                return vector.normalized;
+                return ahead.normalized;
             }
         }
 
         private void Update()
         {
-            bool flag = Charging() != null;
-            if (flag != exposed)
+            bool charging = Charging() != null;
+            if (charging != exposed)
             {
-                exposed = flag;
-                SageBossMechanics.Switch(box, sphere, flag);
-                if ((bool)cage)
+                exposed = charging;
+                SageBossMechanics.Switch(box, sphere, charging);
+                if (cage)
                 {
-                    cage.SetActive(flag);
+                    cage.SetActive(charging);
                 }
                 // Reset on both show and hide; it drives the cage's grow-in below.
                 shownAt = Time.time;
@@ -110,29 +110,29 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             {
                 return;
             }
-            Vector3 vector = Ahead;
+            Vector3 ahead = Ahead;
             // Heart box at 0.2 above the chest and 1.2 ahead. The cage centre sits halfway, at 0.6
             // ahead.
-            Vector3 vector2 = chest.position + Vector3.up * 0.2f;
-            Vector3 vector3 = vector2 + vector * 1.2f;
-            SageBossMechanics.Put(box, sphere, vector3, 1.1f);
+            Vector3 chestFront = chest.position + Vector3.up * SageBossValues.heartUp;
+            Vector3 heartAt = chestFront + ahead * SageBossValues.heartAhead;
+            SageBossMechanics.Put(box, sphere, heartAt, SageBossValues.heartRadius);
             if (!cage)
             {
                 return;
             }
-            cage.transform.position = vector2 + vector * 0.6f;
-            cage.transform.rotation = Quaternion.LookRotation(vector);
+            cage.transform.position = chestFront + ahead * 0.6f;
+            cage.transform.rotation = Quaternion.LookRotation(ahead);
             // The cage grows over 0.6 s with smoothstep. At 0.3 s the input 0.5 gives 0.5. The
             // 0.05 floor keeps the scale from reaching zero.
-            float num = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((Time.time - shownAt) / 0.6f));
-            cage.transform.localScale = Vector3.one * Mathf.Max(0.05f, num);
-            if ((bool)heart)
+            float grow = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((Time.time - shownAt) / 0.6f));
+            cage.transform.localScale = Vector3.one * Mathf.Max(0.05f, grow);
+            if (heart)
             {
                 // |sin|^6 makes short beat peaks up to 1.18x. At 4.5 rad/s, |sin| repeats every
                 // pi/4.5, about 0.7 s.
-                float num2 = 1f + 0.18f * Mathf.Pow(Mathf.Abs(Mathf.Sin(Time.time * 4.5f)), 6f);
-                heart.position = vector3;
-                heart.localScale = Vector3.one * 1.1f * 1.1f * num2;
+                float beat = 1f + 0.18f * Mathf.Pow(Mathf.Abs(Mathf.Sin(Time.time * 4.5f)), 6f);
+                heart.position = heartAt;
+                heart.localScale = Vector3.one * SageBossValues.heartRadius * 1.1f * beat;
             }
         }
 
@@ -159,7 +159,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         public void OnIncomingDamageServer(DamageInfo info)
         {
             // Only hits on the heart box during the charge get the bonus; no wear is tracked here.
-            if (info != null && !info.rejected && (bool)box && !(info.inflictedHurtbox != box) && Charging() != null)
+            if (info != null && !info.rejected && box && !(info.inflictedHurtbox != box) && Charging() != null)
             {
                 info.damage *= 1.5f;
                 info.damageColorIndex = DamageColorIndex.SuperBleed;
@@ -175,41 +175,41 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             heartPart = null;
             // If either material fails, no cage is built and heart stays null.
-            Material material = BossVfx.Chakra(new Color(1.05f, 0.32f, 0.1f), 0.8f, glow: false, 0.25f, 0.3f);
-            Material material2 = BossVfx.Chakra(new Color(1.15f, 0.06f, 0.05f), 0.95f, glow: false, 0.4f, 0.6f);
-            if (!material || !material2)
+            Material ribMaterial = BossVfx.Chakra(new Color(1.05f, 0.32f, 0.1f), 0.8f, glow: false, 0.25f, 0.3f);
+            Material heartMaterial = BossVfx.Chakra(new Color(1.15f, 0.06f, 0.05f), 0.95f, glow: false, 0.4f, 0.6f);
+            if (!ribMaterial || !heartMaterial)
             {
                 return null;
             }
-            GameObject gameObject = new GameObject("SageBossChakraRibcage");
+            GameObject cage = new GameObject("SageBossChakraRibcage");
             Color inner = new Color(1f, 1f, 1f, 0.95f);
             Color outer = new Color(1f, 1f, 1f, 0.35f);
             // Five ribs, each at height offset * 1.7 with radius 1.7 * width factor. The middle
             // rib has radius 1.7 and the lowest 1.275. Each band is 0.28 thick across -150..150
             // degrees, so the 60-degree gap is on -z, facing back toward the boss once rotated to
             // Ahead.
-            float[] array = new float[5] { -0.75f, -0.35f, 0.05f, 0.45f, 0.8f };
-            float[] array2 = new float[5] { 0.78f, 0.95f, 1f, 0.95f, 0.75f };
-            for (int i = 0; i < array.Length; i++)
+            float[] ribHeights = new float[5] { -0.75f, -0.35f, 0.05f, 0.45f, 0.8f };
+            float[] ribWidths = new float[5] { 0.78f, 0.95f, 1f, 0.95f, 0.75f };
+            for (int i = 0; i < ribHeights.Length; i++)
             {
-                float num = 1.7f * array2[i];
-                BossVfx.MeshObject("Rib", gameObject.transform, Arc(num - 0.14f, num + 0.14f, -150f, 150f, 28, inner, outer), material).transform.localPosition = new Vector3(0f, array[i] * 1.7f, 0f);
+                float radius = SageBossValues.cageRadius * ribWidths[i];
+                BossVfx.MeshObject("Rib", cage.transform, Arc(radius - 0.14f, radius + 0.14f, -150f, 150f, 28, inner, outer), ribMaterial).transform.localPosition = new Vector3(0f, ribHeights[i] * SageBossValues.cageRadius, 0f);
             }
-            GameObject gameObject2 = BossVfx.MeshObject("Sternum", gameObject.transform, BossVfx.Flat(BossVfx.StripOutline(2.89f, 0.3f), new Vector2(0f, 1.445f), 0.08f, outer, inner), material);
+            GameObject sternum = BossVfx.MeshObject("Sternum", cage.transform, BossVfx.Flat(BossVfx.StripOutline(2.89f, 0.3f), new Vector2(0f, 1.445f), 0.08f, outer, inner), ribMaterial);
             // Strip length 2.89 = 1.7 * 1.7, moved down by half (1.445). It sits at z 1.666, just
             // inside the front of the middle rib.
-            gameObject2.transform.localPosition = new Vector3(0f, 0f - 1.445f, 1.6660001f);
-            gameObject2.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-            GameObject gameObject3 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            sternum.transform.localPosition = new Vector3(0f, -1.445f, 1.6660001f);
+            sternum.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+            GameObject heartSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             // The visual sphere has no collider, so it cannot catch shots meant for the hurt box.
-            UnityEngine.Object.Destroy(gameObject3.GetComponent<Collider>());
-            gameObject3.name = "Heart";
-            gameObject3.GetComponent<MeshRenderer>().sharedMaterial = material2;
-            gameObject3.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-            heartPart = gameObject3.transform;
-            gameObject3.transform.SetParent(gameObject.transform, worldPositionStays: true);
-            gameObject.SetActive(value: false);
-            return gameObject;
+            UnityEngine.Object.Destroy(heartSphere.GetComponent<Collider>());
+            heartSphere.name = "Heart";
+            heartSphere.GetComponent<MeshRenderer>().sharedMaterial = heartMaterial;
+            heartSphere.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            heartPart = heartSphere.transform;
+            heartSphere.transform.SetParent(cage.transform, worldPositionStays: true);
+            cage.SetActive(value: false);
+            return cage;
         }
 
         /// <summary>
@@ -218,39 +218,39 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         /// </summary>
         private static Mesh Arc(float from, float to, float start, float end, int segments, Color inner, Color outer)
         {
-            Vector3[] array = new Vector3[(segments + 1) * 2];
-            Color[] array2 = new Color[array.Length];
-            Vector2[] array3 = new Vector2[array.Length];
-            int[] array4 = new int[segments * 6];
+            Vector3[] vertices = new Vector3[(segments + 1) * 2];
+            Color[] colors = new Color[vertices.Length];
+            Vector2[] uv = new Vector2[vertices.Length];
+            int[] triangles = new int[segments * 6];
             for (int i = 0; i <= segments; i++)
             {
-                float num = (float)Math.PI / 180f * Mathf.Lerp(start, end, (float)i / (float)segments);
-                Vector3 vector = new Vector3(Mathf.Sin(num), 0f, Mathf.Cos(num));
-                array[i * 2] = vector * from;
-                array[i * 2 + 1] = vector * to;
+                float angle = Mathf.Deg2Rad * Mathf.Lerp(start, end, i / (float)segments);
+                Vector3 direction = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
+                vertices[i * 2] = direction * from;
+                vertices[i * 2 + 1] = direction * to;
                 // Alpha ramps in over the first and last 3 steps: 0 at the ends, full from step 3.
-                float num2 = Mathf.Clamp01(Mathf.Min(i, segments - i) / 3f);
-                array2[i * 2] = new Color(inner.r, inner.g, inner.b, inner.a * num2);
-                array2[i * 2 + 1] = new Color(outer.r, outer.g, outer.b, outer.a * num2);
+                float fade = Mathf.Clamp01(Mathf.Min(i, segments - i) / 3f);
+                colors[i * 2] = new Color(inner.r, inner.g, inner.b, inner.a * fade);
+                colors[i * 2 + 1] = new Color(outer.r, outer.g, outer.b, outer.a * fade);
                 // UVs are the planar XZ positions.
-                array3[i * 2] = new Vector2(array[i * 2].x, array[i * 2].z);
-                array3[i * 2 + 1] = new Vector2(array[i * 2 + 1].x, array[i * 2 + 1].z);
+                uv[i * 2] = new Vector2(vertices[i * 2].x, vertices[i * 2].z);
+                uv[i * 2 + 1] = new Vector2(vertices[i * 2 + 1].x, vertices[i * 2 + 1].z);
                 if (i != segments)
                 {
-                    array4[i * 6] = i * 2;
-                    array4[i * 6 + 1] = i * 2 + 1;
-                    array4[i * 6 + 2] = i * 2 + 2;
-                    array4[i * 6 + 3] = i * 2 + 2;
-                    array4[i * 6 + 4] = i * 2 + 1;
-                    array4[i * 6 + 5] = i * 2 + 3;
+                    triangles[i * 6] = i * 2;
+                    triangles[i * 6 + 1] = i * 2 + 1;
+                    triangles[i * 6 + 2] = i * 2 + 2;
+                    triangles[i * 6 + 3] = i * 2 + 2;
+                    triangles[i * 6 + 4] = i * 2 + 1;
+                    triangles[i * 6 + 5] = i * 2 + 3;
                 }
             }
             Mesh mesh = new Mesh
             {
-                vertices = array,
-                colors = array2,
-                uv = array3,
-                triangles = array4
+                vertices = vertices,
+                colors = colors,
+                uv = uv,
+                triangles = triangles
             };
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
@@ -260,7 +260,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         private void OnDestroy()
         {
             // The cage is never parented to the body, so it is destroyed here.
-            if ((bool)cage)
+            if (cage)
             {
                 UnityEngine.Object.Destroy(cage);
             }
@@ -275,20 +275,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             BossBijuu bossBijuu = Charging();
             if (share <= 0f)
             {
-                Vector3 vector = box ? box.transform.position : Vector3.zero;
-                float num = sphere ? (sphere.radius * Mathf.Abs(sphere.transform.lossyScale.x)) : 0f;
-                Debug.Log($"[NarutoSage] the heart at {vector.x:0.0} {vector.y:0.0} {vector.z:0.0} r {num:0.00}, on {(bool)box && box.enabled}, charging {bossBijuu != null}, break {((bossBijuu != null) ? bossBijuu.BreakShare : 0f):0.00}");
+                Vector3 position = box ? box.transform.position : Vector3.zero;
+                float radius = sphere ? (sphere.radius * Mathf.Abs(sphere.transform.lossyScale.x)) : 0f;
+                Debug.Log($"[NarutoSage] the heart at {position.x:0.0} {position.y:0.0} {position.z:0.0} r {radius:0.00}, on {box && box.enabled}, charging {bossBijuu != null}, break {((bossBijuu != null) ? bossBijuu.BreakShare : 0f):0.00}");
                 return;
             }
             // Applies the 1.5x bonus by hand while charging, since this DamageInfo names no hurt
             // box.
-            float num2 = body.healthComponent.fullHealth * share * ((bossBijuu != null) ? 1.5f : 1f);
-            GameObject gameObject = SageBossMechanics.FirstPlayer();
+            float damage = body.healthComponent.fullHealth * share * ((bossBijuu != null) ? 1.5f : 1f);
+            GameObject attacker = SageBossMechanics.FirstPlayer();
             body.healthComponent.TakeDamage(new DamageInfo
             {
-                attacker = gameObject,
-                inflictor = gameObject,
-                damage = num2,
+                attacker = attacker,
+                inflictor = attacker,
+                damage = damage,
                 position = (box ? box.transform.position : body.corePosition),
                 procCoefficient = 0f,
                 damageType = DamageType.BypassArmor | DamageType.BypassOneShotProtection,

@@ -22,9 +22,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         float showUntil = -1f;
         float hideUntil = -1f;
         // One mark per remaining charge.
-        readonly Transform[] marks = new Transform[3];
-        readonly Material[] markMaterials = new Material[3];
-        readonly float[] lit = new float[3];
+        readonly Transform[] marks = new Transform[SageBossValues.maxCharges];
+        readonly Material[] markMaterials = new Material[SageBossValues.maxCharges];
+        readonly float[] lit = new float[SageBossValues.maxCharges];
 
         public static bool Shown(GameObject bodyObject) {
             SageBossLook look = bodyObject ? bodyObject.GetComponent<SageBossLook>() : null;

@@ -108,8 +108,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
         }
 
         // just off a shoulder, along the arm's line out from the chest
-        internal static bool Shoulder(CharacterBody body, int side, out Vector3 feet) {
-            feet = Vector3.zero;
+        internal static bool Shoulder(CharacterBody body, int side, out Vector3 point) {
+            point = Vector3.zero;
             Transform model = body && body.modelLocator ? body.modelLocator.modelTransform : null;
             ChildLocator children = model ? model.GetComponent<ChildLocator>() : null;
             Transform arm = children ? children.FindChild(side == 0 ? "UpperArmL" : "UpperArmR") : null;
@@ -122,7 +122,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss {
             // arm sits right over the chest, there is no sideways offset.
             Vector3 outward = chest ? BossStrike.Flat(arm.position - chest.position) : Vector3.zero;
             outward = outward.sqrMagnitude > 0.0001f ? outward.normalized : Vector3.zero;
-            feet = arm.position + Vector3.up * 0.35f + outward * 0.15f;
+            point = arm.position + Vector3.up * SageBossValues.shoulderUp + outward * SageBossValues.shoulderOut;
             return true;
         }
 

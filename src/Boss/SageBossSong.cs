@@ -41,13 +41,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         {
             body = GetComponent<CharacterBody>();
             rival = GetComponent<KizunaRivalBoss>();
-            machine = EntityStateMachine.FindByCustomName(base.gameObject, "Body");
-            Transform transform = (body && body.modelLocator) ? body.modelLocator.modelTransform : null;
+            machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            Transform model = (body && body.modelLocator) ? body.modelLocator.modelTransform : null;
             for (int i = 0; i < 2; i++)
             {
-                Transform transform2 = transform ? transform.Find("SageBossToadHurtBox" + i) : null;
-                boxes[i] = (transform2 ? transform2.GetComponent<HurtBox>() : null);
-                spheres[i] = (transform2 ? transform2.GetComponent<SphereCollider>() : null);
+                Transform box = model ? model.Find(SageBossMechanics.toadName + i) : null;
+                boxes[i] = (box ? box.GetComponent<HurtBox>() : null);
+                spheres[i] = (box ? box.GetComponent<SphereCollider>() : null);
             }
         }
 
@@ -64,7 +64,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         /// The song breaks at 5% of full health, never below 1. With 20000 full health it breaks at
         /// 1000 damage. With no health component it falls back to 1000 * 0.05 = 50.
         /// </summary>
-        private float Threshold => Mathf.Max(1f, (((bool)body && (bool)body.healthComponent) ? body.healthComponent.fullHealth : 1000f) * 0.05f);
+        private float Threshold => Mathf.Max(1f, ((body && body.healthComponent) ? body.healthComponent.fullHealth : 1000f) * SageBossValues.songBreak);
 
         internal void Begin()
         {
@@ -83,13 +83,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
         private void Update()
         {
             // Toggles the hurt boxes only when the state changes, not every frame.
-            bool flag = Singing();
-            if (flag != exposed)
+            bool singingNow = Singing();
+            if (singingNow != exposed)
             {
-                exposed = flag;
+                exposed = singingNow;
                 for (int i = 0; i < 2; i++)
                 {
-                    SageBossMechanics.Switch(boxes[i], spheres[i], flag);
+                    SageBossMechanics.Switch(boxes[i], spheres[i], singingNow);
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             {
                 if (SageBossMechanics.Shoulder(body, i, out var point))
                 {
-                    SageBossMechanics.Put(boxes[i], spheres[i], point + Vector3.up * 0.6f, 0.75f);
+                    SageBossMechanics.Put(boxes[i], spheres[i], point + Vector3.up * SageBossValues.toadCenter, SageBossValues.toadRadius);
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
                 return;
             }
             // Set every server tick: 2.5 while the boss is down, 1 otherwise.
-            rival.paceBoost = ((!SageBossMechanics.Down(body)) ? 1f : 2.5f);
+            rival.paceBoost = ((!SageBossMechanics.Down(body)) ? 1f : SageBossValues.windowPace);
             if (singing && rival.phase == 1 && !rival.changing)
             {
                 // The guard bar shows the song's remaining share, in phase 1 only. At 250 worn of
@@ -136,7 +136,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
 
         public void OnIncomingDamageServer(DamageInfo info)
         {
-            if (info == null || info.rejected || !body || !rival || rival.changing || (double)info.damage <= 0.0)
+            if (info == null || info.rejected || !body || !rival || rival.changing || info.damage <= 0f)
             {
                 return;
             }
@@ -146,7 +146,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             {
                 info.damage *= 1.5f;
             }
-            else if (singing && (bool)info.inflictedHurtbox && !((info.inflictedHurtbox != boxes[0] && info.inflictedHurtbox != boxes[1]) || !Singing()))
+            else if (singing && info.inflictedHurtbox && !((info.inflictedHurtbox != boxes[0] && info.inflictedHurtbox != boxes[1]) || !Singing()))
             {
                 info.damage *= 1.5f;
                 info.damageColorIndex = DamageColorIndex.SuperBleed;
@@ -187,20 +187,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    Vector3 vector = boxes[i] ? boxes[i].transform.position : Vector3.zero;
-                    float num = spheres[i] ? (spheres[i].radius * Mathf.Abs(spheres[i].transform.lossyScale.x)) : 0f;
-                    Debug.Log($"[NarutoSage] toad box {i} at {vector.x:0.0} {vector.y:0.0} {vector.z:0.0} r {num:0.00}, on {(bool)boxes[i] && boxes[i].enabled}");
+                    Vector3 position = boxes[i] ? boxes[i].transform.position : Vector3.zero;
+                    float radius = spheres[i] ? (spheres[i].radius * Mathf.Abs(spheres[i].transform.lossyScale.x)) : 0f;
+                    Debug.Log($"[NarutoSage] toad box {i} at {position.x:0.0} {position.y:0.0} {position.z:0.0} r {radius:0.00}, on {boxes[i] && boxes[i].enabled}");
                 }
                 Debug.Log($"[NarutoSage] the song: singing {singing}, exposed {exposed}, {1f - Mathf.Clamp01(worn / Threshold):0.00} left, cut {cut}, down {SageBossMechanics.Down(body)}");
                 return;
             }
-            float num2 = body.healthComponent.fullHealth * share;
-            GameObject gameObject = SageBossMechanics.FirstPlayer();
+            float damage = body.healthComponent.fullHealth * share;
+            GameObject attacker = SageBossMechanics.FirstPlayer();
             body.healthComponent.TakeDamage(new DamageInfo
             {
-                attacker = gameObject,
-                inflictor = gameObject,
-                damage = num2,
+                attacker = attacker,
+                inflictor = attacker,
+                damage = damage,
                 position = body.corePosition,
                 procCoefficient = 0f,
                 damageType = DamageType.BypassArmor | DamageType.BypassOneShotProtection,
@@ -209,7 +209,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Boss
             // This damage names no toad hurt box, so it is worn directly, and only while singing.
             if (singing)
             {
-                Wear(num2);
+                Wear(damage);
             }
             Debug.Log($"[NarutoSage] the song: {1f - Mathf.Clamp01(worn / Threshold):0.00} left, cut {cut}");
         }
