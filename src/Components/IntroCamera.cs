@@ -120,19 +120,18 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
         {
             var shot = Sample(time);
             // a scaled body is framed at its own size up close, and at normal size from afar
-            float scaleOffset = Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
-            Vector3 anchor = feet + Vector3.up * (shot.look * scaleOffset + shot.rise);
+            float frameScale = Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
+            Vector3 anchor = feet + Vector3.up * (shot.look * frameScale + shot.rise);
             Vector3 position = feet +
-                (Quaternion.AngleAxis(shot.yaw, Vector3.up) * forward * shot.distance + Vector3.up * shot.height) * scaleOffset
+                (Quaternion.AngleAxis(shot.yaw, Vector3.up) * forward * shot.distance + Vector3.up * shot.height) * frameScale
                 + Vector3.up * shot.rise;
             // a sphere, not a ray: the anchor rides inside the body it's over
-            var from = anchor;
-            var to = position - from;
+            var to = position - anchor;
             float run = to.magnitude;
             // A run of 0.01 or less skips the cast, which keeps to / run from dividing by zero.
-            if (run > 0.01f && Physics.SphereCast(from, 0.3f, to / run, out var hit, run,
+            if (run > 0.01f && Physics.SphereCast(anchor, 0.3f, to / run, out var hit, run,
                                                   LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
-                position = from + to / run * Mathf.Max(0.8f, hit.distance);
+                position = anchor + to / run * Mathf.Max(0.8f, hit.distance);
             cameraState.position = position;
             cameraState.rotation = Quaternion.LookRotation(anchor - position);
             cameraState.fov = shot.fov;
@@ -171,10 +170,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 
             public static Stand Create(IntroCamera owner, GameObject body)
             {
-                var go = new GameObject("IntroCamera").AddComponent<Stand>();
-                go.owner = owner;
-                go.body = body;
-                return go;
+                var stand = new GameObject("IntroCamera").AddComponent<Stand>();
+                stand.owner = owner;
+                stand.body = body;
+                return stand;
             }
 
             /// <summary>

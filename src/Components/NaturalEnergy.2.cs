@@ -19,7 +19,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 	public static void AddProgress(CharacterBody body, float seconds)
 	{
 	    NaturalEnergy n = body ? body.GetComponent<NaturalEnergy>() : null;
-	    if (NetworkServer.active && (bool)n)
+	    if (NetworkServer.active && n)
 	    {
 	        n.cloneTimer += seconds;
 	    }
@@ -34,8 +34,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 	        return false;
 	    }
 	    int stacks = body.GetBuffCount(SageBuffs.naturalEnergyBuff);
-	    // 4 stacks is the cap used everywhere here.
-	    if (stacks >= 4)
+	    if (stacks >= SageStaticValues.maxCharges)
 	    {
                 return false;
 	    }
@@ -58,7 +57,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 	    lastBlowTime = now;
 	    // A landed blow is worth 0.25 seconds against the 8-second passive fill, so 32 blows fill
 	    // a point.
-	    cloneTimer += 0.25f;
+	    cloneTimer += SageStaticValues.cloneHastePerBlow;
 	    return true;
 	}
 
@@ -86,7 +85,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             {
                 // The body starts with a full 4 stacks, set once on the server's first step.
                 filled = true;
-                SetStacks(SageBuffs.naturalEnergyBuff, 4);
+                SetStacks(SageBuffs.naturalEnergyBuff, SageStaticValues.maxCharges);
             }
             if (SixTailsContent.IsTransformed(body))
             {
@@ -117,9 +116,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 stillTime = 0f;
                 meditateTimer = 0f;
             }
-            bool full = stacks >= 4;
+            bool full = stacks >= SageStaticValues.maxCharges;
             // Meditation only begins after half a second of standing still, and never while full.
-            bool meditating = !full && stillTime >= rateInterval;
+            bool meditating = !full && stillTime >= SageStaticValues.meditationDelay;
             if (full)
             {
                 cloneTimer = 0f;
@@ -134,9 +133,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 }
                 // A point comes from 8 seconds of passive gathering or from 1 second of
                 // meditation, both scaled by gatherRate; whichever comes first resets both.
-                if (cloneTimer >= 8f || meditateTimer >= 1f)
+                if (cloneTimer >= SageStaticValues.cloneGatherInterval || meditateTimer >= SageStaticValues.meditationInterval)
                 {
-                    if (meditateTimer >= 1f && NaturalEnergy.onMeditationCharge != null)
+                    if (meditateTimer >= SageStaticValues.meditationInterval && NaturalEnergy.onMeditationCharge != null)
                     {
                         NaturalEnergy.onMeditationCharge(body);
                     }
@@ -146,7 +145,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                     SageKizuna.EnergyGained(body);
                 }
             }
-            float progress = Mathf.Max(cloneTimer / 8f, meditateTimer / 1f);
+            float progress = Mathf.Max(cloneTimer / SageStaticValues.cloneGatherInterval, meditateTimer / SageStaticValues.meditationInterval);
             // Shown in tenths, 0 to 9: 6 seconds of passive gathering is 0.75 progress and shows
             // as 7.
             SetStacks(SageBuffs.energyProgressBuff, full ? 0 : Mathf.Clamp(Mathf.FloorToInt(progress * 10f), 0, 9));
@@ -155,18 +154,18 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 
 	private void Update()
 	{
-	    bool meditating = (bool)body && body.HasBuff(SageBuffs.meditatingBuff);
+	    bool meditating = body && body.HasBuff(SageBuffs.meditatingBuff);
 	    // Update runs on every client and reads the meditating buff, so the effect shows wherever
 	    // the buff is seen.
 	    if (meditating && !gather && SageAssets.energyGatherPrefab)
 	    {
 	        Transform chest = body.modelLocator && body.modelLocator.modelTransform ? body.modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("Chest") : null;
-	        gather = UnityEngine.Object.Instantiate<GameObject>(SageAssets.energyGatherPrefab, (bool)chest ? chest : base.transform);
+	        gather = UnityEngine.Object.Instantiate<GameObject>(SageAssets.energyGatherPrefab, chest ? chest : base.transform);
 	        gather.transform.localPosition = Vector3.zero;
 	        gather.transform.rotation = Quaternion.identity;
 	        return;
 	    }
-	    if (!meditating && (bool)gather)
+	    if (!meditating && gather)
 	    {
 	        ParticleSystem[] systems = gather.GetComponentsInChildren<ParticleSystem>();
 	        foreach (ParticleSystem particles in systems)
@@ -182,7 +181,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 
 	private void OnDestroy()
 	{
-	    if ((bool)gather)
+	    if (gather)
 	    {
 	        UnityEngine.Object.Destroy(gather);
 	    }

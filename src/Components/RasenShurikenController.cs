@@ -30,11 +30,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
         bool leapt;
         float burstAge;
         int ticksDone;
-        int ticks = 10;
+        int ticks = SageStaticValues.rasenShurikenTicks;
         Vector3 center;
         //Black Shuriken: Sasuke's mark on the target pops it into a longer field, fuller bite.
         float pullBoost = 1f;
-        float sphereDuration = 1.5f;
+        float sphereDuration = SageStaticValues.rasenShurikenSphereDuration;
         const float blackLonger = 1.3f;
         const float blackDamage = 1.6f;
         bool black;
@@ -50,7 +50,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             // Blade reach is 0.75 × ScaleFactor × 1.6; for example, a ScaleFactor of 1 gives a
             // reach of 1.2.
             reach = bladeReach * SkillStates.RasenShurikenCharge.ScaleFactor(poured) * 1.6f;
-            if (SkillStates.RasenShurikenCharge.Full(poured)) pullBoost = 3f;
+            if (SkillStates.RasenShurikenCharge.Full(poured)) pullBoost = SageStaticValues.rasenShurikenFullPull;
         }
 
         void Start()
@@ -106,16 +106,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             // Negative force pulls inward. Dividing by ticks keeps the total pull the same at any
             // attack speed; for example, radius 8 with 10 ticks gives −500 per tick (or −1500 when
             // fully charged).
-            float pull = tickPullForce * pullBoost * radius / 8f * 10f / ticks;
+            float pull = tickPullForce * pullBoost * radius / SageStaticValues.rasenShurikenRadius * SageStaticValues.rasenShurikenTicks / ticks;
             //Mobs judder, but they fly a few inches and stay in the field; all ten hits are already sure.
-            int rumbleEvery = Mathf.Max(1, ticks / 10);
+            int rumbleEvery = Mathf.Max(1, ticks / SageStaticValues.rasenShurikenTicks);
             // This is a loop rather than an if, so one long frame still fires every tick it
             // covered.
             while (ticksDone < ticks && burstAge >= (ticksDone + 1) * perTick)
             {
                 ticksDone++;
-                Blast(1f, 0.5f, pull);
-                //One whole-second impact on the rumble - per physics tick it was a loud buzz under the end callout.
+                Blast(SageStaticValues.rasenShurikenTickDamageCoefficient, SageStaticValues.rasenShurikenTickProcCoefficient, pull);
+                // One rumble for every whole second's worth of ticks.
                 if (ticksDone % rumbleEvery == 0)
                     EffectManager.SimpleSoundEffect(SageAssets.rasenShurikenTickSoundEvent.index, center, true);
             }
@@ -126,7 +126,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 //Black Shuriken holds its field a beat longer and ends in the Enton blast.
                 if (burstAge < sphereDuration) return;
                 // The closing blast uses five times the tick coefficient, a full proc and no pull.
-                Blast(5f, 1f, 0f);
+                Blast(SageStaticValues.rasenShurikenFinalDamageCoefficient, 1f, 0f);
                 EffectManager.SpawnEffect(black && SageAssets.entonBlastEffect
                       ? SageAssets.entonBlastEffect : SageAssets.rasenganBlastEffect,
                       new EffectData { origin = center, scale = radius * 0.6f }, true);
@@ -204,7 +204,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             CharacterBody owner = controller.owner ? controller.owner.GetComponent<CharacterBody>() : null;
             // The tick count follows attack speed at burst time: 1.5 gives 15 ticks, and the count
             // never drops below 1.
-            ticks = Mathf.Max(1, Mathf.RoundToInt(10f * (owner ? owner.attackSpeed : 1f)));
+            ticks = Mathf.Max(1, Mathf.RoundToInt(SageStaticValues.rasenShurikenTicks * (owner ? owner.attackSpeed : 1f)));
             // Flight is stopped and the colliders are switched off, so the field stays put and
             // raises no further impacts.
             if (simple) simple.enabled = false;
@@ -221,7 +221,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             // Only a fully charged throw sets pullBoost above 1, so only that throw shakes the
             // screen.
             if (pullBoost > 1f)
-                ShakeEmitter.CreateSimpleShakeEmitter(center, new Wave { amplitude = 4f, frequency = 20f, cycleOffset = 0f }, 1.5f, radius * 2.5f, true);
+                ShakeEmitter.CreateSimpleShakeEmitter(center, new Wave { amplitude = 4f, frequency = 20f, cycleOffset = 0f }, SageStaticValues.rasenShurikenSphereDuration, radius * 2.5f, true);
         }
 
         //One detonation for everything Senjutsu, not once per tick.
@@ -253,7 +253,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 //The field only fights enemies; its owner is standing in it.
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = center, radius = radius, falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = projectileDamage.damage * damageCoefficient * (1f + poured * 0.35f),
+                baseDamage = projectileDamage.damage * damageCoefficient * (1f + poured * SageStaticValues.rasenShurikenDamagePerCharge),
                 crit = projectileDamage.crit, damageType = projectileDamage.damageType,
                 damageColorIndex = projectileDamage.damageColorIndex, procCoefficient = procCoefficient,
                 baseForce = force

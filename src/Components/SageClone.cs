@@ -55,8 +55,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             age += Time.deltaTime;
             if (nextState != null && age >= nextAfter)
             {
-                string state = nextState;
-                Play(state, animator ? animator.speed : 1f);
+                Play(nextState, animator ? animator.speed : 1f);
             }
             // A lifetime of 0 or less keeps the clone until Vanish is called.
             if (lifetime > 0f && age >= lifetime) Vanish();

@@ -19,9 +19,6 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
         const float markWidth = 22f;
         const float markHeight = 30f;
         const float gap = 9f;          // between marks
-        /// <summary>
-        /// Also the extra scale a freshly lit mark pops to: 1 + 0.35 at the start of a flash.
-        /// </summary>
         const float flashDuration = 0.35f;
 
         static readonly Color lit = new Color(1.00f, 0.58f, 0.16f, 1f);      // gathered
@@ -150,7 +147,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                     // flash runs 1 to 0, so a new mark starts white and 1.35 times its size and
                     // settles to lit at normal size.
                     fills[i].color = Color.Lerp(lit, Color.white, flash);
-                    fills[i].rectTransform.localScale = Vector3.one * (1f + flashDuration * flash);
+                    fills[i].rectTransform.localScale = Vector3.one * (1f + 0.35f * flash);
                 }
                 else if (i == charges)
                 {
@@ -201,14 +198,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 root.anchoredPosition = offset;
             }
             // Set after either branch so both placements get the 115 by 30 strip.
-            root.sizeDelta = new Vector2(markWidth * 4 + gap * 3, markHeight);
+            root.sizeDelta = new Vector2(markWidth * SageStaticValues.maxCharges + gap * (SageStaticValues.maxCharges - 1), markHeight);
 
-            backs = new Image[4];
-            fills = new Image[4];
-            flashes = new float[4];
+            backs = new Image[SageStaticValues.maxCharges];
+            fills = new Image[SageStaticValues.maxCharges];
+            flashes = new float[SageStaticValues.maxCharges];
             // Centre x of the first mark: -115/2 + 11 = -46.5; each next one is 31 further right.
             float left = -root.sizeDelta.x / 2f + markWidth / 2f;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < SageStaticValues.maxCharges; i++)
             {
                 float x = left + i * (markWidth + gap);
                 backs[i] = Mark(root, "Back" + i, x, empty, fill: false);

@@ -55,7 +55,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
 
                 // Fires only when the fourth charge arrives during meditation that was already
                 // running on the previous frame.
-                if (wasMeditating && charges >= 4 && lastCharges < charges && now - lastFull > fullCooldown)
+                if (wasMeditating && charges >= SageStaticValues.maxCharges && lastCharges < charges && now - lastFull > fullCooldown)
                 {
                     lastFull = now;
                     StormVoice.Say(gameObject, SageVoiceLines.EnergyFull);

@@ -49,7 +49,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             set.pending += amount;
             // Every point from one call shares the same expiry. Fixed time never goes back, so the
             // queue stays ordered by expiry and FixedUpdate only needs to check the front.
-            float expire = Time.fixedTime + 15f;
+            float expire = Time.fixedTime + SageStaticValues.senjutsuLifetime;
             while (set.pending >= 1f)
             {
                 set.pending -= 1f;
@@ -94,7 +94,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 attacker = attacker, inflictor = inflictor, teamIndex = team,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = position, radius = radius, falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = damageStat * 0.7f * points, baseForce = 0f,
+                baseDamage = damageStat * SageStaticValues.senjutsuDamagePerPoint * points, baseForce = 0f,
                 crit = crit, damageType = damageType, damageColorIndex = DamageColorIndex.WeakPoint, procCoefficient = 1f
             };
             R2API.DamageAPI.AddModdedDamageType(blast, burst);

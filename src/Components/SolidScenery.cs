@@ -46,10 +46,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
                 //to the size on screen - which a bare mesh collider ignores. Size it by the renderer's
                 //bounds instead, so the set piece blocks in the size the player sees.
                 child.transform.localScale = Vector3.one * ScaleOf(renderer, snapshot);
-                MeshCollider mesh = child.GetComponent<MeshCollider>();
-                ((Collider)mesh).enabled = false;
-                mesh.sharedMesh = snapshot;
-                colliders[i] = mesh;
+                MeshCollider meshCollider = child.GetComponent<MeshCollider>();
+                meshCollider.enabled = false;
+                meshCollider.sharedMesh = snapshot;
+                colliders[i] = meshCollider;
             }
         }
 
@@ -72,7 +72,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Components
             // Within 20% of 1, the mesh already matches and is left unscaled.
             if (Mathf.Abs(scale - 1f) < 0.2f) return 1f;
             //Bake through the renderer and the animator split the scale between them, so the bounds only show
-            //part of it. Fix both: a leg sank into the floor, and a pillar blocked an arm's length from its side.
+            //part of it; then only the renderer's own scale is undone.
             if (under > 0.0001f && Mathf.Abs(scale * under - 1f) < 0.2f) return 1f / under;
             return scale;
         }
