@@ -47,8 +47,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.Items
             {
                 // Only bodies that currently hold a scroll carry a Behavior, so other kills are
                 // ignored here.
-                var body = report?.attackerBody ? report.attackerBody.GetComponent<Behavior>() : null;
-                if (body) body.Killed();
+                var behavior = report?.attackerBody ? report.attackerBody.GetComponent<Behavior>() : null;
+                if (behavior) behavior.Killed();
             };
         }
 

@@ -70,7 +70,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.Items
             item.descriptionToken = TOKEN + token + "_DESC";
             item.loreToken = TOKEN + token + "_LORE";
             // Tier assignment is delegated to KizunaTier.
-            KizunaMod.Ichiraku.KizunaTier.Assign(item);
+            KizunaTier.Assign(item);
             item.pickupIconSprite = icon;
             item.pickupModelPrefab = model;
             item.canRemove = true;
