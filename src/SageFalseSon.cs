@@ -56,7 +56,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // and icon, and the language strings are added only once.
             if (unlockable) return unlockable;
 
-            unlockable = Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
+            unlockable = Content.CreateAndAddUnlockableDef(unlockableIdentifier, skinNameToken, icon);
 
             // This produces tokens like ACHIEVEMENT_QUANENIANARUTOSAGECLEARMERIDIANEVENT_NAME.
             string token = "ACHIEVEMENT_" + identifier.ToUpperInvariant();

@@ -35,7 +35,7 @@ namespace NarutoSageMod.Survivors.NarutoSage
             // The def is cached. Repeat calls return the first def and add no language text again.
             if (unlockable) return unlockable;
 
-            unlockable = Content.CreateAndAddUnlockbleDef(unlockableIdentifier, skinNameToken, icon);
+            unlockable = Content.CreateAndAddUnlockableDef(unlockableIdentifier, skinNameToken, icon);
 
             string token = "ACHIEVEMENT_" + identifier.ToUpperInvariant();
             Modules.Language.Add(token + "_NAME", "Sage Naruto: Mastery");

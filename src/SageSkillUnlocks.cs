@@ -30,8 +30,8 @@ namespace NarutoSageMod.Survivors.NarutoSage
         {
             // Each takes its achievement's unlockableIdentifier, since the achievement names its
             // reward by that string.
-            odama = Content.CreateAndAddUnlockbleDef(SageSixPathsAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_SPECIAL_ODAMA_NAME", odamaIcon);
-            frogCall = Content.CreateAndAddUnlockbleDef(SageMyobokuAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_UTILITY_FROGCALL_NAME", frogCallIcon);
+            odama = Content.CreateAndAddUnlockableDef(SageSixPathsAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_SPECIAL_ODAMA_NAME", odamaIcon);
+            frogCall = Content.CreateAndAddUnlockableDef(SageMyobokuAchievement.unlockableIdentifier, "QUANENIA_NARUTOSAGE_UTILITY_FROGCALL_NAME", frogCallIcon);
 
             // Shared by both: the token names the achievement, not the skill.
             Texts(SageSixPathsAchievement.identifier, "Sage Naruto: The Six Paths",

@@ -250,9 +250,9 @@ namespace NarutoSageMod.Forms
             {
                 // For example, 40 left of 100 hands over 0.4. The tank is emptied before the
                 // callback runs, so the callback sees zero and nothing carries into the next form.
-                float f = Mathf.Clamp01(gauge.value / d.gaugeMax);
+                float leftover = Mathf.Clamp01(gauge.value / d.gaugeMax);
                 gauge.value = 0;
-                d.onServerLeftover?.Invoke(body, f);
+                d.onServerLeftover?.Invoke(body, leftover);
             }
         }
 
@@ -324,9 +324,9 @@ namespace NarutoSageMod.Forms
             var gauge = FormGauge.Of(body);
             if (!gauge) return;
 
-            bool expiring = body.HasBuff(definition.formBuff);
+            bool inForm = body.HasBuff(definition.formBuff);
 
-            if (expiring)
+            if (inForm)
             {
                 gauge.value = Mathf.Max(0, gauge.value - definition.drainPerSecond * Time.fixedDeltaTime);
                 // An empty tank ends the form with no request needed.
@@ -342,10 +342,10 @@ namespace NarutoSageMod.Forms
             // A sage without a player enters the form by itself once the gauge is full, it is in
             // combat and it has a target.
             var master = body.master;
-            // expiring was read before any exit this step, so a form that just ran out is not
+            // inForm was read before any exit this step, so a form that just ran out is not
             // re-entered in the same step. Only a full tank lets an AI in, not the entry
             // threshold.
-            if (!expiring && master && !master.playerCharacterMasterController
+            if (!inForm && master && !master.playerCharacterMasterController
                 && gauge.value >= definition.gaugeMax && !body.outOfCombat && body.hasEffectiveAuthority
                 && CanEnter(body) && bodyMachine && bodyMachine.IsInMainState())
             {

@@ -56,19 +56,19 @@ namespace NarutoSageMod.Hud
 
         public override void Build()
         {
-            var cx = new Vector2(23, y);
+            var discCenter = new Vector2(23, y);
             // behind the dark backing disc, so only the ring's own colour shows at the edge
-            readyGlow = Picture("glow", root, cx, new Vector2(disc * 1.5f, disc * 1.5f), Color.clear);
-            discFlash = Picture("glow", root, cx, new Vector2(disc * 1.9f, disc * 1.9f), Color.clear);
-            Picture("sg_disc", root, cx, new Vector2(disc, disc), Color.white);
-            ring = Picture("sg_ring", root, cx, new Vector2(disc, disc), dimOrange);
+            readyGlow = Picture("glow", root, discCenter, new Vector2(disc * 1.5f, disc * 1.5f), Color.clear);
+            discFlash = Picture("glow", root, discCenter, new Vector2(disc * 1.9f, disc * 1.9f), Color.clear);
+            Picture("sg_disc", root, discCenter, new Vector2(disc, disc), Color.white);
+            ring = Picture("sg_ring", root, discCenter, new Vector2(disc, disc), dimOrange);
             ring.type = Image.Type.Filled;
             ring.fillMethod = Image.FillMethod.Radial360;
             ring.fillOrigin = (int)Image.Origin360.Top;
             ring.fillClockwise = true;
-            clone = Picture("sg_clone", root, cx, new Vector2(disc * 0.64f, disc * 0.64f), Color.white);
+            clone = Picture("sg_clone", root, discCenter, new Vector2(disc * 0.64f, disc * 0.64f), Color.white);
 
-            Picture("sg_frame", root, new Vector2(frameX + frameW / 2, y), new Vector2(frameW, 22), Color.white);
+            Picture("sg_frame", root, new Vector2(frameX + frameW / 2, y), new Vector2(frameW, frameH), Color.white);
             int n = 3;
             cells = new Image[n];
             cellFlash = new Image[n];
@@ -96,7 +96,6 @@ namespace NarutoSageMod.Hud
             float relayTo = body.GetBuffCount(SageBuffs.relayProgressBuff) / 10f;
             // climbs step by step, but drops at once when the relay is spent
             relayShown = relayShown < 0 || relayTo < relayShown ? relayTo : Mathf.MoveTowards(relayShown, relayTo, 0.6f * dt);
-            float relay = relayShown;
             // Ready reads the buff, not the eased value, so the ring fills completely the moment
             // the relay is full, even mid-climb.
             bool ready = relayTo >= 1;
@@ -104,7 +103,7 @@ namespace NarutoSageMod.Hud
             // panel starts does not flash.
             if (ready && !wasReady && lastCharges >= 0) flash = flashTime;
             wasReady = ready;
-            ring.fillAmount = ready ? 1 : relay;
+            ring.fillAmount = ready ? 1 : relayShown;
             ring.color = ready ? orange : dimOrange;
             clone.color = ready ? new Color(1f, 0.82f, 0.56f) : new Color(0.42f, 0.29f, 0.2f);
             // alpha follows the pulse instead of a fixed tint, so the same colour pumps up and down
@@ -128,8 +127,7 @@ namespace NarutoSageMod.Hud
             {
                 // For example, two charges with progress 4 give fills of 1, 1 and 0.4. At three
                 // charges every cell is full and progress is not shown.
-                float f = i < natural ? 1 : i == natural ? partial / 10f : 0;
-                cells[i].fillAmount = f;
+                cells[i].fillAmount = i < natural ? 1 : i == natural ? partial / 10f : 0;
                 cells[i].color = new Color(1, 1, 1, i < natural ? 1 : 0.7f);
                 pops[i] = Mathf.Max(0, pops[i] - dt);
                 // p runs from 1 to 0 over 0.25s, so a new cell starts 6% wider and 25% taller and
@@ -139,10 +137,10 @@ namespace NarutoSageMod.Hud
                 cellFlash[i].color = new Color(1f, 0.85f, 0.5f, 0.8f * p * p);
             }
             flash = Mathf.Max(0, flash - dt);
-            float pu = flash / flashTime;
+            float flashLeft = flash / flashTime;
             // The flash is squared so it fades fast at first: halfway through, its alpha is 0.9 ×
             // 0.25.
-            discFlash.color = new Color(1f, 0.8f, 0.45f, 0.9f * pu * pu);
+            discFlash.color = new Color(1f, 0.8f, 0.45f, 0.9f * flashLeft * flashLeft);
 
             int pts = Senjutsu.Known(body);
             // The text is rebuilt only when the count changes, not every frame.
@@ -150,7 +148,7 @@ namespace NarutoSageMod.Hud
             {
                 lastPoints = pts;
                 // on a client the known count stops at 255, so from there it says so with a "+"
-                points.text = pts <= 0 ? "" : pts >= 255 && !NetworkServer.active ? "×" + pts + "+" : "×" + pts;
+                points.text = pts <= 0 ? "" : pts >= Senjutsu.syncedCap && !NetworkServer.active ? "×" + pts + "+" : "×" + pts;
             }
         }
     }

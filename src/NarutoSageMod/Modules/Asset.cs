@@ -48,8 +48,8 @@ namespace NarutoSageMod.Modules
         internal static void ConvertAllRenderersToHopooShader(GameObject objectToConvert)
         {
             if (!objectToConvert) return;
-            foreach (Renderer i in objectToConvert.GetComponentsInChildren<Renderer>(true))
-                if (i && i.sharedMaterial) i.sharedMaterial = Materials.ConvertDefaultShaderToHopoo(i.sharedMaterial);
+            foreach (Renderer renderer in objectToConvert.GetComponentsInChildren<Renderer>(true))
+                if (renderer && renderer.sharedMaterial) renderer.sharedMaterial = Materials.ConvertDefaultShaderToHopoo(renderer.sharedMaterial);
         }
     }
 

@@ -95,8 +95,8 @@ namespace NarutoSageMod.Modules
             // Mark is a fraction of the width; zero or less draws no mark.
             if (mark > 0f)
             {
-                RectTransform at = Box("Mark", bar.root, new Vector2(width * mark, height / 2f), new Vector2(1.2f, height + 2f));
-                bar.mark = at.gameObject.AddComponent<Image>();
+                RectTransform markBox = Box("Mark", bar.root, new Vector2(width * mark, height / 2f), new Vector2(1.2f, height + 2f));
+                bar.mark = markBox.gameObject.AddComponent<Image>();
                 bar.mark.color = new Color(1f, 1f, 1f, 0.45f);
                 bar.mark.raycastTarget = false;
             }
@@ -150,17 +150,17 @@ namespace NarutoSageMod.Modules
         public static Sprite Art(string name)
         {
             if (arts.TryGetValue(name, out Sprite cached)) return cached;
-            using (System.IO.Stream schematic = typeof(PassivePanel).Assembly.GetManifestResourceStream("Hud." + name + ".png"))
+            using (System.IO.Stream stream = typeof(PassivePanel).Assembly.GetManifestResourceStream("Hud." + name + ".png"))
             {
-                if (schematic != null)
+                if (stream != null)
                 {
-                    byte[] bytes = new byte[schematic.Length];
+                    byte[] bytes = new byte[stream.Length];
                     int head = 0;
                     // Read may return fewer bytes than asked, so this loops until the buffer is
                     // full or the stream ends.
                     while (head < bytes.Length)
                     {
-                        int took = schematic.Read(bytes, head, bytes.Length - head);
+                        int took = stream.Read(bytes, head, bytes.Length - head);
                         if (took <= 0) break;
                         head += took;
                     }

@@ -13,13 +13,13 @@ namespace NarutoSageMod.Modules
         /// <summary>A copy of the game's body to clone, renamed, with the bundle's model in place of its own and the stats set.</summary>
         internal static GameObject CreateBodyPrefab(string bodyName, GameObject model, BodyInfo bodyInfo)
         {
-            GameObject clonedBody = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + bodyInfo.bodyNameToClone + "Body");
-            if (!clonedBody)
+            GameObject bodyToClone = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + bodyInfo.bodyNameToClone + "Body");
+            if (!bodyToClone)
             {
                 Log.Error(bodyInfo.bodyNameToClone + "Body is not a valid body, character creation failed");
                 return null;
             }
-            GameObject newBodyPrefab = PrefabAPI.InstantiateClone(clonedBody, bodyName, true);
+            GameObject newBodyPrefab = PrefabAPI.InstantiateClone(bodyToClone, bodyName, true);
 
             ModelLocator modelLocator = newBodyPrefab.GetComponent<ModelLocator>();
             Transform modelBase = modelLocator.modelBaseTransform;
@@ -134,9 +134,9 @@ namespace NarutoSageMod.Modules
         }
 
         /// <summary>The body's main machine: where death and stuns go.</summary>
-        internal static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initalStateType)
+        internal static void AddMainEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType, Type initialStateType)
         {
-            EntityStateMachine machine = AddEntityStateMachine(bodyPrefab, machineName, mainStateType, initalStateType);
+            EntityStateMachine machine = AddEntityStateMachine(bodyPrefab, machineName, mainStateType, initialStateType);
             CharacterDeathBehavior death = bodyPrefab.GetComponent<CharacterDeathBehavior>();
             if (death) death.deathStateMachine = machine;
             SetStateOnHurt onHurt = bodyPrefab.GetComponent<SetStateOnHurt>();
@@ -144,12 +144,12 @@ namespace NarutoSageMod.Modules
         }
 
         /// <summary>A machine that idles by default, stopped on death and stuns.</summary>
-        internal static EntityStateMachine AddEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType = null, Type initalStateType = null)
+        internal static EntityStateMachine AddEntityStateMachine(GameObject bodyPrefab, string machineName, Type mainStateType = null, Type initialStateType = null)
         {
             EntityStateMachine machine = bodyPrefab.AddComponent<EntityStateMachine>();
             machine.customName = machineName;
             machine.mainStateType = new SerializableEntityStateType(mainStateType ?? typeof(Idle));
-            machine.initialStateType = new SerializableEntityStateType(initalStateType ?? typeof(Idle));
+            machine.initialStateType = new SerializableEntityStateType(initialStateType ?? typeof(Idle));
             NetworkStateMachine networkMachine = bodyPrefab.GetComponent<NetworkStateMachine>();
             if (networkMachine) networkMachine.stateMachines = networkMachine.stateMachines.Append(machine).ToArray();
             if (mainStateType == null)

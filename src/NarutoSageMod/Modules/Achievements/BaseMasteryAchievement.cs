@@ -26,9 +26,9 @@ namespace NarutoSageMod.Modules.Achievements
         void OnClientGameOverGlobal(Run run, RunReport runReport)
         {
             if (!runReport.gameEnding) return;
-            bool ended = runReport.gameEnding.isWin || runReport.gameEnding.cachedName == "ObliterationEnding";
+            bool cleared = runReport.gameEnding.isWin || runReport.gameEnding.cachedName == "ObliterationEnding";
             DifficultyDef difficulty = DifficultyCatalog.GetDifficultyDef(runReport.difficulty);
-            if (ended && difficulty != null && difficulty.scalingValue >= RequiredDifficultyCoefficient) Grant();
+            if (cleared && difficulty != null && difficulty.scalingValue >= RequiredDifficultyCoefficient) Grant();
         }
     }
 }
