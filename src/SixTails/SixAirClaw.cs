@@ -27,11 +27,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
 
             this.hitboxGroupName = "SixClawGroup";
             this.damageType = DamageTypeCombo.GenericPrimary;
-            this.damageCoefficient = 2.5f;
+            this.damageCoefficient = SixTailsStaticValues.airClawDamageCoefficient;
             this.procCoefficient = 1f;
             this.pushForce = 300f;
             this.bonusForce = Vector3.zero;
-            this.baseDuration = 0.45f;
+            this.baseDuration = SixTailsStaticValues.airClawDuration;
             this.attackStartPercentTime = 0.25f;
             this.attackEndPercentTime = 0.5f;
             this.earlyExitPercentTime = 0.65f;

@@ -1,7 +1,6 @@
 using EntityStates;
 using NarutoSageMod.Forms;
 using NarutoSageMod.Modules;
-using NarutoSageMod.Survivors.NarutoSage;
 using NarutoSageMod.Survivors.NarutoSage.SkillStates;
 using RoR2;
 using UnityEngine;
@@ -11,15 +10,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails;
 
 /// <summary>
 /// Charge state for the beast ball. Each pour of fury re-enters this state with poured one higher,
-/// so the orb, its age and the hold pose carry over through the shared SixBijuudamaCast component,
-/// not through fields here.
+/// so the orb and its age carry over through the shared SixBijuudamaCast component, not through
+/// fields here.
 /// </summary>
 public partial class SixBijuudamaCharge : BaseSkillState, IFormState, ISixBijuudamaCast
 {
     public override void OnEnter()
     {
         base.OnEnter();
-        cast = SixBijuudamaCast.Get(base.gameObject);
+        cast = SixBijuudamaCast.Get(gameObject);
 
         // Only the first entry starts the cast. A later entry must not call Begin, or it would
         // destroy the orb and reset age to zero.

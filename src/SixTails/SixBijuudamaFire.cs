@@ -84,7 +84,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 cast.Clear();
             }
             Util.PlaySound(SixTailsSounds.bijuudamaFire, gameObject);
-            Util.PlaySound("Stop_item_use_BFG_loop", gameObject);
+            Util.PlaySound(SixTailsSounds.bijuudamaLoopStop, gameObject);
             GameObject prefab = SixTailsContent.BijuudamaProjectile(poured);
             // Only the authority spawns the projectile.
             if (!isAuthority || !prefab)

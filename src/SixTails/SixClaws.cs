@@ -37,7 +37,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
         {
             if (this.isAuthority)
             {
-                this.lunge = AirFollow.Lunge(this.characterBody, this.GetAimRay(), this.GetTeam(), 7f, 30f, 2.2f, 3.5f);
+                this.lunge = AirFollow.Lunge(this.characterBody, this.GetAimRay(), this.GetTeam(), SixTailsStaticValues.clawLungeRange, SixTailsStaticValues.clawLungeAngle, SixTailsStaticValues.clawLungeStop, SixTailsStaticValues.clawLungeMax);
                 // Flattened, so a ground lunge never lifts or sinks the body. It stays zero on
                 // non-authority peers.
                 this.lunge.y = 0f;
@@ -128,9 +128,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 teamIndex = this.GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = point,
-                radius = 5f,
+                radius = SixTailsStaticValues.clawSlamRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 4f * this.damageStat,
+                baseDamage = SixTailsStaticValues.clawSlamDamageCoefficient * this.damageStat,
                 baseForce = 1200f,
                 bonusForce = Vector3.up * 600f,
                 crit = this.RollCrit(),
@@ -138,7 +138,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 procCoefficient = 1f
             }.Fire();
 
-            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = 5f }, true);
+            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = SixTailsStaticValues.clawSlamRadius }, true);
             EffectManager.SimpleSoundEffect(SixTailsContent.slamSound.index, point, true);
             ShakeEmitter.CreateSimpleShakeEmitter(point, new Wave { amplitude = 2.5f, frequency = 25f, cycleOffset = 0f }, 0.3f, 20f, true);
         }

@@ -72,9 +72,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
 
             // Velocity is overwritten every tick, so the dive holds a fixed 40 speed along its
             // direction and ignores gravity.
-            this.characterMotor.velocity = this.direction * 40f;
+            this.characterMotor.velocity = this.direction * SixTailsStaticValues.diveClawSpeed;
             // The 2.5s limit ends a dive that never reaches ground or an enemy.
-            if ((grounded && this.fixedAge > 0.05f) || this.TouchesEnemy() || this.fixedAge > 2.5f)
+            if ((grounded && this.fixedAge > 0.05f) || this.TouchesEnemy() || this.fixedAge > SixTailsStaticValues.diveClawMaxDuration)
             {
                 this.Land();
             }
@@ -110,9 +110,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 teamIndex = this.GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = point,
-                radius = 5f,
+                radius = SixTailsStaticValues.diveClawRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 4f * this.damageStat,
+                baseDamage = SixTailsStaticValues.diveClawDamageCoefficient * this.damageStat,
                 baseForce = 900f,
                 bonusForce = Vector3.up * 500f,
                 crit = this.RollCrit(),
@@ -120,7 +120,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 procCoefficient = 1f
             }.Fire();
 
-            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = 5f }, true);
+            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = SixTailsStaticValues.diveClawRadius }, true);
             EffectManager.SimpleSoundEffect(SixTailsContent.slamSound.index, point, true);
             ShakeEmitter.CreateSimpleShakeEmitter(point, new Wave { amplitude = 2.5f, frequency = 25f, cycleOffset = 0f }, 0.3f, 25f, true);
             this.LandVisuals();

@@ -21,9 +21,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             // least 1.0 above the floor.
             float height = Mathf.Max(from.y, floor + radius + 0.4f);
             // Lifting only. An upward sphere cast stops the lift at a ceiling.
-            if (height > from.y && Physics.SphereCast(from, radius, Vector3.up, out RaycastHit wallHit, height - from.y, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (height > from.y && Physics.SphereCast(from, radius, Vector3.up, out RaycastHit ceilingHit, height - from.y, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
-                height = from.y + wallHit.distance;
+                height = from.y + ceilingHit.distance;
             }
             from.y = height;
             Vector3 aimPoint = aimRay.GetPoint(aimDistance);

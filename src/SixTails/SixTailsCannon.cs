@@ -32,7 +32,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 SkillCancel.CancelCombo(this.gameObject);
             }
             // Higher attack speed shortens the whole cast, and with it every shot mark.
-            this.duration = (this.air ? SixTailsCannon.clearance : 0.6f) / this.attackSpeedStat;
+            this.duration = (this.air ? SixTailsStaticValues.cannonAirDuration : SixTailsStaticValues.cannonDuration) / this.attackSpeedStat;
             this.PlayCrossfade("FullBody, Override", this.air ? "SixAirCannon" : "SixCannon", "Roll.playbackRate", this.duration, 0.05f);
             this.StartAimMode(this.duration + 0.5f);
         }
@@ -49,7 +49,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
 
             if (this.isAuthority && this.characterMotor)
             {
-                this.characterMotor.moveDirection = this.inputBank ? this.inputBank.moveVector * SixTailsCannon.clearance : Vector3.zero;
+                this.characterMotor.moveDirection = this.inputBank ? this.inputBank.moveVector * SixTailsStaticValues.cannonMoveSpeed : Vector3.zero;
                 if (!this.characterMotor.isGrounded)
                 {
                     // Held light but not held up.
@@ -60,7 +60,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 }
             }
 
-            float[] shots = this.air ? new[] { 0.44f } : SixTailsStaticValues.cannonShotTimes;
+            float[] shots = this.air ? new[] { SixTailsStaticValues.cannonAirShotTime } : SixTailsStaticValues.cannonShotTimes;
             // A loop, so any marks passed within one tick all fire. `fired` makes each mark fire
             // only once. This runs on every peer so each one shows the effects.
             while (this.fired < shots.Length && this.fixedAge >= this.duration * shots[this.fired])
@@ -93,7 +93,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 position = muzzleCenter,
                 rotation = rotation,
                 owner = this.gameObject,
-                damage = (this.air ? 5f : 3f) * this.damageStat,
+                damage = (this.air ? SixTailsStaticValues.cannonAirDamageCoefficient : SixTailsStaticValues.cannonDamageCoefficient) * this.damageStat,
                 force = 600f,
                 crit = this.RollCrit()
             });
@@ -102,15 +102,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
         // The first solid between the body's core and the mouth, so the bolt never starts inside a wall.
         private Vector3 SafeLaunchPoint(Vector3 mouth)
         {
-            Vector3 center = this.characterBody.corePosition;
-            Vector3 torso = mouth - center;
+            Vector3 core = this.characterBody.corePosition;
+            Vector3 toMouth = mouth - core;
             // The cast is skipped when the mouth sits on the core, since there is no direction to
             // cast along.
-            if (torso.sqrMagnitude > 0.0001f && Physics.SphereCast(center, SixTailsCannon.clearance, torso.normalized, out RaycastHit hit, torso.magnitude, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (toMouth.sqrMagnitude > 0.0001f && Physics.SphereCast(core, SixTailsCannon.clearance, toMouth.normalized, out RaycastHit hit, toMouth.magnitude, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 // The launch point is pulled back along the core-to-mouth line to where the sphere
                 // first touched world geometry.
-                return center + torso.normalized * hit.distance;
+                return core + toMouth.normalized * hit.distance;
             }
             return mouth;
         }

@@ -66,9 +66,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 bodyName = bodyName,
                 formBuff = formBuff,
                 gaugeBuff = furyBuff,
-                gaugeMax = 100f,
-                enterThreshold = 25f,
-                drainPerSecond = 5f,
+                gaugeMax = SixTailsStaticValues.gaugeMax,
+                enterThreshold = SixTailsStaticValues.enterThreshold,
+                drainPerSecond = SixTailsStaticValues.drainPerSecond,
                 key = key,
 
                 primary = claws,
@@ -80,7 +80,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 normalRenderers = SageSkins.all,
                 skinRenderers = (body) => SageSkins.Worn(body),
                 animatorParameter = "SixTails",
-                modelScale = 1.3f,
+                modelScale = SixTailsStaticValues.modelScale,
                 cameraPosition = new Vector3(0f, 0.3f, -13f),
                 cameraPivotOffset = 1.3f,
 
@@ -137,33 +137,33 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
 
         private static void OnServerEnter(CharacterBody body) {
             // the form can't be stunned or flinched
-            SetStateOnHurt ssoh = body.GetComponent<SetStateOnHurt>();
-            if (ssoh) {
+            SetStateOnHurt setStateOnHurt = body.GetComponent<SetStateOnHurt>();
+            if (setStateOnHurt) {
                 // These flags are set back to true in OnServerExit. That assumes the body could be
                 // stunned before it transformed.
-                ssoh.canBeStunned = false;
-                ssoh.canBeHitStunned = false;
+                setStateOnHurt.canBeStunned = false;
+                setStateOnHurt.canBeHitStunned = false;
             }
         }
 
         private static void OnServerExit(CharacterBody body) {
-            SetStateOnHurt ssoh = body.GetComponent<SetStateOnHurt>();
-            if (ssoh) {
-                ssoh.canBeStunned = true;
-                ssoh.canBeHitStunned = true;
+            SetStateOnHurt setStateOnHurt = body.GetComponent<SetStateOnHurt>();
+            if (setStateOnHurt) {
+                setStateOnHurt.canBeStunned = true;
+                setStateOnHurt.canBeHitStunned = true;
             }
             // a gauge run dry while he still lives breaks the Natural Energy
             FormGauge gauge = FormGauge.Of(body);
             // The check uses 0.01 rather than zero so a float left a hair above empty still counts
             // as run dry. A death exit doesn't break the Natural Energy.
             if (gauge && gauge.value <= 0.01f && body.healthComponent && body.healthComponent.alive) {
-                NarutoSageMod.Survivors.NarutoSage.Components.NaturalEnergy.Break(body);
+                NaturalEnergy.Break(body);
             }
         }
 
         private static void OnServerLeftover(CharacterBody body, float left) {
             // the leftover gauge is cashed in as Senjutsu at half its worth
-            NarutoSageMod.Survivors.NarutoSage.Components.Senjutsu.Add(body, left * 100f * 0.5f);
+            Senjutsu.Add(body, left * 100f * SixTailsStaticValues.leftoverSenjutsuPerPercent);
         }
 
         private static void OnVisuals(CharacterBody body, Transform model, bool on) {
@@ -181,9 +181,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
             if (!IsTransformed(sender)) return;
 
             // toughened hide
-            args.armorAdd += 40f;
+            args.armorAdd += SixTailsStaticValues.armorBonus;
             // faster on foot
-            args.moveSpeedMultAdd += 0.3f;
+            args.moveSpeedMultAdd += SixTailsStaticValues.moveSpeedBonus;
         }
 
         private static void TakeDamageForce(On.RoR2.HealthComponent.orig_TakeDamageForce_DamageInfo_bool_bool orig, HealthComponent self, DamageInfo damageInfo, bool alwaysApply, bool disableAirControlUntilCollision) {
@@ -206,7 +206,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
             // the form is on. Each hit adds half its proc coefficient: a 1.0 hit gives 0.5, a 0.2
             // tick gives 0.1.
             if (IsHim(attacker) && attacker != victim && !IsTransformed(attacker) && report.damageInfo != null) {
-                FormGauge.Add(attacker, 0.5f * report.damageInfo.procCoefficient);
+                FormGauge.Add(attacker, SixTailsStaticValues.furyPerHit * report.damageInfo.procCoefficient);
             }
             // Damage taken counts as a share of full combined health on a 0-100 scale, so 10% of
             // health lost adds 10 fury whatever his size. The health check keeps a zero max from
@@ -222,7 +222,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
             CharacterBody victim = report.victimBody;
             // Champions and bosses give 25 fury, a full enter threshold; elites give 10; anything
             // else, or a missing victim, gives 3.
-            float fury = victim && (victim.isChampion || victim.isBoss) ? 25f : victim && victim.isElite ? 10f : 3f;
+            float fury = victim && (victim.isChampion || victim.isBoss) ? SixTailsStaticValues.furyPerBossKill : victim && victim.isElite ? SixTailsStaticValues.furyPerEliteKill : SixTailsStaticValues.furyPerKill;
             FormGauge.Add(report.attackerBody, fury);
         }
 
@@ -250,7 +250,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.Skill,
 
-                baseRechargeInterval = 4f,
+                baseRechargeInterval = SixTailsStaticValues.cannonCooldown,
                 baseMaxStock = 1,
 
                 isCombatSkill = true,
@@ -267,7 +267,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
 
-                baseRechargeInterval = 6f,
+                baseRechargeInterval = SixTailsStaticValues.rampageCooldown,
                 baseMaxStock = 1,
 
                 isCombatSkill = true,
@@ -284,7 +284,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 activationStateMachineName = "Body",
                 interruptPriority = InterruptPriority.PrioritySkill,
 
-                baseRechargeInterval = 10f,
+                baseRechargeInterval = SixTailsStaticValues.bijuudamaCooldown,
                 baseMaxStock = 1,
 
                 isCombatSkill = true,
@@ -317,7 +317,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
             clawHitEffect = LoadEffect("SixClawHit", 1f, false);
             muzzleEffect = LoadEffect("SixMuzzle", 1f, true);
             steamEffect = LoadEffect("SixSteam", 2f, false);
-            swingEffect = NarutoSageMod.Modules.Asset.LoadEffect(bundle, "SixSwingEffect", true);
+            swingEffect = Asset.LoadEffect(bundle, "SixSwingEffect", true);
 
             auraPrefab = LoadPrefab("SixAura");
             rampageTrailPrefab = LoadPrefab("SixChargeTrail");
@@ -331,14 +331,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
         }
 
         private static GameObject LoadEffect(string name, float lifetime, bool parentToTransform) {
-            GameObject effect = NarutoSageMod.Modules.Asset.LoadEffect(bundle, name, parentToTransform);
+            GameObject effect = Asset.LoadEffect(bundle, name, parentToTransform);
             // This assumes the effect prefab carries a DestroyOnTimer, or it throws.
             if (effect) effect.GetComponent<DestroyOnTimer>().duration = lifetime;
             return effect;
         }
 
         private static GameObject LoadScaledEffect(string name, float lifetime, string sound) {
-            GameObject effect = NarutoSageMod.Modules.Asset.LoadEffect(bundle, name, sound);
+            GameObject effect = Asset.LoadEffect(bundle, name, sound);
             if (effect) {
                 effect.GetComponent<EffectComponent>().applyScale = true;
                 effect.GetComponent<DestroyOnTimer>().duration = lifetime;
@@ -361,15 +361,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 return;
             }
 
-            cannonProjectile = BlastProjectile(fireball, "NarutoSageSixCannonShot", sphere, 1.0f, 4f, 110f, cannonBlastEffect, true, 0.35f, DamageTypeCombo.GenericSecondary);
-            cannonAirProjectile = BlastProjectile(fireball, "NarutoSageSixCannonBigShot", sphere, 1.4f, 6f, 110f, cannonBlastEffect, true, 0.45f, DamageTypeCombo.GenericSecondary);
+            cannonProjectile = BlastProjectile(fireball, "NarutoSageSixCannonShot", sphere, 1.0f, SixTailsStaticValues.cannonRadius, SixTailsStaticValues.cannonSpeed, cannonBlastEffect, true, 0.35f, DamageTypeCombo.GenericSecondary);
+            cannonAirProjectile = BlastProjectile(fireball, "NarutoSageSixCannonBigShot", sphere, 1.4f, SixTailsStaticValues.cannonAirRadius, SixTailsStaticValues.cannonSpeed, cannonBlastEffect, true, 0.45f, DamageTypeCombo.GenericSecondary);
 
             // There are four charge levels, 0 to 3, one prefab each. The shot radius and orb size
             // can't change at runtime, so each level gets its own prefab.
             bijuudamaProjectiles = new GameObject[4];
-            for (int i = 0; i <= 3; i++) {
+            for (int i = 0; i <= SixTailsStaticValues.bijuudamaMaxPours; i++) {
                 // Bijuudama shots don't home and fly at 45. Cannon shots home and fly at 110.
-                bijuudamaProjectiles[i] = BlastProjectile(fireball, "NarutoSageSixBijuudama" + i, bijuudamaOrbPrefab, BijuudamaOrbScale(i), BijuudamaRadius(i), 45f, bijuudamaBlastEffect, false, 0.6f, DamageTypeCombo.GenericSpecial);
+                bijuudamaProjectiles[i] = BlastProjectile(fireball, "NarutoSageSixBijuudama" + i, bijuudamaOrbPrefab, BijuudamaOrbScale(i), BijuudamaRadius(i), SixTailsStaticValues.bijuudamaSpeed, bijuudamaBlastEffect, false, 0.6f, DamageTypeCombo.GenericSpecial);
             }
         }
 
@@ -454,15 +454,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
 
         // charge shots: scale 1.4 -> 3.2, blast radius 12 -> 21, damage 15 -> 30 at the top
         public static float BijuudamaOrbScale(int poured) {
-            return 1.4f + poured * 0.6f;
+            return SixTailsStaticValues.bijuudamaOrbScale + poured * SixTailsStaticValues.bijuudamaOrbScalePerPour;
         }
 
         public static float BijuudamaRadius(int poured) {
-            return 12f + poured * 3f;
+            return SixTailsStaticValues.bijuudamaRadius + poured * SixTailsStaticValues.bijuudamaRadiusPerPour;
         }
 
         public static float BijuudamaDamageCoefficient(int poured) {
-            return 15f + poured * 5f;
+            return SixTailsStaticValues.bijuudamaDamageCoefficient + poured * SixTailsStaticValues.bijuudamaDamagePerPour;
         }
 
         public static GameObject BijuudamaProjectile(int poured) {

@@ -41,15 +41,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             if (!chain.spent)
             {
                 Ray aim = this.GetAimRay();
-                if (AirChain.LookingDown(aim.direction, 35f))
+                if (AirChain.LookingDown(aim.direction, SixTailsStaticValues.diveClawAimAngle))
                 {
                     // Marked spent before the hand-off, so another press in the same airtime
                     // cannot dive again.
                     chain.spent = true;
-                    EntityStateMachine s = EntityStateMachine.FindByCustomName(this.gameObject, "Body");
+                    EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(this.gameObject, "Body");
                     // The dive runs on the Body machine as an interrupt, while this machine goes
                     // back to main.
-                    if (s) s.SetInterruptState(new SixDiveClaw(), InterruptPriority.Skill);
+                    if (bodyMachine) bodyMachine.SetInterruptState(new SixDiveClaw(), InterruptPriority.Skill);
                     this.outer.SetNextStateToMain();
                     return;
                 }

@@ -14,7 +14,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
     {
         private const float minimumAge = 0.2f;
         private const float skid = 0.3f;
-        private float nextStomp = 0.25f;
+        private float nextStomp = SixTailsStaticValues.rampageStompInterval;
         private const float strideLength = 0.5f;
         private Vector3 direction;
         private OverlapAttack attack;
@@ -42,11 +42,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                     attacker = this.gameObject,
                     inflictor = this.gameObject,
                     teamIndex = this.GetTeam(),
-                    damage = 3f * this.damageStat,
+                    damage = SixTailsStaticValues.rampageDamageCoefficient * this.damageStat,
                     procCoefficient = 1f,
                     hitEffectPrefab = SixTailsContent.clawHitEffect,
                     forceVector = Vector3.up * 600f,
-                    pushAwayForce = 1800f,
+                    pushAwayForce = SixTailsStaticValues.rampageForce,
                     hitBoxGroup = this.FindHitBoxGroup("SixChargeGroup"),
                     isCrit = this.RollCrit()
                 };
@@ -66,17 +66,17 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             this.lastPosition = this.transform.position;
             // The clip length shrinks as speed rises. At speed 12.33 it is 0.5s, at 41.1 it is
             // 0.15s, and it is clamped to that range.
-            float strides = 6.165f / Mathf.Max(1f, Speed());
+            float strides = SixTailsStaticValues.rampageRunGroundSpeed * strideLength / Mathf.Max(1f, Speed());
             this.PlayCrossfade("FullBody, Override", "SixRampage", "Roll.playbackRate", Mathf.Clamp(strides, 0.15f, 0.5f), 0.1f);
-            Util.PlaySound("Play_bison_charge_attack_start", this.gameObject);
+            Util.PlaySound(SixTailsSounds.rampageStart, this.gameObject);
             StormVoice.Say(this.gameObject, SageVoiceLines.SixRoar, 1f, true);
 
             Transform chest = this.FindModelChild("Chest");
             if (chest && SixTailsContent.rampageTrailPrefab)
             {
-                GameObject gameObject = Object.Instantiate(SixTailsContent.rampageTrailPrefab, chest);
-                gameObject.transform.localPosition = Vector3.zero;
-                this.trail = gameObject.AddComponent<FadingTrail>();
+                GameObject trailObject = Object.Instantiate(SixTailsContent.rampageTrailPrefab, chest);
+                trailObject.transform.localPosition = Vector3.zero;
+                this.trail = trailObject.AddComponent<FadingTrail>();
                 this.trail.emitFor = 3f;
             }
         }
@@ -99,9 +99,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 teamIndex = this.GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = this.characterBody.corePosition,
-                radius = 12f,
+                radius = SixTailsStaticValues.rampageRoarRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 1f * this.damageStat,
+                baseDamage = SixTailsStaticValues.rampageRoarDamageCoefficient * this.damageStat,
                 baseForce = 0f,
                 crit = this.RollCrit(),
                 damageType = DamageTypeCombo.GenericUtility | DamageType.SlowOnHit,
@@ -120,16 +120,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
                 teamIndex = this.GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = point,
-                radius = 7f,
+                radius = SixTailsStaticValues.rampageCrashRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 4f * this.damageStat,
-                baseForce = 2200f,
+                baseDamage = SixTailsStaticValues.rampageCrashDamageCoefficient * this.damageStat,
+                baseForce = SixTailsStaticValues.rampageCrashForce,
                 bonusForce = Vector3.up * 700f,
                 crit = this.RollCrit(),
                 damageType = DamageTypeCombo.GenericUtility,
                 procCoefficient = 1f
             }.Fire();
-            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = 7f }, true);
+            EffectManager.SpawnEffect(SixTailsContent.slamEffect, new EffectData { origin = point, scale = SixTailsStaticValues.rampageCrashRadius }, true);
             EffectManager.SimpleSoundEffect(SixTailsContent.slamSound.index, point, true);
             ShakeEmitter.CreateSimpleShakeEmitter(point, new Wave { amplitude = 3f, frequency = 25f, cycleOffset = 0f }, 0.35f, 25f, true);
         }
@@ -172,7 +172,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             // network.
             if (this.fixedAge >= nextStomp)
             {
-                nextStomp += 0.25f;
+                nextStomp += SixTailsStaticValues.rampageStompInterval;
                 this.Stomp();
             }
 
@@ -182,7 +182,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             if (stick != Vector3.zero)
             {
                 // 4.1887903 rad/s is 240° per second, so a full reversal takes 0.75s.
-                this.direction = Vector3.RotateTowards(this.direction, stick, 4.1887903f * Time.fixedDeltaTime, 0f).normalized;
+                this.direction = Vector3.RotateTowards(this.direction, stick, SixTailsStaticValues.rampageTurnRate * Mathf.Deg2Rad * Time.fixedDeltaTime, 0f).normalized;
             }
 
             if (this.characterDirection)
@@ -196,7 +196,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             Vector3 velocity = this.direction * this.Speed() + Vector3.up * this.characterMotor.velocity.y;
             if (this.inputBank && this.inputBank.jump.justPressed && this.characterMotor.isGrounded)
             {
-                ((KinematicCharacterController.BaseCharacterController)this.characterMotor).Motor.ForceUnground(0.1f);
+                this.characterMotor.Motor.ForceUnground(0.1f);
                 velocity.y = this.characterBody.jumpPower;
             }
             this.characterMotor.velocity = velocity;
@@ -206,14 +206,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             // second. Adding 0.5 instead of setting it keeps the cadence steady.
             if (this.rehitTimer <= 0f)
             {
-                this.rehitTimer += 0.5f;
+                this.rehitTimer += SixTailsStaticValues.rampageRehitInterval;
                 this.attack.ResetIgnoredHealthComponents();
             }
             this.attack.Fire(null);
 
             bool cancel = this.fixedAge >= minimumAge && this.inputBank && SkillCancel.Requested(this.skillLocator, this.inputBank, false);
             // The crash comes at 3s, or when utility is pressed after the 0.2s floor.
-            bool crash = this.fixedAge >= 3f || (this.fixedAge >= minimumAge && this.inputBank && this.inputBank.skill3.justPressed);
+            bool crash = this.fixedAge >= SixTailsStaticValues.rampageDuration || (this.fixedAge >= minimumAge && this.inputBank && this.inputBank.skill3.justPressed);
 
             // The crash only when the charge was not handed off to a cancel.
             if (crash && !cancel) this.Crash();
@@ -223,7 +223,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
 
         private float Speed()
         {
-            return this.characterBody.moveSpeed * this.characterBody.sprintingSpeedMultiplier * 1.7f;
+            return this.characterBody.moveSpeed * this.characterBody.sprintingSpeedMultiplier * SixTailsStaticValues.rampageSpeedCoefficient;
         }
 
         public override void OnExit()
@@ -238,7 +238,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             // The trail stops emitting and is left to fade rather than being destroyed here.
             if (this.trail) this.trail.emitFor = 0f;
             this.PlayCrossfade("FullBody, Override", "BufferEmpty", 0.15f);
-            Util.PlaySound("Stop_bison_charge_attack_loop", this.gameObject);
+            Util.PlaySound(SixTailsSounds.rampageLoopStop, this.gameObject);
             base.OnExit();
         }
 

@@ -30,7 +30,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
             if (!this.isAuthority) return;
             // Leaves on its own at 0.35s. A cancel request only counts once the 0.15s floor has
             // passed.
-            if (this.fixedAge >= 0.35f || (this.fixedAge >= minimumAge && SkillCancel.Requested(this.skillLocator, this.inputBank, true)))
+            if (this.fixedAge >= SixTailsStaticValues.exitDuration || (this.fixedAge >= minimumAge && SkillCancel.Requested(this.skillLocator, this.inputBank, true)))
             {
                 this.outer.SetNextStateToMain();
             }
@@ -40,7 +40,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails
         {
             // Leaving before the 0.35s mark means the exit clip was cut short, so fade it out over
             // 0.15s.
-            if (this.fixedAge < 0.35f) this.PlayCrossfade("FullBody, Override", "BufferEmpty", minimumAge);
+            if (this.fixedAge < SixTailsStaticValues.exitDuration) this.PlayCrossfade("FullBody, Override", "BufferEmpty", 0.15f);
             base.OnExit();
         }
 

@@ -23,7 +23,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
             if (NetworkServer.active) {
                 FormController.ServerEnter(characterBody);
                 // The 0.6 s of invincibility covers the whole 0.5 s roar.
-                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.6f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, SixTailsStaticValues.roarInvulnerability);
             }
             if (isAuthority) NarutoSageMod.Survivors.NarutoSage.SkillStates.SkillCancel.CancelCombo(gameObject);
         }
@@ -39,10 +39,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
 
             // The burst flag is set on every instance, but only the authority fires the blast, so
             // it lands once.
-            if (!burst && fixedAge >= 0.22f) Burst();
+            if (!burst && fixedAge >= SixTailsStaticValues.roarBlastTime) Burst();
 
             // The state ends at 0.5 s, which is after the 0.22 s burst.
-            if (isAuthority && fixedAge >= 0.5f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= SixTailsStaticValues.roarDuration) outer.SetNextStateToMain();
         }
 
         private void Burst() {
@@ -57,22 +57,22 @@ namespace NarutoSageMod.Survivors.NarutoSage.SixTails {
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = center,
-                radius = 10f,
+                radius = SixTailsStaticValues.roarRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 3f * damageStat,
-                baseForce = 2800f,
+                baseDamage = SixTailsStaticValues.roarDamageCoefficient * damageStat,
+                baseForce = SixTailsStaticValues.roarForce,
                 bonusForce = Vector3.up * 800f,
                 crit = RollCrit(),
                 damageType = DamageTypeCombo.GenericSpecial,
                 procCoefficient = 1f
             }.Fire();
 
-            EffectManager.SpawnEffect(SixTailsContent.roarEffect, new EffectData { origin = characterBody.footPosition, scale = 10 }, true);
+            EffectManager.SpawnEffect(SixTailsContent.roarEffect, new EffectData { origin = characterBody.footPosition, scale = SixTailsStaticValues.roarRadius }, true);
             ShakeEmitter.CreateSimpleShakeEmitter(center, new Wave { amplitude = 3f, frequency = 25f }, 0.4f, 30f, true);
         }
 
         public override void OnExit() {
-            Util.PlaySound("Stop_item_proc_fireRingTornado_loop", gameObject);
+            Util.PlaySound(SixTailsSounds.transformLoopStop, gameObject);
             base.OnExit();
         }
 
