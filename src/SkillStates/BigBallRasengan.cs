@@ -32,22 +32,22 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         private SageCast cast;
         private Transform palm;
 
-        private float speed => this.dive ? 40f : 42f;
-        private float maxDuration => this.dive ? 2f : 0.2857143f;
+        private float speed => this.dive ? SageStaticValues.rasenganDiveSpeed : SageStaticValues.rasenganDashSpeed;
+        private float maxDuration => this.dive ? SageStaticValues.rasenganDiveMaxDuration : SageStaticValues.rasenganDashDistance / SageStaticValues.rasenganDashSpeed;
         private float recover => dive ? diveRecoverDuration : recoverDuration;
 
         // full Rasen Rasengan once enough chakra is gathered
-        public static bool Full(int poured) => poured >= 4;
+        public static bool Full(int poured) => poured >= SageStaticValues.maxCharges;
 
         /// <summary>
         /// Each pour adds 0.675 to the orb scale: 0 pours gives 2.6, 4 pours gives 5.3.
         /// </summary>
-        public static float OrbScale(int poured) => 2.6f + poured * 0.675f;
+        public static float OrbScale(int poured) => SageStaticValues.rasenganOrbScale + poured * SageStaticValues.rasenganOrbScalePerCharge;
 
         /// <summary>
         /// Blast radius grows 2.25 per pour: 6 at 0 pours, 15 at 4.
         /// </summary>
-        public static float Radius(int poured) => 6f + poured * 2.25f;
+        public static float Radius(int poured) => SageStaticValues.rasenganRadius + poured * SageStaticValues.rasenganRadiusPerCharge;
 
         // Past this the orb has outrun the palm, so the ball above the
         // threshold is carried forward instead.
@@ -95,11 +95,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 // Only an airborne cast can dive, and only when aimed at least 25 degrees below
                 // horizontal (direction.y <= -sin 25°, about -0.423); grounded casts had any
                 // downward aim removed above, so they never dive.
-                this.dive = this.fromAir && this.direction.y <= -Mathf.Sin(25f * Mathf.Deg2Rad);
+                this.dive = this.fromAir && this.direction.y <= -Mathf.Sin(SageStaticValues.rasenganDiveMinAngle * Mathf.Deg2Rad);
                 // Aiming upward past 0.1 forces the motor off the ground so the dash velocity is
                 // not eaten by ground snapping.
                 if (base.characterMotor && this.direction.y > liftOff)
-                    base.characterMotor.Motor.ForceUnground(liftOff);
+                    base.characterMotor.Motor.ForceUnground(0.1f);
             }
 
             // Runs on every peer, but direction and fromAir are only set on the authority or
@@ -175,7 +175,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 this.Burst(wallPoint, false);
             }
-            else if (this.TouchesEnemy(handPoint, contactRadius * orbScale / 2.6f) || this.TouchesEnemy(leadPoint, contactRadius))
+            else if (this.TouchesEnemy(handPoint, contactRadius * orbScale / SageStaticValues.rasenganOrbScale) || this.TouchesEnemy(leadPoint, contactRadius))
             {
                 this.Burst(leadPoint, true);
             }
@@ -190,11 +190,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             Vector3 reach = base.characterBody.corePosition + this.direction * thrustReach;
             // The cast length covers one physics step of travel plus a margin, so at 40 units per
             // second the dive cannot pass through a surface between two steps.
-            if (Physics.SphereCast(base.characterBody.corePosition, 0.5f, direction, out var hit, this.speed * Time.fixedDeltaTime + 0.6f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            if (Physics.SphereCast(base.characterBody.corePosition, 0.5f, direction, out var hit, this.speed * Time.fixedDeltaTime + 0.6f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 this.Burst(hit.point, false);
             }
-            else if (base.characterMotor && base.characterMotor.isGrounded && base.fixedAge > liftOff)
+            else if (base.characterMotor && base.characterMotor.isGrounded && base.fixedAge > 0.1f)
             {
                 this.Burst(base.characterBody.footPosition, false);
             }
@@ -211,7 +211,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         private bool TouchesEnemy(Vector3 point, float radius)
         {
             TeamIndex team = base.GetTeam();
-            foreach (Collider collider in Physics.OverlapSphere(point, radius, (int)LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide))
+            foreach (Collider collider in Physics.OverlapSphere(point, radius, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide))
             {
                 HurtBox hurtBox = collider.GetComponent<HurtBox>();
                 // Skips dead targets, the caster's own health component and anything friendly fire
@@ -226,7 +226,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
 
         private bool TouchesWorld(out Vector3 point)
         {
-            if (Physics.SphereCast(base.characterBody.corePosition, 0.5f, direction, out RaycastHit hit, this.speed * Time.fixedDeltaTime + 0.5f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+            if (Physics.SphereCast(base.characterBody.corePosition, 0.5f, direction, out RaycastHit hit, this.speed * Time.fixedDeltaTime + 0.5f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                 && (!base.characterMotor || !base.characterMotor.isGrounded || hit.normal.y <= 0.7f || direction.y < -0.05f))
             {
                 point = hit.point;
@@ -241,7 +241,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         {
             this.burst = true;
             if (base.characterMotor)
-                base.characterMotor.velocity = this.dive ? Vector3.zero : base.characterMotor.velocity * liftOff;
+                base.characterMotor.velocity = this.dive ? Vector3.zero : base.characterMotor.velocity * 0.1f;
 
             if (this.dive)
             {
@@ -347,9 +347,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 position = position,
                 radius = radius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = (9f + poured * 4.5f) * damageStat,
+                baseDamage = (SageStaticValues.rasenganDamageCoefficient + poured * SageStaticValues.rasenganDamagePerCharge) * damageStat,
                 baseForce = 600f,
-                bonusForce = Vector3.up * 2200f,
+                bonusForce = Vector3.up * SageStaticValues.rasenganLaunchForce,
                 crit = crit,
                 damageType = type,
                 procCoefficient = 1f
@@ -372,7 +372,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, position, true);
             // Shake strength and length grow with pours and reach three times the blast radius: at
             // 4 pours amplitude 6.5 for 0.75 seconds.
-            RoR2.ShakeEmitter.CreateSimpleShakeEmitter(position,
+            ShakeEmitter.CreateSimpleShakeEmitter(position,
                 new Wave { amplitude = 2.5f + poured, frequency = 25f, cycleOffset = 0f },
                 0.35f + 0.1f * poured, radius * 3f, true);
         }
@@ -386,8 +386,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         // full size held; the resting state scales up per gathered level
         public const float heldScale = 1.4f;
 
-        protected override float formDuration => 0.5f;
-        protected override float tapDuration => 0.1f;
+        protected override float formDuration => SageStaticValues.rasenShurikenFormDuration;
+        protected override float tapDuration => SageStaticValues.rasenShurikenTapDuration;
         /// <summary>
         /// Each pour starts a fresh charge state with one more level and carries the air and wall
         /// state forward.
@@ -397,17 +397,17 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
 
         public static float HeldScale(int poured) => heldScale * ScaleFactor(poured);
 
-        // full Rasen Rasengan once enough chakra is gathered
-        public static bool Full(int poured) => poured >= 4;
+        // full Rasen-Shuriken once enough chakra is gathered
+        public static bool Full(int poured) => poured >= SageStaticValues.maxCharges;
 
         /// <summary>
         /// Each pour adds about a quarter of the base size: 4 pours gives 2.05, so a held scale of
         /// 2.87.
         /// </summary>
-        public static float ScaleFactor(int poured) => 1f + poured * 0.2625f;
+        public static float ScaleFactor(int poured) => 1f + poured * SageStaticValues.rasenShurikenScalePerCharge;
 
         // and its splash grows with it
-        public static float SphereRadius(int poured) => 8f + poured * 1.875f;
+        public static float SphereRadius(int poured) => SageStaticValues.rasenShurikenRadius + poured * SageStaticValues.rasenShurikenRadiusPerCharge;
 
         protected override void Begin()
         {
@@ -486,7 +486,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             this.cast = SageCast.Get(this.gameObject, "Body");
             // The throw gets faster with attack speed: at 2.0 attack speed the whole throw lasts
             // 0.175 seconds.
-            this.duration = 0.35f / base.attackSpeedStat;
+            this.duration = SageStaticValues.rasenShurikenThrowDuration / base.attackSpeedStat;
             base.StartAimMode(this.duration + 1f, false);
             this.PlayCrossfade("FullBody, Override", "RasenShurikenThrow", "Roll.playbackRate", this.duration, 0.05f);
             if (base.isAuthority) this.holdingWall = WallHold.Grab(base.characterMotor, wallInto);
@@ -516,7 +516,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
 
             // The release happens 55% of the way through the throw; thrown is set first inside
             // Throw so it fires once.
-            if (!this.thrown && base.fixedAge >= this.duration * 0.55f) this.Throw();
+            if (!this.thrown && base.fixedAge >= this.duration * SageStaticValues.rasenShurikenReleasePercent) this.Throw();
 
             if (base.isAuthority && base.fixedAge >= this.duration) this.outer.SetNextStateToMain();
         }
@@ -571,7 +571,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
 
             Vector3 reach = hand - chest;
             if (reach.sqrMagnitude > 0.0001f
-                && Physics.SphereCast(chest, launchClearance, reach.normalized, out RaycastHit wall, reach.magnitude, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                && Physics.SphereCast(chest, launchClearance, reach.normalized, out RaycastHit wall, reach.magnitude, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 return chest + reach.normalized * wall.distance;
 
             return hand;

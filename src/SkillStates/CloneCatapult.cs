@@ -34,25 +34,25 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 direction = GetAimRay().direction.normalized;
                 // Keep the launch off the floor: an aim below the launch arc is raised to it,
                 // so looking down still fires him ahead.
-                float ground = Mathf.Sin(28f * Mathf.Deg2Rad);
+                float minRise = Mathf.Sin(SageStaticValues.catapultMinPitch * Mathf.Deg2Rad);
                 // sin 28° ≈ 0.469. Any aim flatter than 28° upward is replaced by a 28° climb
                 // along its horizontal heading. Aiming straight down has no heading, so the body's
                 // facing is used instead.
-                if (direction.y < ground)
+                if (direction.y < minRise)
                 {
                     Vector3 flat = direction;
                     flat.y = 0f;
                     if (flat.sqrMagnitude < 0.001f)
                         flat = characterDirection ? characterDirection.forward : transform.forward;
                     flat.y = 0f;
-                    direction = (flat.normalized * Mathf.Cos(28f * Mathf.Deg2Rad)
-                                 + Vector3.up * ground).normalized;
+                    direction = (flat.normalized * Mathf.Cos(SageStaticValues.catapultMinPitch * Mathf.Deg2Rad)
+                                 + Vector3.up * minRise).normalized;
                 }
                 SkillCancel.CancelCombo(gameObject);
             }
             // Passing the clip's own length as the duration keeps the playback rate at 1.
-            float define = SageAnimator.ClipLength("CloneCatapult");
-            PlayCrossfade("FullBody, Override", "CloneCatapult", "Roll.playbackRate", define, 0.05f);
+            float clipLength = SageAnimator.ClipLength("CloneCatapult");
+            PlayCrossfade("FullBody, Override", "CloneCatapult", "Roll.playbackRate", clipLength, 0.05f);
             var myAnim = GetModelAnimator();
             // Restarts the clip 0.18 s in, skipping its opening frames.
             if (myAnim) myAnim.CrossFadeInFixedTime("CloneCatapult", 0.05f,
@@ -98,20 +98,20 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 // The launch adds to Sage's momentum, but only along his dash direction —
                 // riding forward does not carry Sage backwards.
                 float along = Mathf.Max(0f, Vector3.Dot(characterMotor.velocity, direction));
-                float boosted = Mathf.Min(30f + along, 48f);
+                float boosted = Mathf.Min(SageStaticValues.catapultSpeed + along, 48f);
                 characterMotor.velocity = direction * boosted;
             }
-            var trail = FindModelChild("Chest");
-            if (trail && SageAssets.dashTrailPrefab)
+            var chest = FindModelChild("Chest");
+            if (chest && SageAssets.dashTrailPrefab)
             {
-                var fx = Object.Instantiate(SageAssets.dashTrailPrefab, trail);
+                var fx = Object.Instantiate(SageAssets.dashTrailPrefab, chest);
                 fx.transform.localPosition = Vector3.zero;
                 fx.AddComponent<FadingTrail>().emitFor = trailFor;
             }
             // The brief invincibility and the stun are applied by the server only.
             if (NetworkServer.active)
             {
-                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.5f);
+                characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, SageStaticValues.catapultInvulnerability);
                 StunAround(characterBody.footPosition);
             }
         }
@@ -119,7 +119,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         /// <summary>Stuns living enemies around the launch point.</summary>
         private void StunAround(Vector3 center)
         {
-            const float radius = 6f;
+            const float radius = SageStaticValues.catapultStunRadius;
             TeamIndex team = GetTeam();
             // A body can own several hurtboxes. The set makes sure each one is stunned once and
             // that Sage skips himself.
@@ -131,9 +131,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 var hc = hurt ? hurt.healthComponent : null;
                 if (!hc || !hc.alive || hc == healthComponent || !done.Add(hc)) continue;
                 if (!FriendlyFireManager.ShouldDirectHitProceed(hc, team)) continue;
-                var ssoh = hc.GetComponent<SetStateOnHurt>();
+                var setStateOnHurt = hc.GetComponent<SetStateOnHurt>();
                 // Only targets whose SetStateOnHurt allows stuns are affected. The stun lasts 1 s.
-                if (ssoh && ssoh.canBeStunned) ssoh.SetStun(1f);
+                if (setStateOnHurt && setStateOnHurt.canBeStunned) setStateOnHurt.SetStun(SageStaticValues.catapultStunDuration);
             }
         }
 

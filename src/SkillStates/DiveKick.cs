@@ -39,7 +39,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates {
                 bearing.y = 0f;
                 // forward is scaled by 0.45 against a unit down, a steep dive. At 38 m/s that is
                 // about 15.6 m/s forward and 34.7 m/s down.
-                direction = (bearing.normalized * landDuration + Vector3.down).normalized;
+                direction = (bearing.normalized * 0.45f + Vector3.down).normalized;
                 SkillCancel.CancelCombo(gameObject);
             }
             PlayCrossfade("FullBody, Override", "DiveKickStart", "Roll.playbackRate", startDuration, 0.05f);
@@ -102,10 +102,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates {
                 characterMotor.velocity = Vector3.up * 1.5f;
                 return;
             }
-            characterMotor.velocity = direction * 38f;
+            characterMotor.velocity = direction * SageStaticValues.diveKickSpeed;
             // the ground check waits until 0.05 s into the dive so a grounded start does not land
             // at once; 2.5 s caps the dive.
-            if ((grounded && fixedAge > 0.27f) || TouchesEnemy() || fixedAge > 2.5f) Land();
+            if ((grounded && fixedAge > 0.27f) || TouchesEnemy() || fixedAge > SageStaticValues.diveKickMaxDuration) Land();
         }
 
         bool TouchesEnemy() {
@@ -130,16 +130,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates {
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = mark,
-                radius = 5f,
+                radius = SageStaticValues.diveKickRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 3f * damageStat,
+                baseDamage = SageStaticValues.diveKickDamageCoefficient * damageStat,
                 baseForce = 800f,
                 bonusForce = Vector3.up * 400f,
                 crit = RollCrit(),
                 damageType = DamageTypeCombo.GenericPrimary,
                 procCoefficient = 1f
             }.Fire();
-            EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = mark, scale = 5f }, true);
+            EffectManager.SpawnEffect(SageAssets.rasenganBlastEffect, new EffectData { origin = mark, scale = SageStaticValues.diveKickRadius }, true);
             EffectManager.SimpleSoundEffect(SageAssets.rasenganBlastSoundEvent.index, mark, true);
             EffectManager.SimpleSoundEffect(SageAssets.diveKickLandSoundEvent.index, mark, true);
             ShakeEmitter.CreateSimpleShakeEmitter(mark, new Wave { amplitude = 2.5f, frequency = 25f, cycleOffset = 0f }, 0.3f, 25f, true);
@@ -158,7 +158,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates {
         public override void OnExit() {
             ClearOrbs();
             // a kick interrupted before landing blends out of the full-body layer.
-            if (!landed) PlayCrossfade("FullBody, Override", "BufferEmpty", minimumRecover);
+            if (!landed) PlayCrossfade("FullBody, Override", "BufferEmpty", 0.15f);
             base.OnExit();
         }
 

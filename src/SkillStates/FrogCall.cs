@@ -6,7 +6,7 @@ using UnityEngine.Networking;
 namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
 {
     /// <summary>
-    /// Toad Instant: summons toads toward the aim direction.
+    /// Frog Call: summons toads toward the aim direction.
     /// </summary>
     public class FrogCall : BaseSkillState
     {
@@ -33,7 +33,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 characterMotor.moveDirection = inputBank ? inputBank.moveVector : Vector3.zero;
             // Short 0.12 s state: the summon happens on entry and the state only holds the aim
             // briefly.
-            if (isAuthority && fixedAge >= 0.12f)
+            if (isAuthority && fixedAge >= SageStaticValues.frogCallDuration)
                 outer.SetNextStateToMain();
         }
 

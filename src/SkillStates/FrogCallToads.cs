@@ -38,13 +38,13 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 // Each toad stands 2.3 units ahead and 1.4 units to one side, the first on the
                 // left, the second on the right, snapped to the ground.
-                Vector3 pose = Ground(feet + flat * 2.3f + side * (i == 0 ? -1.4f : 1.4f), feet);
+                Vector3 spot = Ground(feet + flat * SageStaticValues.frogCallToadsAhead + side * (i == 0 ? -SageStaticValues.frogCallToadsApart : SageStaticValues.frogCallToadsApart), feet);
                 // The midpoint of both spots is averaged even when a prefab is missing, so the
                 // croak origin does not move if one toad fails to spawn.
-                center += pose / toads.Length;
+                center += spot / toads.Length;
                 if (!prefabs[i]) continue;
-                toads[i] = Instantiate(prefabs[i], pose, Quaternion.LookRotation(flat));
-                toads[i].transform.localScale = Vector3.one * 1.6f;
+                toads[i] = Instantiate(prefabs[i], spot, Quaternion.LookRotation(flat));
+                toads[i].transform.localScale = Vector3.one * SageStaticValues.frogCallToadScale;
                 Animator animator = toads[i].GetComponentInChildren<Animator>();
                 if (animator)
                 {
@@ -55,7 +55,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                     animator.Update(0f);
                 }
                 // A puff of smoke as each toad pops into place.
-                Puff(pose + Vector3.up * 2.4f, 0.5f);
+                Puff(spot + Vector3.up * 2.4f, 0.5f);
             }
             // The croak, its effect and the wave all start from slightly above the toads'
             // midpoint.
@@ -100,7 +100,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         private void Update()
         {
             age += Time.deltaTime;
-            if (!croaked && age >= 0.4f)
+            if (!croaked && age >= SageStaticValues.frogCallDelay)
             {
                 croaked = true;
                 Croak();
@@ -137,10 +137,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         {
             // A separate short-lived object carries the croak sound so it plays from the toads'
             // midpoint and outlives nothing past 2.2 s.
-            GameObject ears = new GameObject("SageFrogCallCroak");
-            ears.transform.position = origin;
-            Util.PlaySound(SageSounds.frogCall, ears);
-            Destroy(ears, 2.2f);
+            GameObject croakSource = new GameObject("SageFrogCallCroak");
+            croakSource.transform.position = origin;
+            Util.PlaySound(SageSounds.frogCall, croakSource);
+            Destroy(croakSource, SageSounds.frogCallLength);
             if (SageAssets.frogCallEffect)
             {
                 EffectManager.SpawnEffect(SageAssets.frogCallEffect, new EffectData
@@ -174,7 +174,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 searchOrigin = origin - direction * 2f,
                 searchDirection = direction,
                 maxDistanceFilter = 27f,
-                maxAngleFilter = 30,
+                maxAngleFilter = SageStaticValues.frogCallAngle,
                 sortMode = BullseyeSearch.SortMode.Distance
             };
             search.RefreshCandidates();
@@ -187,10 +187,10 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 {
                     attacker = body.gameObject,
                     inflictor = body.gameObject,
-                    damage = 2f * body.damage,
+                    damage = SageStaticValues.frogCallDamageCoefficient * body.damage,
                     crit = body.RollCrit(),
                     position = box.transform.position,
-                    force = direction * 800,
+                    force = direction * SageStaticValues.frogCallForce,
                     procCoefficient = 1f,
                     damageType = DamageTypeCombo.GenericUtility,
                     damageColorIndex = DamageColorIndex.Default,
@@ -209,12 +209,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                     SetStateOnHurt hurt = health.GetComponent<SetStateOnHurt>();
                     if (!(target && (target.isChampion || target.isBoss)) && hurt && hurt.canBeStunned)
                     {
-                        hurt.SetStun(1.5f);
+                        hurt.SetStun(SageStaticValues.frogCallStunDuration);
                     }
                     else if (target)
                     {
                         // Bosses and unstunnable targets are slowed instead.
-                        target.AddTimedBuff(RoR2Content.Buffs.Slow50, 3f);
+                        target.AddTimedBuff(RoR2Content.Buffs.Slow50, SageStaticValues.frogCallSlowDuration);
                     }
                 }
             }

@@ -17,16 +17,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
     internal static class OdamaRasengan
     {
         // Four channelled pips make the full ball.
-        public static bool Full(int poured) => poured >= 4;
+        public static bool Full(int poured) => poured >= SageStaticValues.maxCharges;
 
         // Bigger ball, bigger explosion: the size in the hands and the blast both scale with the pips.
-        public static float OrbScale(int poured) => 4f + poured * 0.5f;
+        public static float OrbScale(int poured) => SageStaticValues.odamaOrbScale + poured * SageStaticValues.odamaOrbScalePerCharge;
         /// <summary>
         /// Blast radius grows 1.5 m per pip: 7 m with none, 13 m at the full four.
         /// </summary>
-        public static float Radius(int poured) => 7f + poured * 1.5f;
+        public static float Radius(int poured) => SageStaticValues.odamaRadius + poured * SageStaticValues.odamaRadiusPerCharge;
         // Damage coefficient of the blast where a twin lands.
-        public static float Damage(int poured) => 8f + poured * 2.5f;
+        public static float Damage(int poured) => SageStaticValues.odamaDamageCoefficient + poured * SageStaticValues.odamaDamagePerCharge;
 
         // Where it lands: the point under the aim, and never closer than a few metres ahead of the feet.
         public static Vector3 Target(CharacterBody body, Ray aim)
@@ -35,7 +35,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             Vector3 target;
             // The aim ray is cast 60 m against world and precise hitboxes, ignoring the caster's
             // own body.
-            if (Util.CharacterRaycast((body).gameObject, aim, out hit, 60f,
+            if (Util.CharacterRaycast(body.gameObject, aim, out hit, SageStaticValues.odamaRange,
                               LayerIndex.world.mask | LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Ignore))
             {
                 target = hit.point;
@@ -44,7 +44,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 // Nothing hit, so take the point 60 m along the aim and drop it onto the ground up
                 // to 40 m below; if that misses too, it stays in the air.
-                target = aim.GetPoint(60f);
+                target = aim.GetPoint(SageStaticValues.odamaRange);
                 if (Physics.Raycast(target, Vector3.down, out hit, 40f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 {
                     target = hit.point;
@@ -52,16 +52,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             }
             // Only horizontal distance counts, so aiming straight down at one's feet still trips
             // the minimum.
-            Vector3 flat = target - (body).footPosition;
+            Vector3 flat = target - body.footPosition;
             flat.y = 0f;
-            if (flat.magnitude < 5f)
+            if (flat.magnitude < SageStaticValues.odamaMinRange)
             {
                 Vector3 forward = aim.direction;
                 forward.y = 0f;
                 // Aiming nearly straight up or down leaves no usable flat direction, so the body's
                 // facing stands in.
                 forward = forward.sqrMagnitude > 0.001f ? forward.normalized : body.transform.forward;
-                target = body.footPosition + forward * 5f;
+                target = body.footPosition + forward * SageStaticValues.odamaMinRange;
                 // Start 3 m up and search 10 m down, so the 5 m spot settles on a small step or
                 // dip in either direction.
                 if (Physics.Raycast(target + Vector3.up * 3f, Vector3.down, out hit, 10f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
@@ -98,7 +98,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                     clone.PlayAfter("OdamaHoldClone", formTime - age);
                 }
                 // side is -1 then +1: 1.8 m to the left and right and 0.4 m ahead of the model.
-                Vector3 spot = model.position + model.right * side * 1.8f + model.forward * 0.4f;
+                Vector3 spot = model.position + model.right * side * SageStaticValues.odamaCloneSide + model.forward * SageStaticValues.odamaCloneAhead;
                 RaycastHit hit;
                 // Cast from 1 m above the spot so a twin beside a slope lands on its ground rather
                 // than floating or sinking.
@@ -176,7 +176,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                         SageClone clone = SageClone.Spawn(model, "OdamaHoldClone", 0f, 1f, false, 0f);
                         if (clone)
                         {
-                            clone.transform.position = model.position + model.right * side * 1.8f + model.forward * 0.4f;
+                            clone.transform.position = model.position + model.right * side * SageStaticValues.odamaCloneSide + model.forward * SageStaticValues.odamaCloneAhead;
                             AddOrb(clone, OrbScale(poured));
                             PuffAt(clone.transform.position);
                             twins.Add(clone);
@@ -218,15 +218,15 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 strike.clone = clone;
                 // Twins land 1.75 m either side of the target, 3.5 m apart, their blasts
                 // overlapping around the aimed point.
-                strike.end = target + across * dir * 1.75f;
+                strike.end = target + across * dir * SageStaticValues.odamaSpread;
                 // The second twin leaves 0.12 s after the first.
-                strike.delay = i * 0.12f;
+                strike.delay = i * SageStaticValues.odamaStagger;
                 strike.poured = poured;
                 strike.pair = pair;
                 if (authority && body)
                 {
-                    strike.attacker = (body).gameObject;
-                    strike.team = (bool)(body).teamComponent ? (body).teamComponent.teamIndex : RoR2.TeamIndex.Player;
+                    strike.attacker = body.gameObject;
+                    strike.team = body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.Player;
                     strike.damageStat = body.damage;
                     strike.crit = body.RollCrit();
                 }
@@ -254,8 +254,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         public void Grow(float target, float step)
         {
             // Scale is kept uniform, so the x component stands for all three.
-            float scale = (transform as Transform).localScale.x;
-            (transform as Transform).localScale = Vector3.one * Mathf.MoveTowards(scale, target, step);
+            float scale = transform.localScale.x;
+            transform.localScale = Vector3.one * Mathf.MoveTowards(scale, target, step);
         }
 
         // Position follows the hand or the head; rotation is forced flat after.
@@ -311,7 +311,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             flat.y = 0f;
             float distance = flat.magnitude;
             // Flight time runs 0.5 s to 0.85 s over 0 to 60 m; beyond 60 m Lerp clamps at 0.85 s.
-            flight = Mathf.Lerp(0.5f, 0.85f, distance / 60f);
+            flight = Mathf.Lerp(SageStaticValues.odamaFlightTimeMin, SageStaticValues.odamaFlightTimeMax, distance / SageStaticValues.odamaRange);
             // Apex is 3 m plus a fifth of the distance, held between 4 m and 12 m, plus half of
             // any climb: 20 m flat gives 7 m.
             height = Mathf.Clamp(3f + 0.2f * distance, 4f, 12f) + Mathf.Max(0f, end.y - start.y) * 0.5f;
@@ -333,7 +333,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             }
             float t = Mathf.Clamp01(elapsed / flight);
             // Share of the flight spent rising to the apex.
-            float apex = 0.35f;
+            float apex = SageStaticValues.odamaRiseShare;
             if (phase == 0)
             {
                 phase = 1;
@@ -398,7 +398,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 radius = radius,
                 falloffModel = BlastAttack.FalloffModel.None,
                 baseDamage = OdamaRasengan.Damage(poured) * damageStat,
-                baseForce = 1500f,
+                baseForce = SageStaticValues.odamaForce,
                 crit = crit,
                 damageType = DamageTypeCombo.GenericSpecial,
                 procCoefficient = 1f

@@ -20,9 +20,9 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         /// <summary>
         /// Form time is this divided by the cast's speed, so attack speed shortens it.
         /// </summary>
-        protected override float formDuration => 0.35f;
+        protected override float formDuration => SageStaticValues.rasenganFormDuration;
         // A tap to charge briefly; a hold takes the full pose.
-        protected override float tapDuration => 0.08f;
+        protected override float tapDuration => SageStaticValues.rasenganTapDuration;
 
         /// <summary>
         /// Each pip is a fresh state; the airborne flag and wall direction carry over, since only
@@ -57,7 +57,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 cast.orb.transform.localRotation = Quaternion.identity;
                 // 2.6 is the base ball size; the ball starts at startScale of it and Update then
                 // grows it.
-                cast.orb.transform.localScale = Vector3.one * 2.6f * startScale;
+                cast.orb.transform.localScale = Vector3.one * SageStaticValues.rasenganOrbScale * startScale;
             }
         }
 

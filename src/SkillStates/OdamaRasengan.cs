@@ -15,12 +15,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         // The ball's opening size, grown to full over the form beat.
         const float startScale = 0.25f;
 
-        protected override float formDuration => 0.45f;
+        protected override float formDuration => SageStaticValues.odamaFormDuration;
         /// <summary>
         /// Each pour continues into a fresh charge one tier higher, carrying the airborne and wall
         /// state along.
         /// </summary>
-        protected override float tapDuration => 0.1f;
+        protected override float tapDuration => SageStaticValues.odamaTapDuration;
         protected override bool freeBody => true;
 
         protected override SageArtCharge Pour() => new OdamaRasenganCharge
@@ -86,8 +86,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             // The target comes from the authority only and is sent over the network, so every copy
             // launches at the same spot.
             if (isAuthority) target = OdamaRasengan.Target(characterBody, GetAimRay());
-            NarutoSageMod.Modules.StormVoice.Say(gameObject, SageVoiceLines.JutsuBig, 1f, true);
-            RoR2.Util.PlaySound(SageSounds.rasenganDash, base.gameObject);
+            StormVoice.Say(gameObject, SageVoiceLines.JutsuBig, 1f, true);
+            Util.PlaySound(SageSounds.rasenganDash, gameObject);
             OdamaRasengan.Launch(characterBody, isAuthority, cast, GetModelTransform(), target, poured);
         }
 
@@ -95,7 +95,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         {
             base.FixedUpdate();
             // The release holds the weapon machine for 0.2 s, then returns to main.
-            if (isAuthority && fixedAge >= 0.2f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= SageStaticValues.odamaReleaseDuration) outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;

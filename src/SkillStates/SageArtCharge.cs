@@ -23,7 +23,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         /// </summary>
         protected float formTime => formDuration / cast.speed;
         private float tapTime => tapDuration / cast.speed;
-        private float pourTime => 0.4f / cast.speed;
+        private float pourTime => SageStaticValues.pourInterval / cast.speed;
         public int poured;
         // Read off the body once, at the first gather; Pour carries it across the rest.
         public bool airborneCast;
@@ -137,7 +137,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 }
                 else if (characterMotor)
                 {
-                    characterMotor.moveDirection = inputBank ? inputBank.moveVector * 0.4f : Vector3.zero;
+                    characterMotor.moveDirection = inputBank ? inputBank.moveVector * SageStaticValues.chargingMoveSpeed : Vector3.zero;
                     // A throw begun mid-air has its falling speed capped rather than killed, so the cast still drifts down.
                     if (!characterMotor.isGrounded)
                     {
@@ -155,7 +155,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             // already poured, minus what is poured. Starting 3, holding 1 after pouring 2 gives 1.
             int energy = Mathf.Min(cast.chargesAtStart, characterBody.GetBuffCount(SageBuffs.naturalEnergyBuff) + poured) - poured;
             // Letting go, four pips, or no energy left all end the cast in a throw.
-            if (!IsKeyDownAuthority() || poured >= 4 || energy <= 0)
+            if (!IsKeyDownAuthority() || poured >= SageStaticValues.maxCharges || energy <= 0)
             {
                 outer.SetNextState(Release());
                 return;

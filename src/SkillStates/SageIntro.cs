@@ -108,16 +108,16 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 // Both elders, from out front.
                 new IntroCamera.Shot(0f, 0f, toadsAhead + 5.5f, 1.2f, 1.1f, 50f, 0f),
                 // And closer in at the landing.
-                new IntroCamera.Shot(toadsLandAt + 0.05f, 0f, toadsAhead + 5f, 0.8f, leapTime, 50f, 0f),
+                new IntroCamera.Shot(toadsLandAt + 0.05f, 0f, toadsAhead + 5f, 0.8f, 0.6f, 50f, 0f),
                 // Summoning.
                 new IntroCamera.Shot(summonAt, 0f, toadsAhead + 5f + 2f, 1.5f, rise * 0.5f, 58f, 0f),
                 // The toads leaping up, scaled by Gamakichi's height.
                 new IntroCamera.Shot(1.5f, 12f, rise * 1.9f + 5f, rise * 0.35f + 1f, rise * 0.65f, 60f, 0f),
                 // And onto them as the hop plays out.
-                new IntroCamera.Shot(hopAt, 14f, rise * hopAt + 5f, rise * toadsOnHead + 1f, rise * 0.7f, 58f, 0f),
+                new IntroCamera.Shot(hopAt, 14f, rise * 1.75f + 5f, rise * 0.45f + 1f, rise * 0.7f, 58f, 0f),
                 // Sage mode, up on his head.
                 new IntroCamera.Shot(2.4f, 15f, 6f, 1.5f, 1.2f, 55f, rise),
-                new IntroCamera.Shot(2.8f, 5f, dismissAt, 1.6f, 1.2f, 45f, rise),
+                new IntroCamera.Shot(2.8f, 5f, 3.8f, 1.6f, 1.2f, 45f, rise),
                 // The drop.
                 new IntroCamera.Shot(dismissAt, -5f, 3.9f, 1.7f, 1.3f, 42f, rise),
                 // A wider one just behind.
@@ -474,11 +474,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                         + across * (i == 0 ? -toadsOnHead : toadsOnHead)
                         - Vector3.up * ((bottom ? bottom.localPosition.y : 0f) * toadScale);
                     toads[i].transform.rotation = Quaternion.LookRotation(forward);
-                    Puff(toads[i].transform.position + Vector3.up * afterLanding, 0.35f);
+                    Puff(toads[i].transform.position + Vector3.up * 0.2f, 0.35f);
                 }
                 else
                 {
-                    Puff(toads[i].transform.position + Vector3.up * afterLanding, toadsOnHead);
+                    Puff(toads[i].transform.position + Vector3.up * 0.2f, 0.45f);
                     Destroy(toads[i]);
                 }
                 toads[i] = null;
@@ -525,7 +525,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             float[] bearings = { 0f, 25f, -25f, 50f, -50f, 80f, -80f };
             float radius = 0.5f;
             float height = 1.8f;
-            var capsule = ((Component)characterBody).GetComponent<CapsuleCollider>();
+            var capsule = characterBody.GetComponent<CapsuleCollider>();
             if (capsule)
             {
                 radius = capsule.radius;

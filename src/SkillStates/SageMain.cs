@@ -208,7 +208,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 {
                     // At least 9 upwards, so a slow body still clears the ledge; the forward push
                     // is half the move speed into the wall.
-                    float speed = Mathf.Max(9f, ClimbSpeed());
+                    float speed = Mathf.Max(SageStaticValues.climbLedgeBoost, ClimbSpeed());
                     characterMotor.velocity = Vector3.up * speed + railInto * characterBody.moveSpeed * ledgeForwardCoefficient;
                 }
             }
@@ -264,7 +264,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
         private float ClimbSpeed()
         {
             // Without a body the plain move-speed stat stands in, scaled by the same 1.25 bonus.
-            if (!characterBody) return moveSpeedStat * 1.25f;
+            if (!characterBody) return moveSpeedStat * SageStaticValues.climbSpeedCoefficient;
             float speed = characterBody.moveSpeed;
             // A sprinting body's move speed already includes the sprint multiplier, so it is
             // applied only when not sprinting.
@@ -272,7 +272,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 speed *= characterBody.sprintingSpeedMultiplier;
             }
-            return speed * 1.25f;
+            return speed * SageStaticValues.climbSpeedCoefficient;
         }
 
         private void StopClimbing()
@@ -411,7 +411,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             var origin = characterBody.footPosition + Vector3.up * height;
             // The reach is the capsule radius plus 0.6, so only a wall touching or nearly touching
             // the body is found.
-            float range = characterMotor.capsuleRadius + maxWallNormalUp;
+            float range = characterMotor.capsuleRadius + SageStaticValues.climbWallDistance;
             return Physics.Raycast(origin, direction.normalized, out hit, range,
                                    LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                    && Mathf.Abs(hit.normal.y) < maxWallNormalUp;
@@ -504,7 +504,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 // The rate is the wall speed as a share of climb speed, clamped to 0.3–1.5; at
                 // climb speed 10 and wall speed 5 it plays at 0.5.
                 animator.SetFloat(wallRunRate, Mathf.Clamp(
-                                     wallVelocity.magnitude / speed, 0.3f, remoteFallMargin));
+                                     wallVelocity.magnitude / speed, 0.3f, 1.5f));
             }
         }
 

@@ -40,7 +40,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             AirChain chain = AirChain.Get(gameObject);
             // The dive is allowed once per air chain, when aiming more than 35 degrees downward,
             // and marks the chain spent so it can't repeat.
-            if (!chain.spent && AirChain.LookingDown(GetAimRay().direction, 35f))
+            if (!chain.spent && AirChain.LookingDown(GetAimRay().direction, SageStaticValues.airDiveAimAngle))
             {
                 chain.spent = true;
                 EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
@@ -104,7 +104,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             // Only the first strike uses the narrow hitbox; the rest use the wide one.
             hitboxGroupName = step == 0 ? "KumiteGroup" : "KumiteWideGroup";
             damageType = DamageTypeCombo.GenericPrimary;
-            damageCoefficient = finisher ? 3.2f : 1.5f;
+            damageCoefficient = finisher ? SageStaticValues.kumiteFinisherDamageCoefficient : SageStaticValues.kumiteDamageCoefficient;
             procCoefficient = 1f;
             // The finisher has no push because its force is set in ModifyOverlapAttack instead.
             pushForce = finisher ? 0f : 300f;
@@ -129,11 +129,11 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             clipRate = SageAnimator.ClipLength(states[step]) / duration;
             if (finisher)
             {
-                NarutoSageMod.Modules.StormVoice.Say(base.gameObject, SageVoiceLines.Finisher, 0.6f, true);
+                StormVoice.Say(base.gameObject, SageVoiceLines.Finisher, 0.6f, true);
             }
             else
             {
-                NarutoSageMod.Modules.StormVoice.Say(base.gameObject, SageVoiceLines.Grunt, 0.3f, false);
+                StormVoice.Say(base.gameObject, SageVoiceLines.Grunt, 0.3f, false);
             }
             if (NetworkServer.active)
             {
@@ -159,7 +159,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                         attacker = base.gameObject,
                         inflictor = base.gameObject,
                         teamIndex = base.GetTeam(),
-                        damage = 0.8f * base.damageStat,
+                        damage = SageStaticValues.kumiteCloneDamageCoefficient * base.damageStat,
                         procCoefficient = 1f,
                         hitEffectPrefab = hitEffectPrefab,
                         pushAwayForce = 300f,
@@ -185,7 +185,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 Vector3 aim = characterDirection ? characterDirection.forward : transform.forward;
                 // Forward plus a 0.35 upward tilt, normalized, at 800 force.
-                attack.forceVector = (aim + Vector3.up * 0.35f).normalized * 800f;
+                attack.forceVector = (aim + Vector3.up * 0.35f).normalized * SageStaticValues.kumiteFinisherForce;
             }
         }
 
@@ -244,12 +244,12 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 // Lunge up to 5 units toward a foe within 10 units and 25 degrees of aim, stopping
                 // 2 short.
-                lunge = AirFollow.Lunge(base.characterBody, base.GetAimRay(), base.GetTeam(), 10f, 25f, 2f, 5f);
+                lunge = AirFollow.Lunge(base.characterBody, base.GetAimRay(), base.GetTeam(), SageStaticValues.airFollowRange, SageStaticValues.airFollowAngle, SageStaticValues.airFollowStop, SageStaticValues.airFollowMax);
                 chain = AirChain.Get(base.gameObject);
             }
             hitboxGroupName = "KumiteWideGroup";
             damageType = DamageTypeCombo.GenericPrimary;
-            damageCoefficient = 1.5f;
+            damageCoefficient = SageStaticValues.airKumiteDamageCoefficient;
             procCoefficient = 1f;
             pushForce = 250f;
             bonusForce = Vector3.zero;
@@ -268,7 +268,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             impactSound = SageAssets.kumiteHitSoundEvent.index;
             playbackRateParam = "Roll.playbackRate";
             base.OnEnter();
-            NarutoSageMod.Modules.StormVoice.Say(base.gameObject, SageVoiceLines.Grunt, 0.25f, false);
+            StormVoice.Say(base.gameObject, SageVoiceLines.Grunt, 0.25f, false);
         }
 
         protected override void PlayAttackAnimation()
@@ -282,7 +282,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             base.FixedUpdate();
             if (!isAuthority || !base.characterMotor || base.characterMotor.isGrounded || inHitPause) return;
             // The lunge is spread evenly over the first 30% of the strike.
-            float leap = duration * 0.3f;
+            float leap = duration * SageStaticValues.airFollowPercentTime;
             bool drift = lunge != Vector3.zero && stopwatch < leap;
             // Drift toward the target early on; otherwise hold altitude only while the
             // chain is striking.
@@ -290,14 +290,14 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             {
                 characterMotor.rootMotion += lunge * (Time.fixedDeltaTime / leap);
             }
-            else if (!chain || !chain.Striking(0.6f))
+            else if (!chain || !chain.Striking(SageStaticValues.airKumiteHoldTime))
             {
                 return;
             }
             Vector3 velocity = characterMotor.velocity;
             // While drifting the fall is fully held; while the chain is striking, falling is
             // capped at 2 per second.
-            velocity.y = Mathf.Max(velocity.y, drift ? 0f : -2f);
+            velocity.y = Mathf.Max(velocity.y, drift ? 0f : -SageStaticValues.airKumiteFallSpeed);
             characterMotor.velocity = velocity;
         }
 

@@ -6,7 +6,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
     // the path's x runs along the facing and its y to the side.
     internal static class StormRootMotion
     {
-        private const float Fps = 30f;
+        private const float Fps = SageRootMotion.framesPerSecond;
         private const int Components = 3;
 
         public static Vector3 Delta(string take, float from, float to, Vector3 forward)
@@ -16,8 +16,8 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
                 return Vector3.zero;
 
             // Times in seconds become frame indices at 30 fps; 0.5 s reads frame 15.
-            var small = Sample(path, from * Fps);
-            var large = Sample(path, to * Fps);
+            var start = Sample(path, from * Fps);
+            var end = Sample(path, to * Fps);
 
             forward.y = 0f;
             // A facing with no horizontal part has no frame to turn the path into.
@@ -25,7 +25,7 @@ namespace NarutoSageMod.Survivors.NarutoSage.SkillStates
             forward.Normalize();
             var side = Vector3.Cross(Vector3.up, forward);
 
-            return forward * (large.x - small.x) + side * (large.y - small.y);
+            return forward * (end.x - start.x) + side * (end.y - start.y);
         }
 
         private static Vector3 Sample(float[] path, float frame)
