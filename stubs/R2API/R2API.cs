@@ -22,8 +22,7 @@ namespace R2API
         public class StatHookEventArgs
         {
             public float baseHealthAdd, healthMultAdd, baseRegenAdd, regenMultAdd, armorAdd, baseDamageAdd, damageMultAdd;
-            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, attackSpeedMultAdd, critAdd, jumpPowerMultAdd;
-            public int jumpCountAdd;
+            public float baseMoveSpeedAdd, moveSpeedMultAdd, moveSpeedReductionMultAdd, attackSpeedMultAdd, critAdd;
         }
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);
         public static event StatHookEventHandler GetStatCoefficients;

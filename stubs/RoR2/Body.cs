@@ -236,8 +236,8 @@ namespace RoR2
             if (isSprinting) moveSpeed *= sprintingSpeedMultiplier;
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv) * (1 + args.attackSpeedMultAdd);
             crit = baseCrit + levelCrit * lv + args.critAdd;
-            jumpPower = (baseJumpPower + levelJumpPower * lv) * (1 + args.jumpPowerMultAdd);
-            maxJumpCount = baseJumpCount + args.jumpCountAdd;
+            jumpPower = baseJumpPower + levelJumpPower * lv;
+            maxJumpCount = baseJumpCount;
             acceleration = baseAcceleration;
             var hc = GetComponent<HealthComponent>();
             if (hc && oldMax > 0 && maxHealth > oldMax && hc.alive) hc.health += maxHealth - oldMax;
@@ -267,7 +267,6 @@ namespace RoR2
     public class HealthComponent : MonoBehaviour
     {
         public float health = 100, shield;
-        public bool godMode;
         public CharacterBody body => GetComponent<CharacterBody>();
         public float fullHealth => body ? body.maxHealth : 100f;
         public float fullShield => 0f;
@@ -290,7 +289,7 @@ namespace RoR2
         void ApplyDamage(DamageInfo damageInfo)
         {
             if (!alive) return;
-            if (godMode || (body && (body.HasBuff(RoR2Content.Buffs.HiddenInvincibility) || body.HasBuff(RoR2Content.Buffs.Immune))))
+            if (body && (body.HasBuff(RoR2Content.Buffs.HiddenInvincibility) || body.HasBuff(RoR2Content.Buffs.Immune)))
                 damageInfo.rejected = true;
             foreach (var r in GetComponents<IOnIncomingDamageServerReceiver>()) r.OnIncomingDamageServer(damageInfo);
             if (damageInfo.rejected) return;

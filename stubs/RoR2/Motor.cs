@@ -155,7 +155,6 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public bool ignoreOverlays;
         }
         public CharacterBody body;
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];

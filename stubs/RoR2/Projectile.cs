@@ -22,7 +22,6 @@ namespace RoR2.Projectile
         public float damage, force;
         public bool crit;
         public DamageColorIndex damageColorIndex;
-        public DamageTypeCombo? damageTypeOverride;
         public float? speedOverride;
     }
 
@@ -46,7 +45,6 @@ namespace RoR2.Projectile
             if (d)
             {
                 d.damage = info.damage; d.crit = info.crit; d.force = info.force; d.damageColorIndex = info.damageColorIndex;
-                if (info.damageTypeOverride.HasValue) d.damageType = info.damageTypeOverride.Value;
             }
             var s = g.GetComponent<ProjectileSimple>();
             if (s && info.speedOverride.HasValue) s.desiredForwardSpeed = info.speedOverride.Value;
